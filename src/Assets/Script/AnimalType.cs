@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace Assets.Script
+{
+    public enum AnimalType
+    {
+        Shark,
+        Seagull,
+    }
+}

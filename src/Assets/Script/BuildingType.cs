@@ -1,0 +1,10 @@
+namespace Assets.Script
+{
+    public enum BuildingType
+    {
+        resource,
+        craft,
+        structure,
+        furniture
+    }
+}

@@ -1,0 +1,12 @@
+using Newtonsoft.Json;
+
+namespace Assets.Script
+{
+    public enum FeedType
+    {
+        None,
+        UseCarry,
+        PickUpPileFromLand,
+        PickUpPileFromStorage,
+    }
+}

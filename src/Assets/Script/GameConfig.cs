@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Assets.Script
+{
+    class GameConfig
+    {
+        
+    }
+}

@@ -1,0 +1,7 @@
+namespace Assets.Script
+{
+    public interface IConfig
+    {
+        int Id { get; }
+    }
+}

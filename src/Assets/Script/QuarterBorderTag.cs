@@ -1,0 +1,10 @@
+namespace Assets.Script
+{
+    public enum QuarterBorderTag
+    {
+        None,
+        Fence,
+        UpStairs,
+        DownStairs
+    }
+}

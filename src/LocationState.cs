@@ -1,0 +1,8 @@
+public enum LocationState
+{
+    WaitForFeed,
+    WaitForPirate,
+    Idle,
+    PirateClaimed,
+    Interacting
+}

@@ -1,0 +1,12 @@
+public enum LocationType
+{
+    Building,
+    Bed,
+    Resource,
+    Land,
+    Storage,
+    Pillar,
+    Stair,
+    Facility,
+    Wall,
+}

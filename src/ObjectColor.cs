@@ -1,0 +1,20 @@
+/*
+ * Sets and reports the main colour of this GameObject's Renderer for a colour picker.
+ */
+using UnityEngine;
+
+public class ObjectColor : MonoBehaviour
+{
+	void OnSetColor(Color color)
+	{
+		// Copies the shared material so the recolour applies to this renderer alone.
+		Material newMaterial = new Material(GetComponent<Renderer>().sharedMaterial);
+		newMaterial.color = color;
+		GetComponent<Renderer>().material = newMaterial;
+	}
+
+	void OnGetColor(ColorPicker picker)
+	{
+		picker.NotifyColor(GetComponent<Renderer>().material.color);
+	}
+}

@@ -1,0 +1,7 @@
+public enum OperationMode
+{
+    None,
+    Build,
+    Repair,
+    Demolish
+}

@@ -1,0 +1,6 @@
+public enum StorageType
+{
+    StorageBox,
+    Building,
+    Facility,
+}

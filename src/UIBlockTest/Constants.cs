@@ -1,0 +1,7 @@
+namespace UIBlockTest
+{
+    public static class Constants
+    {
+        public const string BLOCK_TAG = "BlockUI";
+    }
+}
