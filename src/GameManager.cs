@@ -65,7 +65,7 @@ public class GameManager
                     if (storage != null)
                     {
                         assetInfo.Store = ResourceUtils.ToDict(storage.Store);
-                        if (storage.StorageType == StorageType.Own)
+                        if (storage.StorageType == StorageType.StorageBox)
                         {
                             assetInfo.StoreLimit = ResourceUtils.ToDict(storage.StoreLimit);
                         }

@@ -128,7 +128,7 @@ public class Location : MonoBehaviour
         {
             // 生产资源的 buiding
             var store = GetComponent<Storage>();
-            if (store != null && store.StorageType == StorageType.Dynamic)
+            if (store != null && store.StorageType == StorageType.StorageBox)
                 needRes = ResourceUtils.ToDict(store.StoreLimit, re =>
                     re.Count - ResourceUtils.GetCount(store.Store, re.Type));
             else

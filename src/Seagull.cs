@@ -125,7 +125,7 @@ public class Seagull : Entity
         var pos = targetPile.transform.position;
         var thisPos = this.transform.position;
 
-        var thisNode = GetNode();
+        var thisNode = this.GetNode();
         // On the same level the gull flies straight to the pile. Otherwise it flies level to a
         // point above the pile at its own height, then drops, e.g. from (0,5,0) to a pile at
         // (3,1,3) via (3,5,3).
@@ -133,7 +133,7 @@ public class Seagull : Entity
         {
             // However the state ends, the exit callback restores cruise speeds and clears the
             // claim and the biting animation.
-            StartState(EntityStateType.BittingPile, EatPileRoutine(pos, new List<Vector3>() {thisPos, pos}), () =>
+            StartState(EntityStateType.EatPile, EatPileRoutine(pos, new List<Vector3>() {thisPos, pos}), () =>
             {
                 MoveSpeed = 1;
                 RotateSpeed = 10;
@@ -143,7 +143,7 @@ public class Seagull : Entity
         }
         else
         {
-            StartState(EntityStateType.BittingPile, EatPileRoutine(pos, new List<Vector3>() {thisPos, new Vector3(pos.x, thisPos.y, pos.z), pos}), () =>
+            StartState(EntityStateType.EatPile, EatPileRoutine(pos, new List<Vector3>() {thisPos, new Vector3(pos.x, thisPos.y, pos.z), pos}), () =>
             {
                 MoveSpeed = 1;
                 RotateSpeed = 10;

@@ -190,12 +190,12 @@ public class Shark : Entity
                 Random.Range(b.center.z - b.extents.z, b.center.z + b.extents.z));
 
             // A point counts only if it lies in the graph, is deep water and has a path over
-            // water; a Defeated shark may also cross Dead-tagged nodes.
+            // water.
             if (GameManager.Map.Graph.IsInGraph(targetPos))
             {
                 if (GameManager.Map.HasTag(targetPos.ToNode(), Tag.DeepWater))
                 {
-                    var path = GameManager.Map.GetPath(transform.position, targetPos, Tag.DeepWater | Tag.Water  | (Defeated ? Tag.Dead: Tag.None));
+                    var path = GameManager.Map.GetPath(transform.position, targetPos, Tag.DeepWater | Tag.Water);
                     if (path.Count > 0)
                     {
                         yield return BeginFollowPath(path);

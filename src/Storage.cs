@@ -4,7 +4,6 @@ using System.Linq;
 using Assets;
 using Assets.Script;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using Random = System.Random;
 
 

@@ -256,7 +256,7 @@ namespace Assets.Script
                 if (node.Level == 0)
                 {
                     Level0LandCount--;
-                    Graph.AddNodeTag(node.NodeId, (int)Tag.Reachable, node.Level);
+                    Graph.AddNodeTag(node.NodeId, (int)Tag.Water, node.Level);
                 }
                 Graph.RemoveNodeTag(node.NodeId, (int)Tag.Land, node.Level);
             }
@@ -499,18 +499,18 @@ namespace Assets.Script
                 nodeIdToBuilding.TryGetValue(node, out build);
                 if (node.Level == 0 && land == null)
                 {
-                    Graph.AddNodeTag(node.NodeId, (int)Tag.Reachable, node.Level);
+                    Graph.AddNodeTag(node.NodeId, (int)Tag.Water, node.Level);
                 }
             }
 
             foreach (var node in Graph.GetNodes(null))
             {
-                if (!Graph.HasTag(node.NodeId, node.Level, (int)Tag.Reachable))
+                if (!Graph.HasTag(node.NodeId, node.Level, (int)Tag.Water))
                     continue;
                 var allTrue = true;
                 foreach (var near in Graph.GetNearNodes8(node.NodeId, node.Level, 31))
                 {
-                    if (!Graph.HasTag(near, node.Level, (int)Tag.Reachable))
+                    if (!Graph.HasTag(near, node.Level, (int)Tag.Water))
                     {
                         allTrue = false;
                         break;

@@ -700,7 +700,7 @@ namespace Assets.Script
                 {
                     Node node = targetPos.GetNode();
                     Vector3 posNormalize = new Vector3(targetPos.x, node.ToVector3().y, targetPos.z);
-                    if (GameManager.Map.Graph.HasTag(node.NodeId, node.Level, Tag.Land))
+                    if (GameManager.Map.Graph.HasTag(node.NodeId, node.Level, (int)Tag.Land))
                     {
                         var pathToLand = GameManager.Map.GetPath(Position, posNormalize, Tag.Land);
                         if (pathToLand.Count != 0)
@@ -708,7 +708,7 @@ namespace Assets.Script
                             yield return pirate.BeginFollowPath(pathToLand, () => 
                             {
                                 Node n = posNormalize.GetNode();
-                                return GameManager.Map.Graph.HasTag(n.NodeId, n.Level, Tag.Land); 
+                                return GameManager.Map.Graph.HasTag(n.NodeId, n.Level, (int)Tag.Land); 
                             });
                             yield return new WaitForSeconds(3f);
                             break;

@@ -1,0 +1,56 @@
+// Stand-in for the third-party colour picker component: it asks its receiver for the colour to
+// show (OnGetColor), sends the receiver a picked colour (OnSetColor) and draws itself as an IMGUI
+// label naming the picker and its colour. A pick is a new value set on `color`.
+using UnityEngine;
+
+public class ColorPicker : MonoBehaviour
+{
+    // The object whose colour is picked; it answers OnGetColor(picker) and OnSetColor(color).
+    public GameObject receiver;
+
+    // The colour shown. A new value is sent to the receiver in the next Update.
+    public Color color;
+
+    // Order for DrawGUIOrderColorPicker, which draws the highest first.
+    public int drawOrder;
+
+    // Set when another script calls _DrawGUI instead of this picker's own OnGUI.
+    public bool useExternalDrawer;
+
+    Color sentColor;
+
+    void Start()
+    {
+        sentColor = color;
+        receiver.SendMessage("OnGetColor", this);
+    }
+
+    void Update()
+    {
+        if (!color.Equals(sentColor))
+        {
+            sentColor = color;
+            receiver.SendMessage("OnSetColor", color);
+        }
+    }
+
+    // The receiver's answer to OnGetColor: the colour to show.
+    public void NotifyColor(Color color)
+    {
+        this.color = color;
+        sentColor = color;
+    }
+
+    void OnGUI()
+    {
+        if (!useExternalDrawer)
+        {
+            _DrawGUI();
+        }
+    }
+
+    public void _DrawGUI()
+    {
+        GUI.Label(new Rect(10, 10 + 30 * drawOrder, 300, 30), name + ": " + color, GUI.skin.label);
+    }
+}

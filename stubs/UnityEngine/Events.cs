@@ -1,0 +1,37 @@
+// Stand-in for the Unity engine: UnityEngine.Events (UnityEvent and its listeners, called in the
+// order they were added).
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    public class UnityEvent
+    {
+        readonly List<UnityAction> listeners = new List<UnityAction>();
+
+        public void AddListener(UnityAction call) => listeners.Add(call);
+
+        public void Invoke()
+        {
+            // A copy, so a listener may add listeners.
+            foreach (var call in listeners.ToArray())
+                call();
+        }
+    }
+
+    public class UnityEvent<T0>
+    {
+        readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+
+        public void AddListener(UnityAction<T0> call) => listeners.Add(call);
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (var call in listeners.ToArray())
+                call(arg0);
+        }
+    }
+}
