@@ -88,8 +88,12 @@ namespace UnityEngine
         {
             if (typeof(GameObject).IsAssignableFrom(type))
                 return Runner.SceneObjects().Where(g => g.activeInHierarchy).ToArray();
-            return Runner.SceneObjects().Where(g => g.activeInHierarchy)
-                .SelectMany(g => g.components).Where(type.IsInstanceOfType).ToArray();
+            var found = new List<Object>();
+            foreach (var g in Runner.SceneObjects())
+                if (g.activeInHierarchy)
+                    foreach (var c in g.components)
+                        if (type.IsInstanceOfType(c)) found.Add(c);
+            return found.ToArray();
         }
 
         public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
@@ -310,7 +314,7 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        internal bool awoken, isOn, started;
+        internal bool awoken, messagesOn, started;
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
@@ -385,9 +389,9 @@ namespace UnityEngine
 
         internal override void OnDestroying()
         {
-            if (isOn)
+            if (messagesOn)
             {
-                isOn = false;
+                messagesOn = false;
                 Call("OnDisable");
             }
             StopAllCoroutines();

@@ -106,12 +106,16 @@ namespace UnityEngine
 
         public Color backgroundColor { get; set; }
 
+        static Camera cached;
+
         public static Camera main
         {
             get
             {
+                if (cached != null && cached.isActiveAndEnabled) return cached;
                 var cams = Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray();
-                return cams.FirstOrDefault(c => c.CompareTag("MainCamera")) ?? cams.FirstOrDefault();
+                cached = cams.FirstOrDefault(c => c.CompareTag("MainCamera")) ?? cams.FirstOrDefault();
+                return cached;
             }
         }
 

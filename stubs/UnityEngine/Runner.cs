@@ -38,7 +38,7 @@ namespace UnityEngine
             return objects.Where(o => !o.destroyed).ToArray();
         }
 
-        static IEnumerable<MonoBehaviour> Behaviours()
+        static MonoBehaviour[] Behaviours()
         {
             return SceneObjects().SelectMany(o => o.components.OfType<MonoBehaviour>()).ToArray();
         }
@@ -70,14 +70,14 @@ namespace UnityEngine
                     mb.Call("Awake");
                 }
                 bool on = mb.enabled && g.activeInHierarchy && !mb.destroyed;
-                if (on && !mb.isOn)
+                if (on && !mb.messagesOn)
                 {
-                    mb.isOn = true;
+                    mb.messagesOn = true;
                     mb.Call("OnEnable");
                 }
-                else if (!on && mb.isOn)
+                else if (!on && mb.messagesOn)
                 {
-                    mb.isOn = false;
+                    mb.messagesOn = false;
                     mb.Call("OnDisable");
                 }
                 if (!g.activeInHierarchy) mb.StopAllCoroutines();
@@ -115,23 +115,27 @@ namespace UnityEngine
         {
             Time.Advance();
             Input.BeginFrame();
-            foreach (var mb in Behaviours())
-                if (mb.isOn && !mb.started && !mb.destroyed)
+            var all = Behaviours();
+            foreach (var mb in all)
+                if (mb.messagesOn && !mb.started && !mb.destroyed)
                 {
                     mb.started = true;
                     mb.Call("Start");
                 }
             MouseOver();
-            foreach (var mb in Behaviours())
-                if (mb.isOn && mb.started && !mb.destroyed) mb.Call("Update");
-            foreach (var co in Behaviours().SelectMany(b => b.coroutines).ToArray())
+            Send(all, "Update");
+            foreach (var co in all.SelectMany(b => b.coroutines).ToArray())
                 if (co.Ready()) co.Step();
-            foreach (var mb in Behaviours())
-                if (mb.isOn && mb.started && !mb.destroyed) mb.Call("LateUpdate");
+            Send(all, "LateUpdate");
             GUI.Drawn.Clear();
-            foreach (var mb in Behaviours())
-                if (mb.isOn && mb.started && !mb.destroyed) mb.Call("OnGUI");
+            Send(all, "OnGUI");
             EndFrame();
+        }
+
+        static void Send(MonoBehaviour[] all, string message)
+        {
+            foreach (var mb in all)
+                if (mb.messagesOn && mb.started && !mb.destroyed) mb.Call(message);
         }
 
         static void MouseOver()
@@ -140,7 +144,7 @@ namespace UnityEngine
             var cam = Camera.main;
             if (cam == null || !Physics.Raycast(cam.ScreenPointToRay(Input.mousePosition), out hit)) return;
             foreach (var mb in hit.collider.gameObject.components.OfType<MonoBehaviour>().ToArray())
-                if (mb.isOn && mb.Has("OnMouseOver")) mb.Call("OnMouseOver");
+                if (mb.messagesOn && mb.Has("OnMouseOver")) mb.Call("OnMouseOver");
         }
 
         static void EndFrame()

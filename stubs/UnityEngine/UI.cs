@@ -280,7 +280,7 @@ namespace UnityEngine.UI
                 return text.text;
             var image = g as Image;
             if (image != null)
-                return image.sprite != null ? image.sprite.name : "(no sprite)";
+                return image.sprite != null ? image.sprite.name : null;
             return "";
         }
     }
