@@ -249,9 +249,10 @@ namespace UnityEngine
             if (destroyed) return;
             foreach (var child in transform.children.ToArray())
                 child.gameObject.DestroyNow();
-            foreach (var c in components.ToArray())
+            foreach (var c in components.Skip(1).ToArray())
                 c.DestroyNow();
             transform.DetachFromParent();
+            transform.destroyed = true;
             destroyed = true;
         }
     }
