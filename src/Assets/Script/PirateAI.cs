@@ -316,7 +316,7 @@ namespace Assets.Script
             for (int i = 0; i < nears.Length; ++i)
             {
                 Location l = GameManager.Map.GetBlueprint(nears[i].ToNode());
-                if (l != null && l.LocationType == LocationType.Land && l.State == LocationState.Idle)
+                if (l != null && l.LocationType == LocationType.Land && l.State == LocationState.WaitForFeed)
                 {
                     yield return l;
                 }
@@ -360,7 +360,7 @@ namespace Assets.Script
                 Location s = null;
                 foreach (Location tl in locations)
                 {
-                    if (tl.State == LocationState.Idle)
+                    if (tl.State == LocationState.WaitForFeed)
                     {
                         type = GameManager.Map.TryFeedLocation(pirate, tl, out p, out sourcePath, out s);
                         if (type != FeedType.None)
@@ -370,7 +370,7 @@ namespace Assets.Script
                         }
                     }
 
-                    if (tl.State != LocationState.Idle || type == FeedType.None)
+                    if (tl.State != LocationState.WaitForFeed || type == FeedType.None)
                     {
                         foreach (Location fl in GetNearToFeedLandBlueprint(node))
                         {
@@ -941,7 +941,7 @@ namespace Assets.Script
             if (pathToLocation.Count > 0)
             {
                 yield return pirate.BeginFollowPath(pathToLocation);
-                if (feedTo.Disposed || feedTo.State != LocationState.Idle) yield break;
+                if (feedTo.Disposed || feedTo.State != LocationState.WaitForFeed) yield break;
                 if (Carrying == null) yield break;
                 if (feedTo.Disposed) yield break;
                 Carrying = feedTo.Feed(Carrying);
@@ -961,7 +961,7 @@ namespace Assets.Script
                 GameManager.Map.PiratePickUpPileFromStorage(pirate, feedSource, need.Type, need.Count);
                 if (Carrying == null) yield break;
                 yield return pirate.BeginFollowPath(pathToLocation);
-                if (feedTo.Disposed || feedTo.State != LocationState.Idle) yield break;
+                if (feedTo.Disposed || feedTo.State != LocationState.WaitForFeed) yield break;
                 Carrying = feedTo.Feed(Carrying);
             }
         }
@@ -980,7 +980,7 @@ namespace Assets.Script
                 pirate.Occupy = Carrying;
                 if (Carrying == null) yield break;
                 yield return pirate.BeginFollowPath(pathToLocation);
-                if (feedTo.Disposed || feedTo.State != LocationState.Idle) yield break;
+                if (feedTo.Disposed || feedTo.State != LocationState.WaitForFeed) yield break;
                 Carrying = feedTo.Feed(Carrying);
             }
         }
