@@ -1,0 +1,29 @@
+using Assets.Script;
+using UnityEngine;
+
+// The game scene started from the new-game save (a 4 x 4 raft at x -2..1, z -2..1 with two
+// settlers), and locations built on its map the way a settler finishes a blueprint.
+static class Game
+{
+    public static void Start()
+    {
+        Player.Scenes.Register();
+        Runner.LoadScene(Player.Scenes.Game);
+        Runner.Wait(1);
+        Runner.Errors.Clear();
+    }
+
+    public static Vector3 At(float x, float z, int level = 0)
+    {
+        return new Vector3(x, 4.1f + level * Graph.CellY, z);
+    }
+
+    public static Location Build(int configId, float x, float z, int level = 0, float facing = 0)
+    {
+        var location = Location.Load(configId);
+        location.transform.position = At(x, z, level);
+        location.transform.eulerAngles = new Vector3(0, facing, 0);
+        location.BuildComplete();
+        return location;
+    }
+}
