@@ -9,6 +9,7 @@ namespace Player
         public static void BuildColorPickerDemo()
         {
             var camera = MainCamera("Main Camera", new Vector3(0, 10, 0), new Vector3(90, 0, 0));
+            camera.backgroundColor = new Color(0.192f, 0.302f, 0.475f, 0f);
             camera.gameObject.AddComponent<CameraBgColor>();
 
             var cube = Cube("Cube", Vector3.zero, Vector3.one);
@@ -18,7 +19,9 @@ namespace Player
             var particles = new GameObject("Particle System");
             particles.transform.position = new Vector3(3, 0, 0);
             particles.AddComponent<ParticleSystem>();
-            particles.AddComponent<ParticleSystemRenderer>().sharedMaterial = Resources.Load<Material>("Materials/Particle");
+            var particleMaterial = Resources.Load<Material>("Materials/Particle");
+            particleMaterial.SetColor("_TintColor", new Color(0.5f, 0.5f, 0.5f, 0.5f));
+            particles.AddComponent<ParticleSystemRenderer>().sharedMaterial = particleMaterial;
             particles.AddComponent<PSColor>();
 
             Picker("CameraPicker", camera.gameObject, 1);

@@ -143,6 +143,8 @@ namespace Player
             billPanel.billRecipeElementPrefab = Resources.Load<GameObject>("UI/BillRecipeElement");
             billPanel.billPrefab = Resources.Load<GameObject>("UI/BillElement");
             billPanelObject.SetActive(false);
+            // Where a hovered recipe's tooltip goes (BuildingListTooltip: the button's parent.parent.parent).
+            Rect("ToolTips", ui, 1600, 900, 500, 100);
             canvasManager.billPanel = billPanel;
             main.FocusBillPanel = billPanel;
 
