@@ -327,16 +327,26 @@ namespace UnityEngine
                         if (!string.IsNullOrEmpty(text)) o.WriteLine("  {0}: {1}", PathOf(g.transform), text);
                     }
             foreach (var label in GUI.Drawn) o.WriteLine("  gui: {0}", label);
-            var assets = SceneObjects().FirstOrDefault(g => g.transform.parent == null && g.name == "Assets" && g.activeInHierarchy);
-            if (assets == null) return;
-            foreach (Transform group in assets.transform)
-                foreach (Transform item in group)
+            foreach (var root in SceneObjects().Where(g => g.transform.parent == null && g.activeInHierarchy))
+            {
+                if (root.name != "Assets")
                 {
-                    var go = item.gameObject;
-                    var renderers = go.GetComponentsInChildren<Renderer>();
-                    if (!go.activeInHierarchy || (renderers.Length > 0 && !renderers.Any(r => r.enabled))) continue;
-                    o.WriteLine("  {0}/{1} at {2} {3}", group.name, go.name, go.transform.position, DescribeWorld(go));
+                    if (root.GetComponentsInChildren<Renderer>().Any(r => r.enabled)) World(root, "");
+                    continue;
                 }
+                foreach (Transform group in root.transform)
+                    foreach (Transform item in group)
+                    {
+                        var renderers = item.GetComponentsInChildren<Renderer>();
+                        if (item.gameObject.activeInHierarchy && (renderers.Length == 0 || renderers.Any(r => r.enabled)))
+                            World(item.gameObject, group.name + "/");
+                    }
+            }
+        }
+
+        static void World(GameObject go, string group)
+        {
+            Output.WriteLine("  {0}{1} at {2} {3}", group, go.name, go.transform.position, DescribeWorld(go));
         }
     }
 

@@ -279,6 +279,8 @@ namespace UnityEngine.UI
             if (text != null)
                 return text.text;
             var image = g as Image;
+            if (image != null && image.color != Color.white)
+                return (image.sprite != null ? image.sprite.name + " " : "") + image.color;
             if (image != null)
                 return image.sprite != null ? image.sprite.name : null;
             return "";
