@@ -305,7 +305,7 @@ public class CanvasManager : MonoBehaviour
     //保存JSON
     public void Save(string name)
 	{
-		if (systemMenu_SaveInput.GetComponent<InputField>().wasCanceled)
+		if (systemMenu_SaveInput.activeSelf && systemMenu_SaveInput.GetComponent<InputField>().wasCanceled)
 		{
 			return;
 		}

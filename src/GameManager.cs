@@ -105,7 +105,7 @@ public class GameManager
                         Gender = render.gender,
                         Hp = pirateComponent.Hp,
                         Status = pirateComponent.PirateStatus,
-                        Attr = PirateAttr.Generate(),
+                        Attr = pirateComponent.PirateAttr,
                         Position = Utils.Serialize(pirateComponent.transform.position),
                         AppearanceData = render.AppearanceData,
                         Name = render.name
@@ -324,6 +324,7 @@ public class GameManager
             pirate.PirateAttr = item.Attr;
             pirateGObj.GetComponent<CharacterRender>().gender = item.Gender;
             pirateGObj.name = item.Name;
+            pirateGObj.GetComponent<CharacterRender>().name = item.Name;
             if (item.AppearanceData != null)
             {
                 pirateGObj.GetComponent<CharacterRender>().ChangeAppearanceData(item.AppearanceData);

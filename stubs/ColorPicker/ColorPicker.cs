@@ -1,6 +1,7 @@
 // Stand-in for the third-party colour picker component: it asks its receiver for the colour to
 // show (OnGetColor), sends the receiver a picked colour (OnSetColor) and draws itself as an IMGUI
-// label naming the picker and its colour. A pick is a new value set on `color`.
+// label naming the picker and its colour. A pick is a new value set on `color`: a click inside the
+// drawn label's rect picks the colour at that point (hue along x, value from 1 at its top down).
 using UnityEngine;
 
 public class ColorPicker : MonoBehaviour
@@ -51,6 +52,10 @@ public class ColorPicker : MonoBehaviour
 
     public void _DrawGUI()
     {
-        GUI.Label(new Rect(10, 10 + 30 * drawOrder, 300, 30), name + ": " + color, GUI.skin.label);
+        var rect = new Rect(10, 10 + 30 * drawOrder, 300, 30);
+        GUI.Label(rect, name + ": " + color, GUI.skin.label);
+        var point = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
+        if (Input.GetMouseButtonDown(0) && rect.Contains(point))
+            color = Color.HSVToRGB((point.x - rect.x) / rect.width, 1, 1 - (point.y - rect.y) / rect.height);
     }
 }
