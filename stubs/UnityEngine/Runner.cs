@@ -95,6 +95,7 @@ namespace UnityEngine
             objects.Clear();
             doomed.Clear();
             SceneName = name;
+            Quit = false;
             building = true;
             try
             {
