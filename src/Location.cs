@@ -129,8 +129,7 @@ public class Location : MonoBehaviour
             // 生产资源的 buiding
             var store = GetComponent<Storage>();
             if (store != null && store.StorageType == StorageType.StorageBox)
-                needRes = ResourceUtils.ToDict(store.StoreLimit, re =>
-                    re.Count - ResourceUtils.GetCount(store.Store, re.Type));
+                needRes = ResourceUtils.ToDict(store.StoreLimit);
             else
                 needRes = ResourceUtils.ToDict(ConsumeRes);
         }
@@ -170,7 +169,7 @@ public class Location : MonoBehaviour
         // 修建
         if (IsBlueprint) CheckBuildResource();//盖东西的时候投喂资源
         // 生产地点
-        else if (LocationType != LocationType.Storage) CheckInteractResource();//造工具或者收获的时候投喂资源
+        else if (LocationType != LocationType.Storage && Storage.StorageType != StorageType.StorageBox) CheckInteractResource();//造工具或者收获的时候投喂资源
 
         //如果放进去之后还有剩余，则需要返回
         if (count == feed.ResourceEntry.Count)

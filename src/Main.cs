@@ -214,7 +214,7 @@ public class Main : MonoBehaviour {
     /// </summary>
     void HandleInput()
     {
-        if (Input.GetKeyUp(KeyCode.Escape))
+        if (Input.GetKeyUp(KeyCode.Escape) && OperationMode == OperationMode.None)
         {
             bool flag = false;
             if (canvasManager.characterPanel.gameObject.activeSelf)

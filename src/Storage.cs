@@ -99,6 +99,12 @@ public class Storage : MonoBehaviour
                 proposedStoreLimit = Utils.Max(proposedStoreLimit, GetCommonStorageLimit());
                 this.Location.OnBuildComplete += OnBuildComplete;
                 break;
+            case LocationType.Building:
+                if (StorageType == global::StorageType.StorageBox)
+                {
+                    this.Location.OnBuildComplete += OnBuildComplete;
+                }
+                break;
         }
 
         proposedStoreLimit = Utils.Max(StoreLimit.ToDict(), proposedStoreLimit);

@@ -1,0 +1,141 @@
+using System;
+using System.Linq;
+using Assets.Script;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The new game's days and nights, and building from the build lists, played with typed commands.
+public class BuildJobsTests
+{
+    static bool Until(Func<bool> done, float seconds)
+    {
+        for (int frame = 0; frame < seconds * 60 && !done(); frame++)
+        {
+            Runner.Frame();
+        }
+        return done();
+    }
+
+    static string TextAt(string path)
+    {
+        return Runner.FindPath(path).GetComponent<Text>().text;
+    }
+
+    [Fact]
+    public void DayTurnsToNightAndBackDimmingTheSunAndCountingTheDay()
+    {
+        Game.Start();
+        var main = GameManager.Main;
+        var sun = main.GetComponent<Weather>().Sun;
+        main.AutoSave = false;
+        main.dayTimer = main.dayTimeLength - 0.5f;
+        Runner.Wait(1);
+        Assert.True(main.IsNight);
+        Assert.Equal(0.2f, sun.intensity);
+        Assert.Equal(0, main.DayCount);
+
+        main.dayTimer = main.nightTimeLength - 0.5f;
+        Runner.Wait(1);
+        Assert.False(main.IsNight);
+        Assert.Equal(1f, sun.intensity);
+        Assert.Equal(1, main.DayCount);
+    }
+
+    [Fact]
+    public void ABlueprintPlacedFromTheBuildListIsBuiltWithMaterialsFromPilesAndStorage()
+    {
+        Game.Start();
+        var main = GameManager.Main;
+        var map = GameManager.Map;
+        main.AutoSave = false;
+        // The only rope lies in a storage box.
+        var box = Game.Build(4, -1, -2).Storage;
+        var rope = map.GetPiles(Game.At(1, 0).GetNode()).Single();
+        map.RemovePile(rope);
+        map.DropPile(rope, box.transform.position);
+
+        string[] lists = { "Resource", "Craft", "Structure", "Furniture" };
+        for (int i = 0; i < lists.Length; i++)
+        {
+            var shown = LocationConfig.Configs.Where(c => c.ShowInBuildingList && (int)c.BuildingType == i).Select(c => c.Name);
+            var list = Runner.FindPath("Canvas/" + lists[i] + "/Viewport/List").transform;
+            Assert.Equal(shown, list.Cast<Transform>().Select(e => e.Find("ToolTip/Name").GetComponent<Text>().text));
+        }
+        Runner.Execute("button Canvas/BuildPanel/Structure");
+        Runner.Execute("hover Canvas/Structure/Viewport/List/BuildingListElement[3]");
+        Assert.Equal("Wall", TextAt("Canvas/Structure/ToolTips/ToolTip/Name"));
+        Assert.Equal("x3", TextAt("Canvas/Structure/ToolTips/ToolTip/MaterialSlot/BuildMaterialElement/Count"));
+        Assert.Equal("x1", TextAt("Canvas/Structure/ToolTips/ToolTip/MaterialSlot/BuildMaterialElement[1]/Count"));
+        Runner.Execute("unhover Canvas/Structure/Viewport/List/BuildingListElement[3]");
+
+        Runner.Execute("button Canvas/Structure/Viewport/List/BuildingListElement[3]");
+        var preview = main.BuildingBuilding;
+        Runner.Execute("mouse 1 1");
+        Assert.True(preview.gameObject.activeSelf);
+        Assert.Equal(Game.At(1, 1), preview.transform.position);
+        Runner.Execute("mouse 5 5");
+        Assert.False(preview.gameObject.activeSelf);
+        Runner.Execute("mouse 1 1");
+        Runner.Execute("key R");
+        Runner.Execute("click");
+        Runner.Execute("key Escape");
+        Assert.Equal(OperationMode.None, main.OperationMode);
+        Assert.True(Runner.FindPath("Canvas/Structure").activeSelf, "the first Escape leaves build mode only");
+
+        // A raft blueprint, placed and taken back with right clicks.
+        Runner.Execute("button Canvas/Structure/Viewport/List/BuildingListElement");
+        Runner.Execute("mouse -3 -2");
+        Runner.Execute("click");
+        Runner.Execute("rightclick");
+        Assert.Equal(OperationMode.None, main.OperationMode);
+        Assert.NotNull(map.GetBlueprint(Game.At(-3, -2).GetNode()));
+        Runner.Execute("rightclick");
+        Assert.Null(map.GetBlueprint(Game.At(-3, -2).GetNode()));
+
+        Assert.True(Until(() => map.AllWalls.Any(w => !w.IsBlueprint), 20), "the wall was not built");
+        var wall = map.AllWalls.Single();
+        Assert.Equal(Game.At(1, 1), wall.transform.position);
+        Assert.Equal(90f, wall.transform.eulerAngles.y);
+        Assert.Equal(1, box.TryRemove(ItemConfig.Rope));
+        Assert.Empty(Runner.Errors);
+    }
+
+    [Fact]
+    public void ThePreviewShowsOnlyWhereThePlacementRulesAllow()
+    {
+        Game.Start();
+        var main = GameManager.Main;
+        Game.Build(8, -1, 0);
+        Game.Build(2, -1, -1, level: 1);
+        Func<int, string, bool> shows = (id, spot) =>
+        {
+            main.ClickBuildButton(id);
+            Runner.Execute("mouse " + spot);
+            return main.BuildingBuilding.gameObject.activeSelf;
+        };
+        const int raft = 2, box = 4, stair = 5, hammock = 7, wall = 14, rod = 1;
+
+        Assert.True(shows(raft, "-3 -2"));
+        Assert.False(shows(raft, "-4 -2")); // water not beside land
+        Assert.False(shows(raft, "0 0")); // land
+        Assert.True(shows(wall, "1 1"));
+        Assert.False(shows(wall, "1 2")); // water
+        Game.Build(wall, 0, 0);
+        Assert.False(shows(wall, "0 0")); // fenced
+        Assert.True(shows(box, "-2 -2"));
+        Assert.False(shows(box, "0 -1")); // a tree
+        Assert.True(shows(stair, "-1 -2"));
+        Assert.False(shows(stair, "-1 -1")); // a floor above
+        Assert.False(shows(hammock, "-1 -1"));
+        Runner.Execute("key R");
+        Assert.True(shows(hammock, "-1 -1")); // turned between the two trees
+        Assert.True(shows(rod, "0 -2"));
+
+        Runner.Execute("key Alpha2");
+        Assert.True(shows(raft, "-2 0")); // beside the pillar
+        Assert.False(shows(raft, "1 0")); // no support
+        Assert.True(shows(box, "-1 -1"));
+        Assert.False(shows(rod, "-1 -1")); // level 0 only
+    }
+}
