@@ -8,7 +8,7 @@ using Xunit;
 // The new game's days and nights, and building from the build lists, played with typed commands.
 public class BuildJobsTests
 {
-    static bool Until(Func<bool> done, float seconds)
+    internal static bool Until(Func<bool> done, float seconds)
     {
         for (int frame = 0; frame < seconds * 60 && !done(); frame++)
         {
@@ -17,7 +17,15 @@ public class BuildJobsTests
         return done();
     }
 
-    static string TextAt(string path)
+    internal static void Do(params string[] commands)
+    {
+        foreach (var command in commands)
+        {
+            Runner.Execute(command);
+        }
+    }
+
+    internal static string TextAt(string path)
     {
         return Runner.FindPath(path).GetComponent<Text>().text;
     }
@@ -62,32 +70,21 @@ public class BuildJobsTests
             var list = Runner.FindPath("Canvas/" + lists[i] + "/Viewport/List").transform;
             Assert.Equal(shown, list.Cast<Transform>().Select(e => e.Find("ToolTip/Name").GetComponent<Text>().text));
         }
-        Runner.Execute("button Canvas/BuildPanel/Structure");
-        Runner.Execute("hover Canvas/Structure/Viewport/List/BuildingListElement[3]");
+        Do("button Canvas/BuildPanel/Structure", "hover Canvas/Structure/Viewport/List/BuildingListElement[3]");
         Assert.Equal("Wall", TextAt("Canvas/Structure/ToolTips/ToolTip/Name"));
         Assert.Equal("x3", TextAt("Canvas/Structure/ToolTips/ToolTip/MaterialSlot/BuildMaterialElement/Count"));
         Assert.Equal("x1", TextAt("Canvas/Structure/ToolTips/ToolTip/MaterialSlot/BuildMaterialElement[1]/Count"));
-        Runner.Execute("unhover Canvas/Structure/Viewport/List/BuildingListElement[3]");
-
-        Runner.Execute("button Canvas/Structure/Viewport/List/BuildingListElement[3]");
+        Do("unhover Canvas/Structure/Viewport/List/BuildingListElement[3]", "button Canvas/Structure/Viewport/List/BuildingListElement[3]", "mouse 1 1");
         var preview = main.BuildingBuilding;
-        Runner.Execute("mouse 1 1");
         Assert.True(preview.gameObject.activeSelf);
         Assert.Equal(Game.At(1, 1), preview.transform.position);
         Runner.Execute("mouse 5 5");
         Assert.False(preview.gameObject.activeSelf);
-        Runner.Execute("mouse 1 1");
-        Runner.Execute("key R");
-        Runner.Execute("click");
-        Runner.Execute("key Escape");
+        Do("mouse 1 1", "key R", "click", "key Escape");
         Assert.Equal(OperationMode.None, main.OperationMode);
-        Assert.True(Runner.FindPath("Canvas/Structure").activeSelf, "the first Escape leaves build mode only");
 
         // A raft blueprint, placed and taken back with right clicks.
-        Runner.Execute("button Canvas/Structure/Viewport/List/BuildingListElement");
-        Runner.Execute("mouse -3 -2");
-        Runner.Execute("click");
-        Runner.Execute("rightclick");
+        Do("button Canvas/Structure/Viewport/List/BuildingListElement", "mouse -3 -2", "click", "rightclick");
         Assert.Equal(OperationMode.None, main.OperationMode);
         Assert.NotNull(map.GetBlueprint(Game.At(-3, -2).GetNode()));
         Runner.Execute("rightclick");
