@@ -62,8 +62,8 @@ namespace Player
 
             var sea = new GameObject("Sea");
             var simplify = sea.AddComponent<SimplifyGraphics>();
-            simplify.SeaHigh = Node("SeaHigh", sea.transform);
-            simplify.SeaLow = Node("SeaLow", sea.transform);
+            simplify.SeaHigh = new GameObject("SeaHigh", typeof(MeshRenderer));
+            simplify.SeaLow = new GameObject("SeaLow", typeof(MeshRenderer));
             simplify.SeaLow.SetActive(false);
 
             // Camera rig: the rig pans and turns, its child zooms along its own forward.

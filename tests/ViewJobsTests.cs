@@ -85,7 +85,7 @@ public class ViewJobsTests
         var at = rig.position;
         Play("hold D", "wait 0.5", "release D");
         Assert.Equal(at, rig.position);
-        Assert.True(Runner.FindPath("Sea/SeaLow").activeSelf && !Runner.FindPath("Sea/SeaHigh").activeSelf);
+        Assert.True(Runner.FindPath("SeaLow").activeSelf && !Runner.FindPath("SeaHigh").activeSelf);
         Assert.True(camera.GetComponent<AudioSource>().mute);
     }
 
