@@ -1,0 +1,164 @@
+using System.Linq;
+using Assets.Script;
+using UnityEngine;
+using Xunit;
+
+// Repair and demolish with the tools (jobs 7, 8), floors one level up (job 9) and the item
+// counters (job 10), played through typed commands on the new game.
+public class UpkeepJobsTests
+{
+    static void Start()
+    {
+        Game.Start();
+        GameManager.Main.SetAutoSave(false); // as the system menu's toggle: no saves past a day
+    }
+
+    static Location Land(float x, float z, int level = 0)
+    {
+        return GameManager.Map.GetLand(Game.At(x, z, level).GetNode());
+    }
+
+    static void Play(params string[] commands)
+    {
+        foreach (var command in commands)
+        {
+            Runner.Execute(command);
+        }
+    }
+
+    // Runs frames until done, for at most the given game seconds.
+    static void WaitFor(System.Func<bool> done, float seconds)
+    {
+        for (int frame = 0; frame < seconds * 30 && !done(); frame++)
+        {
+            Runner.Frame();
+        }
+    }
+
+    static int Total(int item)
+    {
+        GameManager.ItemManager.Refresh();
+        return GameManager.ItemManager.GetResourceCount(item);
+    }
+
+    static bool Shown(Transform t)
+    {
+        return t.gameObject.activeSelf;
+    }
+
+    [Fact]
+    public void TheRepairToolBringsWoodToADamagedTileUntilItIsWhole()
+    {
+        Start();
+        var tile = Land(-2, -2);
+        tile.Hp = 40; // as a shark's bite leaves it
+        Play("button Canvas/Tools/Repair", "mouse -2 -2", "click", "rightclick");
+        Assert.True(tile.Repairing);
+        WaitFor(() => !tile.Repairing, 20);
+        Assert.Equal(tile.HpMax, tile.Hp);
+        Assert.False(tile.Repairing);
+        Assert.Equal(10 - 2, Total(ItemConfig.Wood)); // 2 wood a tile, times the damage, rounded up
+        Assert.Empty(Runner.Errors);
+    }
+
+    [Fact]
+    public void ASecondRepairClickCancelsAndAWholeTileIsNotRepaired()
+    {
+        Start();
+        var tile = Land(-2, -2);
+        tile.Hp = 40;
+        Play("button Canvas/Tools/Repair", "mouse -2 -2", "click", "click", "mouse -1 -2", "click");
+        Assert.False(tile.Repairing);
+        Assert.False(Land(-1, -2).Repairing);
+        Runner.Wait(6);
+        Assert.Equal(40, tile.Hp);
+        Assert.Equal(LocationState.Idle, tile.State);
+        Assert.Equal(10, Total(ItemConfig.Wood));
+    }
+
+    [Fact]
+    public void TheDemolishToolTakesDownABuildingAWallAndATileAndGivesBackTheirMaterials()
+    {
+        Start();
+        var wall = Game.Build(14, -1, 1);
+        Play("button Canvas/Tools/Demolish", "mouse -2 -2", "click");
+        WaitFor(() => Land(-2, -2) == null, 15);
+        Assert.Null(Land(-2, -2));
+        // The settler who took the tile apart stepped off it first.
+        Assert.All(GameManager.EntityManager.AllPirates, p => Assert.Equal(100, p.Hp));
+        Assert.All(GameManager.EntityManager.AllPirates, p => Assert.NotEqual(EntityStateType.Drown, p.EntityState));
+        Play("mouse -2 1", "click", "mouse -1 1.45", "click");
+        WaitFor(() => wall == null && GameManager.Map.GetBuilding(Game.At(-2, 1).GetNode()) == null, 20);
+        Assert.Null(GameManager.Map.GetBuilding(Game.At(-2, 1).GetNode()));
+        Assert.True(wall == null, "the wall still stands");
+        Assert.Equal(10 + 2 + 4 + 3, Total(ItemConfig.Wood));
+        Assert.Equal(2 + 1, Total(ItemConfig.Rope));
+        Assert.Empty(Runner.Errors);
+    }
+
+    [Fact]
+    public void ADemolishedPartGivesBackItsShareOfHealthAndASecondClickCancels()
+    {
+        Start();
+        var fire = GameManager.Map.GetBuilding(Game.At(-2, 1).GetNode());
+        fire.Hp = 60; // 60% of 4 wood
+        Land(-2, -2).Hp = 50; // 50% of 2 wood
+        Play("button Canvas/Tools/Demolish", "mouse -2 1", "click", "mouse -2 -2", "click", "mouse -1 -2", "click", "click");
+        WaitFor(() => fire == null && Land(-2, -2) == null, 20);
+        Assert.Null(Land(-2, -2));
+        Assert.NotNull(Land(-1, -2));
+        Assert.False(Land(-1, -2).Demolishing);
+        Assert.Equal(10 + 2 + 1, Total(ItemConfig.Wood));
+    }
+
+    [Fact]
+    public void SettlersBuildTilesOneLevelUpOverAStairAndAPillar()
+    {
+        Start();
+        Game.Build(5, -1, 1);
+        var pillar = Game.Build(8, -1, -2);
+        GameManager.Map.DropPile(new ResourceEntry { Type = ItemConfig.Wood, Count = 10 }, Game.At(-2, -2));
+        Play("key Alpha2", "button Canvas/BuildPanel/Structure", "button Canvas/Structure/Viewport/List/BuildingListElement",
+             "mouse -1 0", "click", "mouse -1 -1", "click", "rightclick");
+        WaitFor(() => Land(-1, 0, 1) != null && Land(-1, -1, 1) != null, 40);
+        Assert.NotNull(Land(-1, 0, 1));
+        Assert.NotNull(Land(-1, -1, 1));
+        var slots = pillar.GetComponent<Pillar>().slots;
+        Assert.Equal(new[] { true, false, false, false }, slots.Select(Shown));
+        Assert.Empty(Runner.Errors);
+    }
+
+    [Fact]
+    public void APillarShowsASlotTowardEachTileItHoldsAndItsRemovalDropsTheTilesItAloneHeld()
+    {
+        Start();
+        var turned = Game.Build(8, -1, -2, facing: 90);
+        var other = Game.Build(8, 1, -2);
+        Game.Build(2, -1, -1, level: 1); // world +z of the turned pillar: its left
+        Game.Build(2, 0, -2, level: 1);  // world +x: its front, and beside the other pillar
+        Game.Build(2, -1, -2, level: 1); // right above it
+        // Slots face +z, +x, -z, -x of the pillar itself.
+        Assert.Equal(new[] { true, false, false, true }, turned.GetComponent<Pillar>().slots.Select(Shown));
+        Assert.Equal(new[] { false, false, false, true }, other.GetComponent<Pillar>().slots.Select(Shown));
+
+        turned.Dispose();
+        Assert.Null(Land(-1, -1, 1));
+        Assert.Null(Land(-1, -2, 1));
+        Assert.NotNull(Land(0, -2, 1));
+    }
+
+    [Fact]
+    public void TheItemCountersAddUpPilesCarriedItemsAndStorage()
+    {
+        Start();
+        GameManager.EntityManager.AllPirates.First().PickUp(Pile.Add(ItemConfig.Wood, 3));
+        GameManager.Map.GetBuilding(Game.At(-2, 1).GetNode()).Storage.Add(ItemConfig.Wood, 2); // the camp fire
+        var rope = GameManager.Map.GetAllPiles().Single(p => p.ResourceEntry.Type == ItemConfig.Rope);
+        GameManager.Map.RemovePile(rope); // as a seagull takes it
+        rope.Dispose();
+        Runner.Wait(1);
+        Assert.Equal("15", Runner.FindPath("Canvas/Items/0/Count").GetComponent<UnityEngine.UI.Text>().text);
+        Assert.Equal("3", Runner.FindPath("Canvas/Items/3/Count").GetComponent<UnityEngine.UI.Text>().text);
+        Assert.Throws<System.ArgumentException>(() => Runner.FindPath("Canvas/Items/2"));
+    }
+}
