@@ -11,6 +11,7 @@ public class RulesTests
     public void NeedsRiseWithTimeAndFallByWhatIsEatenOrDrunk()
     {
         Game.Start();
+        GameManager.Main.AutoSave = false;
         var settlers = GameManager.EntityManager.AllPirates.ToArray();
         var thirsty = settlers[0].PirateStatus;
         var hungry = settlers[1].PirateStatus;
