@@ -25,12 +25,18 @@ namespace Player
             Runner.RegisterScene(ColorPickerDemo, BuildColorPickerDemo);
         }
 
-        // What `screen` says about a world object of the game: its map node.
+        // What `screen` says about a world object of the game: its map node, and the model a
+        // damaged raft tile shows.
         public static string DescribeWorld(GameObject go)
         {
             if (GameManager.Map == null || GameManager.Map.Graph == null)
             {
                 return "";
+            }
+            var broken = go.GetComponent<BrokenRender>();
+            if (broken != null && !broken.perfectObject.activeSelf)
+            {
+                return "node " + go.transform.position.GetNode() + (broken.brokenObject1.activeSelf ? ", Broken1" : ", Broken");
             }
             return "node " + go.transform.position.GetNode();
         }

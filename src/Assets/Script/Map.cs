@@ -578,8 +578,8 @@ namespace Assets.Script
             Node node;
             var path = GetPath(pos, (targetNode) =>
             {
-                var pirate = GameManager.EntityManager.AllPirates.FirstOrDefault(i => i.GetNode().Equals(targetNode));
-                if (pirate != null && pred(pirate))
+                var pirate = GameManager.EntityManager.AllPirates.FirstOrDefault(i => i.GetNode().Equals(targetNode) && pred(i));
+                if (pirate != null)
                 {
                     foundPirate = pirate;
                     return true;

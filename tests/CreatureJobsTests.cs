@@ -1,0 +1,153 @@
+using System;
+using System.Linq;
+using Assets.Script;
+using UnityEngine;
+using Xunit;
+
+// Sharks and seagulls in play: placed where a save puts them, driven by their own AI, fought by
+// the player's clicks.
+public class CreatureJobsTests
+{
+    // The new game with the menu's autosave off, so no day's end writes a save.
+    public static void StartGame()
+    {
+        Game.Start();
+        GameManager.Main.SetAutoSave(false);
+    }
+
+    // A creature as a loaded save places it.
+    public static T Place<T>(string prefab, Vector3 at, float hp) where T : Entity
+    {
+        var entity = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(prefab)).GetComponent<T>();
+        entity.transform.position = at;
+        entity.Hp = hp;
+        entity.transform.SetParent(GameManager.Map.Animals);
+        GameManager.EntityManager.Add<T>(entity);
+        return entity;
+    }
+
+    public static bool Until(Func<bool> done, float seconds)
+    {
+        for (float t = 0; t < seconds && !done(); t += Time.deltaTime)
+        {
+            Runner.Frame();
+        }
+        return done();
+    }
+
+    // Points the mouse at a creature; returns the cursor shown over it.
+    public static string Hover(Component target)
+    {
+        var at = target.transform.position;
+        Runner.Execute(FormattableString.Invariant($"mouse {at.x} {at.z}"));
+        return GameManager.Main.CurrentCursor.name;
+    }
+
+    public static string ClickOn(Component target)
+    {
+        var cursor = Hover(target);
+        Runner.Execute("click");
+        return cursor;
+    }
+
+    // Three sharks placed in the deep water round the raft, at night, until one bites while every
+    // settler is free.
+    static Shark ABite(float hp)
+    {
+        var sharks = new[] { Game.At(3, 0), Game.At(-4, 0), Game.At(0, 3) }.Select(at => Place<Shark>("Shark", at, hp)).ToArray();
+        Shark biting = null;
+        for (float t = 0; t < 30 && biting == null; t += Time.deltaTime)
+        {
+            GameManager.Main.IsNight = true; // a night as long as a save keeps it
+            GameManager.Main.dayTimer = 0;
+            Runner.Frame();
+            biting = sharks.FirstOrDefault(s => s.Bitting != null && GameManager.EntityManager.AllPirates.All(p => p.CanBeUnderControl));
+        }
+        Assert.True(biting != null, "no bite by night");
+        return biting;
+    }
+
+    [Fact]
+    public void ANightSharkBitesAnEdgeTileAndTheNearestFreeSettlerSentByAClickDefeatsItTillItDies()
+    {
+        StartGame();
+        var shark = ABite(20); // a shark that has lost two fights
+        var tile = shark.Bitting;
+        var settlers = GameManager.EntityManager.AllPirates.ToArray();
+        settlers[0].PickUp(Pile.Add(ItemConfig.Wood, 1)); // busy carrying, as a save can hold it
+        settlers[1].transform.position = settlers[0].transform.position; // beside it, free
+        Assert.Equal("Cursors/Attack", ClickOn(shark));
+        Assert.Same(shark, settlers[1].Attacking);
+        Assert.True(Until(() => !shark, 15), "the shark did not die");
+        Assert.True(tile.Hp < tile.HpMax, "the bitten tile kept its health");
+        Assert.Contains(GameManager.Map.AllBuildings, l => l.Config.Id == LocationConfig.SharkBody);
+        Assert.Empty(Runner.Errors);
+    }
+
+    [Fact]
+    public void ASelectedSettlerIsSentRatherThanTheNearestAndADefeatCostsTheShark20()
+    {
+        StartGame();
+        var shark = ABite(60);
+        var nearest = GameManager.Map.FindNearestPirate(shark.Bitting.transform.position, p => true);
+        var selected = GameManager.EntityManager.AllPirates.First(p => p != nearest);
+        GameManager.CanvasManager.ToggleCharacterPanel(selected); // what a click on the settler does
+        ClickOn(shark);
+        Assert.Same(shark, selected.Attacking);
+        Assert.Null(nearest.Attacking);
+        Assert.True(Until(() => shark.Defeated && shark.Bitting == null, 15), "the fight was not won");
+        Assert.Equal(40, shark.Hp);
+    }
+
+    [Fact]
+    public void TheCreatureCapsGrowWithTheRaftAndTheGeneratorKeepsToThem()
+    {
+        StartGame(); // 16 tiles
+        Place<Shark>("Shark", Game.At(3, 0), 60);
+        Place<Shark>("Shark", Game.At(-4, 0), 60);
+        Assert.Equal(2, EntityGenerator.ActiveSharkCount());
+        Assert.Equal(2, EntityGenerator.ActiveSeagullCount());
+        Runner.Wait(15); // the generator's first shark check: the cap is reached
+        Assert.Equal(2, GameManager.EntityManager.Count<Shark>());
+
+        for (int z = -2; z <= 1; z++)
+        {
+            Game.Build(2, 2, z);
+            Game.Build(2, -3, z);
+        }
+        Assert.Equal(3, EntityGenerator.ActiveSharkCount()); // 24 tiles: 24 / 10 + 1
+        Game.Build(2, 0, 2);
+        Assert.Equal(6, EntityGenerator.ActiveSharkCount()); // 25 tiles: 25 * 25 / 100
+        Assert.Equal(3, EntityGenerator.ActiveSeagullCount());
+    }
+
+    [Fact]
+    public void AGullEatsAnUnshelteredPileUntilAClickedSettlerDefeatsItAndStarvingItFallsToABody()
+    {
+        StartGame();
+        var food = GameManager.Map.GetAllPiles().Where(p => p.ResourceEntry.Type.CanBeEat(null)).ToArray();
+        var roofed = food[0].transform.position;
+        Game.Build(2, roofed.x, roofed.z, 1); // a floor above the first food pile shelters it
+        var gulls = new[] { Game.At(0, 3, 1), Game.At(3, 0, 1), Game.At(-4, 0, 1) }.Select(at => Place<Seagull>("Seagull", at, 50)).ToArray();
+        Seagull gull = null;
+        Assert.True(Until(() => (gull = gulls.FirstOrDefault(g => g.Bitting != null)) != null, 40), "no gull ate");
+        var pile = gull.Bitting;
+        Assert.Same(food[1], pile);
+        int count = pile.ResourceEntry.Count;
+        Assert.True(Until(() => pile.ResourceEntry.Count < count, 11), "nothing eaten");
+
+        Assert.True(Until(() => Hover(gull) == "Cursors/Attack", 20), "no attack cursor"); // once no other gull hovers above it
+        Runner.Execute("click");
+        Assert.Contains(GameManager.EntityManager.AllPirates, p => p.Attacking == gull);
+        float hp = gull.Hp;
+        Assert.True(Until(() => { hp = gull.Bitting == null ? hp : gull.Hp; return gull.Bitting == null; }, 8));
+        Assert.True(gull.Defeated);
+        Assert.Equal(hp - 20, gull.Hp, 2);
+
+        gull.transform.position = Game.At(-1, -1, 1); // over an empty tile, starved
+        gull.Hp = 0;
+        Assert.True(Until(() => !gull, 4), "the starving gull did not fall");
+        Assert.Contains(GameManager.Map.AllBuildings, l => l.Config.Id == LocationConfig.SeagullBody);
+        Assert.Empty(Runner.Errors);
+    }
+}

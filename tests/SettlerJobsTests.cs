@@ -1,0 +1,105 @@
+using System;
+using System.Linq;
+using Assets.Script;
+using UnityEngine;
+using Xunit;
+using static CreatureJobsTests;
+
+// Drowning, rescue, falls and families: settlers placed where a save puts them, tiles broken as a
+// shark's last bite breaks them.
+public class SettlerJobsTests
+{
+    // Waits till the settler has neither walked nor turned for a while: a walk's routine outlives
+    // the state that started it, so a settler moved mid-walk would walk on from where it was put.
+    static void StandStill(Pirate settler, Func<bool> also)
+    {
+        var pose = settler.transform.position + settler.transform.forward;
+        int still = 0;
+        Assert.True(Until(() =>
+        {
+            still = settler.transform.position + settler.transform.forward == pose ? still + 1 : 0;
+            pose = settler.transform.position + settler.transform.forward;
+            return still > 10 && also();
+        }, 30), "the settler never stood still");
+    }
+
+    [Fact]
+    public void ASettlerOnABrokenTileDrownsTillAClickedHelperPullsItOut()
+    {
+        StartGame();
+        var settlers = GameManager.EntityManager.AllPirates.ToArray();
+        var drowning = settlers[0];
+        StandStill(drowning, () => !settlers[1].GetNode().Equals(drowning.GetNode()) && settlers[1].CanBeUnderControl);
+        GameManager.Map.GetLand(drowning.GetNode()).Dispose();
+        Assert.Equal(EntityStateType.Drown, drowning.EntityState);
+        Runner.Wait(1);
+        Assert.True(drowning.Hp < 100, "no harm in the sea");
+
+        Assert.Equal("Cursors/Attack", ClickOn(drowning));
+        Assert.Equal(EntityStateType.Help, settlers[1].EntityState);
+        Assert.True(Until(() => drowning.EntityState != EntityStateType.Drown, 10), "not pulled out");
+        Assert.False(drowning.Die);
+        Assert.NotNull(GameManager.Map.GetLand(drowning.GetNode()));
+        Assert.Empty(Runner.Errors);
+    }
+
+    [Fact]
+    public void ASettlerOnABrokenUpperFloorFallsHurtOntoTheRaftOrIntoTheSeaWhereSharksComeForIt()
+    {
+        StartGame();
+        var settlers = GameManager.EntityManager.AllPirates.ToArray();
+        var floors = new[] { Game.Build(2, -2, -2, 1), Game.Build(2, 3, 0, 1) }; // over the raft, over the sea
+        for (int i = 0; i < 2; i++)
+        {
+            StandStill(settlers[i], () => true);
+            settlers[i].transform.position = floors[i].transform.position; // as a save places it
+            floors[i].Dispose();
+            Assert.Equal(EntityStateType.FallDown, settlers[i].EntityState);
+            Assert.True(Until(() => settlers[i].EntityState != EntityStateType.FallDown, 2));
+            Assert.Equal(floors[i].transform.position - new Vector3(0, Graph.CellY, 0), settlers[i].transform.position);
+            Assert.Equal(i == 0 ? 100 - 30 * Graph.CellY : 100, settlers[i].Hp, 0); // hurt by the fall onto the raft
+        }
+        Assert.Equal(EntityStateType.Drown, settlers[1].EntityState);
+
+        var sharks = new[] { Game.At(-4, 0), Game.At(0, 3), Game.At(0, -4) }.Select(at => Place<Shark>("Shark", at, 60)).ToArray();
+        Assert.True(Until(() => sharks.Any(s => s.EntityState == EntityStateType.AttackEntity), 15), "the sharks let it be");
+    }
+
+    [Fact]
+    public void ASatisfiedPairHasABabyOnceTheRaftIsBigEnoughAndItGrowsIntoASettler()
+    {
+        StartGame();
+        var settlers = GameManager.EntityManager.AllPirates.ToArray();
+        foreach (var settler in settlers)
+        {
+            settler.PirateStatus = new PirateStatus(); // fed, watered and rested, as a save holds it
+        }
+        Assert.False(EntityGenerator.CanGenerateBaby()); // 16 tiles: room for one settler
+        for (int z = -2; z <= 1; z++)
+        {
+            Game.Build(2, 2, z);
+            Game.Build(2, -3, z);
+        }
+        for (int x = -3; x <= 2; x++)
+        {
+            Game.Build(2, x, 2);
+        }
+        Assert.True(EntityGenerator.CanGenerateBaby()); // 30 tiles: room for three
+
+        var man = settlers.Single(p => p.GetComponent<CharacterRender>().gender == CharacterRender.sex.man);
+        var woman = settlers.Single(p => p.GetComponent<CharacterRender>().gender == CharacterRender.sex.woman);
+        Assert.True(man.IsSatisfied && woman.IsSatisfied);
+        man.ForceFuck(woman); // the generator's pairing
+        Assert.True(Until(() => GameManager.Map.Babies.childCount == 1, 30), "no baby");
+        Runner.Frame();
+        Assert.False(EntityGenerator.CanGenerateBaby()); // the baby takes the third place
+
+        var baby = GameManager.Map.Babies.GetComponentInChildren<GrowUp>();
+        baby.age = baby.growTime; // grown, as a save's age sets it
+        Runner.Wait(0.1f);
+        Assert.Equal(0, GameManager.Map.Babies.childCount);
+        Assert.Equal(3, GameManager.EntityManager.AllPirates.Count());
+        Assert.Equal(3, GameManager.Map.Pirates.childCount);
+        Assert.Empty(Runner.Errors);
+    }
+}
