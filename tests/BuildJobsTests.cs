@@ -8,22 +8,7 @@ using Xunit;
 // The new game's days and nights, and building from the build lists, played with typed commands.
 public class BuildJobsTests
 {
-    internal static bool Until(Func<bool> done, float seconds)
-    {
-        for (int frame = 0; frame < seconds * 60 && !done(); frame++)
-        {
-            Runner.Frame();
-        }
-        return done();
-    }
 
-    internal static void Do(params string[] commands)
-    {
-        foreach (var command in commands)
-        {
-            Runner.Execute(command);
-        }
-    }
 
     internal static string TextAt(string path)
     {
@@ -70,27 +55,27 @@ public class BuildJobsTests
             var list = Runner.FindPath("Canvas/" + lists[i] + "/Viewport/List").transform;
             Assert.Equal(shown, list.Cast<Transform>().Select(e => e.Find("ToolTip/Name").GetComponent<Text>().text));
         }
-        Do("button Canvas/BuildPanel/Structure", "hover Canvas/Structure/Viewport/List/BuildingListElement[3]");
+        Game.Play("button Canvas/BuildPanel/Structure", "hover Canvas/Structure/Viewport/List/BuildingListElement[3]");
         Assert.Equal("Wall", TextAt("Canvas/Structure/ToolTips/ToolTip/Name"));
         Assert.Equal("x3", TextAt("Canvas/Structure/ToolTips/ToolTip/MaterialSlot/BuildMaterialElement/Count"));
         Assert.Equal("x1", TextAt("Canvas/Structure/ToolTips/ToolTip/MaterialSlot/BuildMaterialElement[1]/Count"));
-        Do("unhover Canvas/Structure/Viewport/List/BuildingListElement[3]", "button Canvas/Structure/Viewport/List/BuildingListElement[3]", "mouse 1 1");
+        Game.Play("unhover Canvas/Structure/Viewport/List/BuildingListElement[3]", "button Canvas/Structure/Viewport/List/BuildingListElement[3]", "mouse 1 1");
         var preview = main.BuildingBuilding;
         Assert.True(preview.gameObject.activeSelf);
         Assert.Equal(Game.At(1, 1), preview.transform.position);
         Runner.Execute("mouse 5 5");
         Assert.False(preview.gameObject.activeSelf);
-        Do("mouse 1 1", "key R", "click", "key Escape");
+        Game.Play("mouse 1 1", "key R", "click", "key Escape");
         Assert.Equal(OperationMode.None, main.OperationMode);
 
         // A raft blueprint, placed and taken back with right clicks.
-        Do("button Canvas/Structure/Viewport/List/BuildingListElement", "mouse -3 -2", "click", "rightclick");
+        Game.Play("button Canvas/Structure/Viewport/List/BuildingListElement", "mouse -3 -2", "click", "rightclick");
         Assert.Equal(OperationMode.None, main.OperationMode);
         Assert.NotNull(map.GetBlueprint(Game.At(-3, -2).GetNode()));
         Runner.Execute("rightclick");
         Assert.Null(map.GetBlueprint(Game.At(-3, -2).GetNode()));
 
-        Assert.True(Until(() => map.AllWalls.Any(w => !w.IsBlueprint), 20), "the wall was not built");
+        Assert.True(Game.Until(() => map.AllWalls.Any(w => !w.IsBlueprint), 20), "the wall was not built");
         var wall = map.AllWalls.Single();
         Assert.Equal(Game.At(1, 1), wall.transform.position);
         Assert.Equal(90f, wall.transform.eulerAngles.y);

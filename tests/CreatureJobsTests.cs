@@ -26,14 +26,6 @@ public class CreatureJobsTests
         return entity;
     }
 
-    public static bool Until(Func<bool> done, float seconds)
-    {
-        for (float t = 0; t < seconds && !done(); t += Time.deltaTime)
-        {
-            Runner.Frame();
-        }
-        return done();
-    }
 
     // Points the mouse at a creature; returns the cursor shown over it.
     public static string Hover(Component target)
@@ -78,7 +70,7 @@ public class CreatureJobsTests
         settlers[1].transform.position = settlers[0].transform.position; // beside it, free
         Assert.Equal("Cursors/Attack", ClickOn(shark));
         Assert.Same(shark, settlers[1].Attacking);
-        Assert.True(Until(() => !shark, 15), "the shark did not die");
+        Assert.True(Game.Until(() => !shark, 15), "the shark did not die");
         Assert.True(tile.Hp < tile.HpMax, "the bitten tile kept its health");
         Assert.Contains(GameManager.Map.AllBuildings, l => l.Config.Id == LocationConfig.SharkBody);
         Assert.Empty(Runner.Errors);
@@ -95,7 +87,7 @@ public class CreatureJobsTests
         ClickOn(shark);
         Assert.Same(shark, selected.Attacking);
         Assert.Null(nearest.Attacking);
-        Assert.True(Until(() => shark.Defeated && shark.Bitting == null, 15), "the fight was not won");
+        Assert.True(Game.Until(() => shark.Defeated && shark.Bitting == null, 15), "the fight was not won");
         Assert.Equal(40, shark.Hp);
     }
 
@@ -130,23 +122,23 @@ public class CreatureJobsTests
         Game.Build(2, roofed.x, roofed.z, 1); // a floor above the first food pile shelters it
         var gulls = new[] { Game.At(0, 3, 1), Game.At(3, 0, 1), Game.At(-4, 0, 1) }.Select(at => Place<Seagull>("Seagull", at, 50)).ToArray();
         Seagull gull = null;
-        Assert.True(Until(() => (gull = gulls.FirstOrDefault(g => g.Bitting != null)) != null, 40), "no gull ate");
+        Assert.True(Game.Until(() => (gull = gulls.FirstOrDefault(g => g.Bitting != null)) != null, 40), "no gull ate");
         var pile = gull.Bitting;
         Assert.Same(food[1], pile);
         int count = pile.ResourceEntry.Count;
-        Assert.True(Until(() => pile.ResourceEntry.Count < count, 11), "nothing eaten");
+        Assert.True(Game.Until(() => pile.ResourceEntry.Count < count, 11), "nothing eaten");
 
-        Assert.True(Until(() => Hover(gull) == "Cursors/Attack", 20), "no attack cursor"); // once no other gull hovers above it
+        Assert.True(Game.Until(() => Hover(gull) == "Cursors/Attack", 20), "no attack cursor"); // once no other gull hovers above it
         Runner.Execute("click");
         Assert.Contains(GameManager.EntityManager.AllPirates, p => p.Attacking == gull);
         float hp = gull.Hp;
-        Assert.True(Until(() => { hp = gull.Bitting == null ? hp : gull.Hp; return gull.Bitting == null; }, 8));
+        Assert.True(Game.Until(() => { hp = gull.Bitting == null ? hp : gull.Hp; return gull.Bitting == null; }, 8));
         Assert.True(gull.Defeated);
         Assert.Equal(hp - 20, gull.Hp, 2);
 
         gull.transform.position = Game.At(-1, -1, 1); // over an empty tile, starved
         gull.Hp = 0;
-        Assert.True(Until(() => !gull, 4), "the starving gull did not fall");
+        Assert.True(Game.Until(() => !gull, 4), "the starving gull did not fall");
         Assert.Contains(GameManager.Map.AllBuildings, l => l.Config.Id == LocationConfig.SeagullBody);
         Assert.Empty(Runner.Errors);
     }

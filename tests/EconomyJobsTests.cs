@@ -35,7 +35,7 @@ public class EconomyJobsTests
 
     static void Click(float x, float z)
     {
-        BuildJobsTests.Do(string.Format("mouse {0} {1}", x, z), "click");
+        Game.Play(string.Format("mouse {0} {1}", x, z), "click");
     }
 
     [Fact]
@@ -50,7 +50,7 @@ public class EconomyJobsTests
         Click(-1, -2);
         Click(-2, -2);
         bool? carriedWood = null, carriedMeat = null;
-        BuildJobsTests.Until(() =>
+        Game.Until(() =>
         {
             carriedWood = carriedWood ?? (tree.Disposed ? Carried(ItemConfig.Wood, 4) : (bool?)null);
             carriedMeat = carriedMeat ?? (body.Disposed ? Carried(Meat, 3) : (bool?)null);
@@ -104,13 +104,13 @@ public class EconomyJobsTests
         Runner.Execute("hover Canvas/BillPanel/Recipes/BillButton");
         Assert.Equal("x1", BuildJobsTests.TextAt("Canvas/ToolTips/ToolTip/BillRecipeElement/Count"));
         Assert.Equal("x1", BuildJobsTests.TextAt("Canvas/ToolTips/ToolTip/BillRecipeElement[1]/Count"));
-        BuildJobsTests.Do("unhover Canvas/BillPanel/Recipes/BillButton", "button Canvas/BillPanel/Recipes/BillButton", "button Canvas/BillPanel/Recipes/BillButton");
+        Game.Play("unhover Canvas/BillPanel/Recipes/BillButton", "button Canvas/BillPanel/Recipes/BillButton", "button Canvas/BillPanel/Recipes/BillButton");
         Assert.Equal(new[] { "Cooked Fish", "Cooked Fish" }, Runner.FindPath("Canvas/BillPanel/Bills").GetComponentsInChildren<Text>().Select(t => t.text));
 
         // The first bill fills the fire's store to its limit of five; the second finds it full
         // and its worker carries the five off.
         bool full = false;
-        Assert.True(BuildJobsTests.Until(() =>
+        Assert.True(Game.Until(() =>
         {
             full |= fire.TryRemove(CookedFish) == 5;
             return Loose(CookedFish) == 10;
@@ -129,9 +129,9 @@ public class EconomyJobsTests
         {
             GameManager.Map.DropPile(new ResourceEntry { Type = ItemConfig.Water, Count = 5 }, at);
         }
-        BuildJobsTests.Do("button Canvas/BuildPanel/Resource", "button Canvas/Resource/Viewport/List/BuildingListElement[4]", "mouse -1 -2", "click", "rightclick");
+        Game.Play("button Canvas/BuildPanel/Resource", "button Canvas/Resource/Viewport/List/BuildingListElement[4]", "mouse -1 -2", "click", "rightclick");
         Func<int> water = () => GameManager.Map.AllBuildings.Where(b => b.Config.Id == 12).Sum(b => b.Storage.TryRemove(ItemConfig.Water));
-        Assert.True(BuildJobsTests.Until(() => water() == 20, 40), "filled to " + water());
+        Assert.True(Game.Until(() => water() == 20, 40), "filled to " + water());
         Runner.Wait(5);
         Assert.Equal(20, water());
         Click(-1, -2);
@@ -146,11 +146,11 @@ public class EconomyJobsTests
         map.DropPile(new ResourceEntry { Type = Fish, Count = 2 }, Game.At(-2, -2));
         map.DropPile(new ResourceEntry { Type = Fish, Count = 2 }, Game.At(-1, -2));
         Func<Pile[]> fish = () => map.GetAllPiles().Where(p => p.ResourceEntry.Type == Fish).ToArray();
-        Assert.True(BuildJobsTests.Until(() => fish().Count(p => !p.IsFull) < 2 && Loose(Fish) == 7, 20), "not merged");
+        Assert.True(Game.Until(() => fish().Count(p => !p.IsFull) < 2 && Loose(Fish) == 7, 20), "not merged");
 
         // The box takes the rope or the fish, whichever comes first, and then all of that type.
         var box = Game.Build(4, -1, -1).Storage;
-        Assert.True(BuildJobsTests.Until(() => box.Store.Resources.Any(e => Loose(e.Type) == 0), 20), "not stored");
+        Assert.True(Game.Until(() => box.Store.Resources.Any(e => Loose(e.Type) == 0), 20), "not stored");
         var stored = box.Store.Resources.Single();
         Assert.Equal(stored.Type == Fish ? 7 : 2, stored.Count);
     }

@@ -1,3 +1,4 @@
+using System;
 using Assets.Script;
 using UnityEngine;
 
@@ -25,5 +26,23 @@ static class Game
         location.transform.eulerAngles = new Vector3(0, facing, 0);
         location.BuildComplete();
         return location;
+    }
+
+    public static void Play(params string[] commands)
+    {
+        foreach (var command in commands)
+        {
+            Runner.Execute(command);
+        }
+    }
+
+    // Runs frames until done holds or the game seconds (at 60 frames a second) run out.
+    public static bool Until(Func<bool> done, float seconds)
+    {
+        for (int frame = 0; frame < seconds * 60 && !done(); frame++)
+        {
+            Runner.Frame();
+        }
+        return done();
     }
 }

@@ -11,7 +11,6 @@ using static Typed;
 // Typed commands, as the start reads them.
 static class Typed
 {
-    public static void Play(params string[] commands) => Array.ForEach(commands, Runner.Execute);
 
     // What the player loop prints (Debug.Log, screen) while it runs these commands.
     public static string[] Printed(params string[] commands)
@@ -33,17 +32,17 @@ public class MenuJobsTests
 
     // Types a name in the save input, opening it first (the Save button toggles it).
     static void Save(string name) =>
-        Play(Shown("Canvas/SystemMenu/SaveInput") ? "" : "button Canvas/SystemMenu/Save", "type Canvas/SystemMenu/SaveInput " + name);
+        Game.Play(Shown("Canvas/SystemMenu/SaveInput") ? "" : "button Canvas/SystemMenu/Save", "type Canvas/SystemMenu/SaveInput " + name);
 
     // Opens the save list; the saves it shows, in order.
     static string[] SaveList()
     {
-        Play("button Canvas/SystemMenu/Load");
+        Game.Play("button Canvas/SystemMenu/Load");
         return Runner.FindPath("Canvas/SystemMenu/SaveList/Slots").GetComponentsInChildren<Text>()
             .Where(t => t.name == "SaveName").Select(t => t.text).ToArray();
     }
 
-    static void Load(string name) => Play($"button Canvas/SystemMenu/SaveList/Slots/SaveElement[{Array.IndexOf(SaveList(), name)}]", "wait 0.1");
+    static void Load(string name) => Game.Play($"button Canvas/SystemMenu/SaveList/Slots/SaveElement[{Array.IndexOf(SaveList(), name)}]", "wait 0.1");
 
     // The raft tile that the tests build at (2, 0) before a save.
     static bool HasTile => GameManager.Map.GetLand(Game.At(2, 0).GetNode()) != null;
@@ -64,18 +63,18 @@ public class MenuJobsTests
     public void AClickedSettlerShowsItsNameAndNeedsAndEscapeClosesPanelsBeforeTheMenu()
     {
         Game.Start();
-        Play("key Space");
+        Game.Play("key Space");
         var jack = GameManager.EntityManager.AllPirates.First(p => p.name == "Jack");
         jack.transform.position = Game.At(-1, -2);
         jack.PirateStatus.Thirsty = 80;
-        Play("mouse -1 -2", "click", "wait 0.1");
+        Game.Play("mouse -1 -2", "click", "wait 0.1");
         Assert.Equal("Jack", Runner.FindPath("Canvas/CharacterPanel/Name").GetComponent<Text>().text);
         Assert.Equal(new[] { "Thirsty" }, Runner.FindPath("Canvas/CharacterPanel/BuffList").GetComponentsInChildren<Text>().Select(t => t.text));
         Assert.Equal(jack.transform.position, Runner.FindPath("CameraRig").transform.position);
 
-        Play("key Escape");
+        Game.Play("key Escape");
         Assert.False(Shown("Canvas/CharacterPanel") || Shown("Canvas/SystemMenu"));
-        Play("key Escape");
+        Game.Play("key Escape");
         Assert.True(Shown("Canvas/SystemMenu"));
     }
 
@@ -83,11 +82,11 @@ public class MenuJobsTests
     public void SpacePausesAndTheMenuPausesThenRestoresTheStateBeforeIt()
     {
         Game.Start();
-        Play("key Space", "key Escape", "key Escape");
+        Game.Play("key Space", "key Escape", "key Escape");
         Assert.Equal(0, Time.timeScale);
-        Play("key Space", "key Escape");
+        Game.Play("key Space", "key Escape");
         Assert.Equal(0, Time.timeScale);
-        Play("key Escape");
+        Game.Play("key Escape");
         Assert.Equal(1, Time.timeScale);
     }
 
@@ -95,21 +94,21 @@ public class MenuJobsTests
     public void TheCursorFollowsTheModeAndABitingShark()
     {
         Game.Start();
-        Play("key Space", "mouse 2 0", "button Canvas/BuildPanel/Structure", "button Canvas/Structure/Viewport/List/BuildingListElement");
+        Game.Play("key Space", "mouse 2 0", "button Canvas/BuildPanel/Structure", "button Canvas/Structure/Viewport/List/BuildingListElement");
         Assert.Equal("Cursors/Build", Cursor);
-        Play("rightclick", "button Canvas/Tools/Repair");
+        Game.Play("rightclick", "button Canvas/Tools/Repair");
         Assert.Equal("Cursors/Repair", Cursor);
-        Play("button Canvas/Tools/Demolish");
+        Game.Play("button Canvas/Tools/Demolish");
         Assert.Equal("Cursors/Demolish", Cursor);
-        Play("rightclick", "mouse -2 1");
+        Game.Play("rightclick", "mouse -2 1");
         Assert.Equal("Cursors/Craft", Cursor);
 
         var shark = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Shark")).GetComponent<Shark>();
         shark.transform.position = Game.At(2, 0);
-        Play("mouse 2 0");
+        Game.Play("mouse 2 0");
         Assert.Equal("Cursors/Normal", Cursor);
         shark.Bitting = GameManager.Map.GetLand(Game.At(1, 0).GetNode());
-        Play("wait 0.1");
+        Game.Play("wait 0.1");
         Assert.Equal("Cursors/Attack", Cursor);
     }
 
@@ -123,26 +122,26 @@ public class MenuJobsTests
         {
             main.IsNight = true;
             main.dayTimer = main.nightTimeLength;
-            Play("wait 0.1");
+            Game.Play("wait 0.1");
         }
         try
         {
-            Play("key Escape");
+            Game.Play("key Escape");
             Save("t7");
             Assert.True(File.Exists("save/t7"));
             File.Delete("save/t7");
-            Play("type Canvas/SystemMenu/SaveInput");
+            Game.Play("type Canvas/SystemMenu/SaveInput");
             Assert.Empty(Runner.Errors);
             Runner.FindPath("Canvas/SystemMenu/SaveInput").GetComponent<InputField>().text = "t7"; // typed, then Escape
-            Play("cancel Canvas/SystemMenu/SaveInput");
+            Game.Play("cancel Canvas/SystemMenu/SaveInput");
             Assert.False(File.Exists("save/t7"));
 
-            Play("key Escape", "key F5");
+            Game.Play("key Escape", "key F5");
             Assert.True(File.Exists("save05"));
 
             NewDay();
             Assert.True(File.Exists("save/" + day1));
-            Play("key Escape", "toggle Canvas/SystemMenu/AutoSave off", "key Escape");
+            Game.Play("key Escape", "toggle Canvas/SystemMenu/AutoSave off", "key Escape");
             NewDay();
             Assert.Equal(2, main.DayCount);
             Assert.False(File.Exists("save/" + day2));
@@ -159,22 +158,22 @@ public class MenuJobsTests
         Game.Start();
         try
         {
-            Play("key Escape");
+            Game.Play("key Escape");
             Save("t8old");
             File.SetLastWriteTime("save/t8old", DateTime.Now.AddMinutes(-1));
             Game.Build(2, 2, 0).transform.SetParent(GameManager.Map.Lands);
             Save("t8new");
             var saves = SaveList();
             Assert.True(Array.IndexOf(saves, "t8new") >= 0 && Array.IndexOf(saves, "t8new") < Array.IndexOf(saves, "t8old"));
-            Play($"button Canvas/SystemMenu/SaveList/Slots/SaveElement[{Array.IndexOf(saves, "t8old")}]", "wait 0.1");
+            Game.Play($"button Canvas/SystemMenu/SaveList/Slots/SaveElement[{Array.IndexOf(saves, "t8old")}]", "wait 0.1");
             Assert.False(HasTile);
-            Play("key Escape");
+            Game.Play("key Escape");
             Load("t8new");
             Assert.True(HasTile);
             var main = GameManager.Main;
-            Play("hold LeftControl", "key R", "release LeftControl", "wait 0.1");
+            Game.Play("hold LeftControl", "key R", "release LeftControl", "wait 0.1");
             Assert.True(main == null && HasTile);
-            Play("key Escape", "button Canvas/SystemMenu/Restart", "wait 0.1");
+            Game.Play("key Escape", "button Canvas/SystemMenu/Restart", "wait 0.1");
             Assert.False(HasTile);
 
             Assert.DoesNotContain("== screen: test2 ==", Printed("key Escape", "button Canvas/SystemMenu/Quit", "screen"));
@@ -194,12 +193,12 @@ public class MenuJobsTests
         {
             Game.Build(2, 2, 0).transform.SetParent(GameManager.Map.Lands);
             GameManager.Map.GetBuilding(Game.At(-2, 1).GetNode()).Storage.Add(ItemConfig.Water, 2);
-            Play("key Space", "key Escape");
+            Game.Play("key Space", "key Escape");
             Save("t8");
             var written = File.ReadAllText("save/t8");
-            Play($"button Canvas/SystemMenu/SaveList/Slots/SaveElement[{Array.IndexOf(SaveList(), "t8")}]");
+            Game.Play($"button Canvas/SystemMenu/SaveList/Slots/SaveElement[{Array.IndexOf(SaveList(), "t8")}]");
             GameManager.Main.SetPause(true); // paused from the loaded game's first frame, as Space would
-            Play("wait 0.1");
+            Game.Play("wait 0.1");
             Assert.Equal(written, JsonConvert.SerializeObject(GameManager.GetSaveData(), Formatting.Indented));
         }
         finally

@@ -15,7 +15,7 @@ public class SettlerJobsTests
     {
         var pose = settler.transform.position + settler.transform.forward;
         int still = 0;
-        Assert.True(Until(() =>
+        Assert.True(Game.Until(() =>
         {
             still = settler.transform.position + settler.transform.forward == pose ? still + 1 : 0;
             pose = settler.transform.position + settler.transform.forward;
@@ -37,7 +37,7 @@ public class SettlerJobsTests
 
         Assert.Equal("Cursors/Attack", ClickOn(drowning));
         Assert.Equal(EntityStateType.Help, settlers[1].EntityState);
-        Assert.True(Until(() => drowning.EntityState != EntityStateType.Drown, 10), "not pulled out");
+        Assert.True(Game.Until(() => drowning.EntityState != EntityStateType.Drown, 10), "not pulled out");
         Assert.False(drowning.Die);
         Assert.NotNull(GameManager.Map.GetLand(drowning.GetNode()));
         Assert.Empty(Runner.Errors);
@@ -55,14 +55,14 @@ public class SettlerJobsTests
             settlers[i].transform.position = floors[i].transform.position; // as a save places it
             floors[i].Dispose();
             Assert.Equal(EntityStateType.FallDown, settlers[i].EntityState);
-            Assert.True(Until(() => settlers[i].EntityState != EntityStateType.FallDown, 2));
+            Assert.True(Game.Until(() => settlers[i].EntityState != EntityStateType.FallDown, 2));
             Assert.Equal(floors[i].transform.position - new Vector3(0, Graph.CellY, 0), settlers[i].transform.position);
             Assert.Equal(i == 0 ? 100 - 30 * Graph.CellY : 100, settlers[i].Hp, 0); // hurt by the fall onto the raft
         }
         Assert.Equal(EntityStateType.Drown, settlers[1].EntityState);
 
         var sharks = new[] { Game.At(-4, 0), Game.At(0, 3), Game.At(0, -4) }.Select(at => Place<Shark>("Shark", at, 60)).ToArray();
-        Assert.True(Until(() => sharks.Any(s => s.EntityState == EntityStateType.AttackEntity), 15), "the sharks let it be");
+        Assert.True(Game.Until(() => sharks.Any(s => s.EntityState == EntityStateType.AttackEntity), 15), "the sharks let it be");
     }
 
     [Fact]
@@ -90,7 +90,7 @@ public class SettlerJobsTests
         var woman = settlers.Single(p => p.GetComponent<CharacterRender>().gender == CharacterRender.sex.woman);
         Assert.True(man.IsSatisfied && woman.IsSatisfied);
         man.ForceFuck(woman); // the generator's pairing
-        Assert.True(Until(() => GameManager.Map.Babies.childCount == 1, 30), "no baby");
+        Assert.True(Game.Until(() => GameManager.Map.Babies.childCount == 1, 30), "no baby");
         Runner.Frame();
         Assert.False(EntityGenerator.CanGenerateBaby()); // the baby takes the third place
 

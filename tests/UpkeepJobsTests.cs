@@ -18,13 +18,6 @@ public class UpkeepJobsTests
         return GameManager.Map.GetLand(Game.At(x, z, level).GetNode());
     }
 
-    static void Play(params string[] commands)
-    {
-        foreach (var command in commands)
-        {
-            Runner.Execute(command);
-        }
-    }
 
     // Runs frames until done, for at most the given game seconds.
     static void WaitFor(System.Func<bool> done, float seconds)
@@ -52,7 +45,7 @@ public class UpkeepJobsTests
         Start();
         var tile = Land(-2, -2);
         tile.Hp = 40; // as a shark's bite leaves it
-        Play("button Canvas/Tools/Repair", "mouse -2 -2", "click", "rightclick");
+        Game.Play("button Canvas/Tools/Repair", "mouse -2 -2", "click", "rightclick");
         Assert.True(tile.Repairing);
         WaitFor(() => !tile.Repairing, 20);
         Assert.Equal(tile.HpMax, tile.Hp);
@@ -67,7 +60,7 @@ public class UpkeepJobsTests
         Start();
         var tile = Land(-2, -2);
         tile.Hp = 40;
-        Play("button Canvas/Tools/Repair", "mouse -2 -2", "click", "click", "mouse -1 -2", "click");
+        Game.Play("button Canvas/Tools/Repair", "mouse -2 -2", "click", "click", "mouse -1 -2", "click");
         Assert.False(tile.Repairing);
         Assert.False(Land(-1, -2).Repairing);
         Runner.Wait(6);
@@ -81,13 +74,13 @@ public class UpkeepJobsTests
     {
         Start();
         var wall = Game.Build(14, -1, 1);
-        Play("button Canvas/Tools/Demolish", "mouse -2 -2", "click");
+        Game.Play("button Canvas/Tools/Demolish", "mouse -2 -2", "click");
         WaitFor(() => Land(-2, -2) == null, 15);
         Assert.Null(Land(-2, -2));
         // The settler who took the tile apart stepped off it first.
         Assert.All(GameManager.EntityManager.AllPirates, p => Assert.Equal(100, p.Hp));
         Assert.All(GameManager.EntityManager.AllPirates, p => Assert.NotEqual(EntityStateType.Drown, p.EntityState));
-        Play("mouse -2 1", "click", "mouse -1 1.45", "click");
+        Game.Play("mouse -2 1", "click", "mouse -1 1.45", "click");
         WaitFor(() => wall == null && GameManager.Map.GetBuilding(Game.At(-2, 1).GetNode()) == null, 20);
         Assert.Null(GameManager.Map.GetBuilding(Game.At(-2, 1).GetNode()));
         Assert.True(wall == null, "the wall still stands");
@@ -103,7 +96,7 @@ public class UpkeepJobsTests
         var fire = GameManager.Map.GetBuilding(Game.At(-2, 1).GetNode());
         fire.Hp = 60; // 60% of 4 wood
         Land(-2, -2).Hp = 50; // 50% of 2 wood
-        Play("button Canvas/Tools/Demolish", "mouse -2 1", "click", "mouse -2 -2", "click", "mouse -1 -2", "click", "click");
+        Game.Play("button Canvas/Tools/Demolish", "mouse -2 1", "click", "mouse -2 -2", "click", "mouse -1 -2", "click", "click");
         WaitFor(() => fire == null && Land(-2, -2) == null, 20);
         Assert.Null(Land(-2, -2));
         Assert.NotNull(Land(-1, -2));
@@ -118,7 +111,7 @@ public class UpkeepJobsTests
         Game.Build(5, -1, 1);
         var pillar = Game.Build(8, -1, -2);
         GameManager.Map.DropPile(new ResourceEntry { Type = ItemConfig.Wood, Count = 10 }, Game.At(-2, -2));
-        Play("key Alpha2", "button Canvas/BuildPanel/Structure", "button Canvas/Structure/Viewport/List/BuildingListElement",
+        Game.Play("key Alpha2", "button Canvas/BuildPanel/Structure", "button Canvas/Structure/Viewport/List/BuildingListElement",
              "mouse -1 0", "click", "mouse -1 -1", "click", "rightclick");
         WaitFor(() => Land(-1, 0, 1) != null && Land(-1, -1, 1) != null, 40);
         Assert.NotNull(Land(-1, 0, 1));

@@ -28,11 +28,11 @@ public class ViewJobsTests
     public void FloorKeysAndTabShowALevelItsTouchLayerCameraHeightAndMark()
     {
         Game.Start();
-        Play("key Alpha3");
+        Game.Play("key Alpha3");
         AssertShownLevel(2);
-        Play("key Tab");
+        Game.Play("key Tab");
         AssertShownLevel(3);
-        Play("key Alpha9", "key Tab");
+        Game.Play("key Alpha9", "key Tab");
         AssertShownLevel(0);
     }
 
@@ -41,22 +41,22 @@ public class ViewJobsTests
     {
         Game.Start();
         var raft = GameManager.Map.GetLand(Game.At(0, 0).GetNode()).GetComponentInChildren<MeshRenderer>();
-        Play("key Alpha2");
+        Game.Play("key Alpha2");
         foreach (var shown in new[] { false, true, false, true }) // level 1 only, and below, and above, all
         {
-            Play("key F10");
+            Game.Play("key F10");
             Assert.Equal(shown, raft.enabled);
         }
         foreach (var debug in new[] { true, false })
         {
-            Play("key F12");
+            Game.Play("key F12");
             Assert.All(GameManager.EntityManager.AllPirates, p => Assert.Equal(debug, p.HUDView.State.gameObject.activeInHierarchy));
         }
 
         var tile = Location.Load(2);
         tile.transform.position = Game.At(2, 0);
         tile.transform.SetParent(GameManager.Map.Lands);
-        Play("key E");
+        Game.Play("key E");
         Assert.Equal(tile, GameManager.Map.GetLand(Game.At(2, 0).GetNode()));
     }
 
@@ -67,23 +67,23 @@ public class ViewJobsTests
         var rig = Runner.FindPath("CameraRig").transform;
         var camera = rig.GetChild(0);
         float z = rig.position.z;
-        Play("hold W", "wait 0.5", "release W");
+        Game.Play("hold W", "wait 0.5", "release W");
         Assert.Equal(z + 10, rig.position.z, 0);
-        Play("mouse 0 0", "hold Mouse1", "mouse 30 0", "release Mouse1");
+        Game.Play("mouse 0 0", "hold Mouse1", "mouse 30 0", "release Mouse1");
         Assert.Equal(30, rig.eulerAngles.y, 3);
         float height = camera.localPosition.y;
-        Play("scroll 0.1");
+        Game.Play("scroll 0.1");
         Assert.True(camera.localPosition.y < height);
         height = camera.localPosition.y;
-        Play("scroll 1");
+        Game.Play("scroll 1");
         Assert.Equal(height, camera.localPosition.y);
-        Play("hold C", "release C");
+        Game.Play("hold C", "release C");
         Assert.Equal(GameManager.Map.Graph.Bounds.center.x, rig.position.x, 3);
         Assert.Equal(GameManager.Map.Graph.Bounds.center.z, rig.position.z, 3);
 
-        Play("key Escape", "toggle Canvas/SystemMenu/Pan off", "toggle Canvas/SystemMenu/Sea on", "key Escape", "key M");
+        Game.Play("key Escape", "toggle Canvas/SystemMenu/Pan off", "toggle Canvas/SystemMenu/Sea on", "key Escape", "key M");
         var at = rig.position;
-        Play("hold D", "wait 0.5", "release D");
+        Game.Play("hold D", "wait 0.5", "release D");
         Assert.Equal(at, rig.position);
         Assert.True(Runner.FindPath("SeaLow").activeSelf && !Runner.FindPath("SeaHigh").activeSelf);
         Assert.True(camera.GetComponent<AudioSource>().mute);
@@ -93,9 +93,9 @@ public class ViewJobsTests
     public void TheTitleShowsTheVersionAndItsStartButtonOpensTheGame()
     {
         Open(Player.Scenes.Title);
-        Play("wait 0.1");
+        Game.Play("wait 0.1");
         Assert.Equal(GameManager.Version, Runner.FindPath("Canvas/Version").GetComponent<Text>().text);
-        Play("button Canvas/Start", "wait 0.1");
+        Game.Play("button Canvas/Start", "wait 0.1");
         Assert.Equal(Player.Scenes.Game, Runner.SceneName);
         Assert.Equal(16, GameManager.Map.Level0LandCount);
     }
