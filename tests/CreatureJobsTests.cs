@@ -28,8 +28,12 @@ public class CreatureJobsTests
 
     public static bool Until(Func<bool> done, float seconds)
     {
-        for (float t = 0; t < seconds && !done(); t += Time.deltaTime)
+        for (float t = 0; t < seconds; t += Time.deltaTime)
         {
+            if (done())
+            {
+                return true;
+            }
             Runner.Frame();
         }
         return done();

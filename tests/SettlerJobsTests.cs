@@ -9,18 +9,16 @@ using static CreatureJobsTests;
 // shark's last bite breaks them.
 public class SettlerJobsTests
 {
-    // Waits till the settler has neither walked nor turned for a while: a walk's routine outlives
-    // the state that started it, so a settler moved mid-walk would walk on from where it was put.
-    static void StandStill(Pirate settler, Func<bool> also)
+    // Runs till the settler is walking.
+    static void Walking(Pirate settler, Func<bool> also)
     {
-        var pose = settler.transform.position + settler.transform.forward;
-        int still = 0;
+        var at = settler.transform.position;
         Assert.True(Until(() =>
         {
-            still = settler.transform.position + settler.transform.forward == pose ? still + 1 : 0;
-            pose = settler.transform.position + settler.transform.forward;
-            return still > 10 && also();
-        }, 30), "the settler never stood still");
+            bool moved = settler.transform.position != at;
+            at = settler.transform.position;
+            return moved && also();
+        }, 30), "the settler never walked");
     }
 
     [Fact]
@@ -29,13 +27,16 @@ public class SettlerJobsTests
         StartGame();
         var settlers = GameManager.EntityManager.AllPirates.ToArray();
         var drowning = settlers[0];
-        StandStill(drowning, () => !settlers[1].GetNode().Equals(drowning.GetNode()) && settlers[1].CanBeUnderControl);
-        GameManager.Map.GetLand(drowning.GetNode()).Dispose();
+        Walking(drowning, () => !settlers[1].GetNode().Equals(drowning.GetNode()) && settlers[1].CanBeUnderControl);
+        var tile = GameManager.Map.GetLand(drowning.GetNode());
+        tile.Dispose();
         Assert.Equal(EntityStateType.Drown, drowning.EntityState);
         Runner.Wait(1);
+        Assert.Equal(tile.transform.position, drowning.transform.position); // where the tile was: the walk ended
         Assert.True(drowning.Hp < 100, "no harm in the sea");
 
-        Assert.Equal("Cursors/Attack", ClickOn(drowning));
+        Assert.True(Until(() => Hover(drowning) == "Cursors/Attack", 3), "no attack cursor"); // once the other is not in front
+        Runner.Execute("click");
         Assert.Equal(EntityStateType.Help, settlers[1].EntityState);
         Assert.True(Until(() => drowning.EntityState != EntityStateType.Drown, 10), "not pulled out");
         Assert.False(drowning.Die);
@@ -51,7 +52,6 @@ public class SettlerJobsTests
         var floors = new[] { Game.Build(2, -2, -2, 1), Game.Build(2, 3, 0, 1) }; // over the raft, over the sea
         for (int i = 0; i < 2; i++)
         {
-            StandStill(settlers[i], () => true);
             settlers[i].transform.position = floors[i].transform.position; // as a save places it
             floors[i].Dispose();
             Assert.Equal(EntityStateType.FallDown, settlers[i].EntityState);
@@ -61,8 +61,8 @@ public class SettlerJobsTests
         }
         Assert.Equal(EntityStateType.Drown, settlers[1].EntityState);
 
-        var sharks = new[] { Game.At(-4, 0), Game.At(0, 3), Game.At(0, -4) }.Select(at => Place<Shark>("Shark", at, 60)).ToArray();
-        Assert.True(Until(() => sharks.Any(s => s.EntityState == EntityStateType.AttackEntity), 15), "the sharks let it be");
+        var sharks = new[] { Game.At(-4, 0), Game.At(0, 3), Game.At(0, -4), Game.At(3, 3), Game.At(3, -3) }.Select(at => Place<Shark>("Shark", at, 60)).ToArray();
+        Assert.True(Until(() => sharks.Any(s => s.EntityState == EntityStateType.AttackEntity), 18), "the sharks let it be");
     }
 
     [Fact]

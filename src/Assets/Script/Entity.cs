@@ -194,6 +194,12 @@ namespace Assets.Script
                 return;
             CurrentState.Stop();
             CurrentState = null;
+            // A walk runs in its own coroutine: it stops with the state that started it.
+            if (moveCoroutine != null)
+            {
+                StopCoroutine(moveCoroutine);
+                moveCoroutine = null;
+            }
         }
 
         IEnumerator StateRoutine(State state, IEnumerator routine)
