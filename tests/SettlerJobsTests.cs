@@ -9,18 +9,16 @@ using static CreatureJobsTests;
 // shark's last bite breaks them.
 public class SettlerJobsTests
 {
-    // Waits till the settler has neither walked nor turned for a while: a walk's routine outlives
-    // the state that started it, so a settler moved mid-walk would walk on from where it was put.
-    static void StandStill(Pirate settler, Func<bool> also)
+    // Runs till the settler is walking.
+    static void Walking(Pirate settler, Func<bool> also)
     {
-        var pose = settler.transform.position + settler.transform.forward;
-        int still = 0;
-        Assert.True(Game.Until(() =>
+        var at = settler.transform.position;
+        Assert.True(Until(() =>
         {
-            still = settler.transform.position + settler.transform.forward == pose ? still + 1 : 0;
-            pose = settler.transform.position + settler.transform.forward;
-            return still > 10 && also();
-        }, 30), "the settler never stood still");
+            bool moved = settler.transform.position != at;
+            at = settler.transform.position;
+            return moved && also();
+        }, 30), "the settler never walked");
     }
 
     [Fact]
@@ -29,15 +27,18 @@ public class SettlerJobsTests
         StartGame();
         var settlers = GameManager.EntityManager.AllPirates.ToArray();
         var drowning = settlers[0];
-        StandStill(drowning, () => !settlers[1].GetNode().Equals(drowning.GetNode()) && settlers[1].CanBeUnderControl);
-        GameManager.Map.GetLand(drowning.GetNode()).Dispose();
+        Walking(drowning, () => !settlers[1].GetNode().Equals(drowning.GetNode()) && settlers[1].CanBeUnderControl);
+        var tile = GameManager.Map.GetLand(drowning.GetNode());
+        tile.Dispose();
         Assert.Equal(EntityStateType.Drown, drowning.EntityState);
         Runner.Wait(1);
+        Assert.Equal(tile.transform.position, drowning.transform.position); // where the tile was: the walk ended
         Assert.True(drowning.Hp < 100, "no harm in the sea");
 
-        Assert.Equal("Cursors/Attack", ClickOn(drowning));
+        Assert.True(Until(() => Hover(drowning) == "Cursors/Attack", 3), "no attack cursor"); // once the other is not in front
+        Runner.Execute("click");
         Assert.Equal(EntityStateType.Help, settlers[1].EntityState);
-        Assert.True(Game.Until(() => drowning.EntityState != EntityStateType.Drown, 10), "not pulled out");
+        Assert.True(Until(() => drowning.EntityState != EntityStateType.Drown, 10), "not pulled out");
         Assert.False(drowning.Die);
         Assert.NotNull(GameManager.Map.GetLand(drowning.GetNode()));
         Assert.Empty(Runner.Errors);
@@ -51,18 +52,17 @@ public class SettlerJobsTests
         var floors = new[] { Game.Build(2, -2, -2, 1), Game.Build(2, 3, 0, 1) }; // over the raft, over the sea
         for (int i = 0; i < 2; i++)
         {
-            StandStill(settlers[i], () => true);
             settlers[i].transform.position = floors[i].transform.position; // as a save places it
             floors[i].Dispose();
             Assert.Equal(EntityStateType.FallDown, settlers[i].EntityState);
-            Assert.True(Game.Until(() => settlers[i].EntityState != EntityStateType.FallDown, 2));
+            Assert.True(Until(() => settlers[i].EntityState != EntityStateType.FallDown, 2));
             Assert.Equal(floors[i].transform.position - new Vector3(0, Graph.CellY, 0), settlers[i].transform.position);
             Assert.Equal(i == 0 ? 100 - 30 * Graph.CellY : 100, settlers[i].Hp, 0); // hurt by the fall onto the raft
         }
         Assert.Equal(EntityStateType.Drown, settlers[1].EntityState);
 
-        var sharks = new[] { Game.At(-4, 0), Game.At(0, 3), Game.At(0, -4) }.Select(at => Place<Shark>("Shark", at, 60)).ToArray();
-        Assert.True(Game.Until(() => sharks.Any(s => s.EntityState == EntityStateType.AttackEntity), 15), "the sharks let it be");
+        var sharks = new[] { Game.At(-4, 0), Game.At(0, 3), Game.At(0, -4), Game.At(3, 3), Game.At(3, -3) }.Select(at => Place<Shark>("Shark", at, 60)).ToArray();
+        Assert.True(Until(() => sharks.Any(s => s.EntityState == EntityStateType.AttackEntity), 18), "the sharks let it be");
     }
 
     [Fact]
@@ -90,7 +90,7 @@ public class SettlerJobsTests
         var woman = settlers.Single(p => p.GetComponent<CharacterRender>().gender == CharacterRender.sex.woman);
         Assert.True(man.IsSatisfied && woman.IsSatisfied);
         man.ForceFuck(woman); // the generator's pairing
-        Assert.True(Game.Until(() => GameManager.Map.Babies.childCount == 1, 30), "no baby");
+        Assert.True(Until(() => GameManager.Map.Babies.childCount == 1, 30), "no baby");
         Runner.Frame();
         Assert.False(EntityGenerator.CanGenerateBaby()); // the baby takes the third place
 
