@@ -3,6 +3,7 @@ using System.Linq;
 using Assets.Script;
 using UnityEngine;
 using Xunit;
+using static Game;
 
 // Sharks and seagulls in play: placed where a save puts them, driven by their own AI, fought by
 // the player's clicks.
@@ -24,19 +25,6 @@ public class CreatureJobsTests
         entity.transform.SetParent(GameManager.Map.Animals);
         GameManager.EntityManager.Add<T>(entity);
         return entity;
-    }
-
-    public static bool Until(Func<bool> done, float seconds)
-    {
-        for (float t = 0; t < seconds; t += Time.deltaTime)
-        {
-            if (done())
-            {
-                return true;
-            }
-            Runner.Frame();
-        }
-        return done();
     }
 
     // Points the mouse at a creature; returns the cursor shown over it.

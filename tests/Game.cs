@@ -36,11 +36,15 @@ static class Game
         }
     }
 
-    // Runs frames until done holds or the game seconds (at 60 frames a second) run out.
+    // Checks done once a frame and runs frames until it holds or the game seconds (at 60 frames a second) run out.
     public static bool Until(Func<bool> done, float seconds)
     {
-        for (int frame = 0; frame < seconds * 60 && !done(); frame++)
+        for (int frame = 0; frame < seconds * 60; frame++)
         {
+            if (done())
+            {
+                return true;
+            }
             Runner.Frame();
         }
         return done();

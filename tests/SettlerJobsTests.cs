@@ -4,6 +4,7 @@ using Assets.Script;
 using UnityEngine;
 using Xunit;
 using static CreatureJobsTests;
+using static Game;
 
 // Drowning, rescue, falls and families: settlers placed where a save puts them, tiles broken as a
 // shark's last bite breaks them.
