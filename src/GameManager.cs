@@ -300,7 +300,11 @@ public class GameManager
                 nLocation.PreviewShow();
             }
             
-            if (nLocation.Config.Type == LocationType.Land)
+            if (nLocation.IsBlueprint)
+            {
+                nLocation.transform.SetParent(Map.Blueprints);
+            }
+            else if (nLocation.Config.Type == LocationType.Land)
             {
                 nLocation.transform.SetParent(Map.Lands);
             }

@@ -114,6 +114,10 @@ public class Storage : MonoBehaviour
 
     void OnBuildComplete()
     {
+        if (Location.LocationType == LocationType.Building)
+        {
+            StoreLimit.Resources.RemoveAll(re => Location.Config.BuildRes.Any(kv => kv.Key == re.Type));
+        }
         var woodEntry = StoreLimit.Resources.FindIndex(re => re.Type == ItemConfig.Wood);
         if (woodEntry >= 0)
         {

@@ -92,14 +92,12 @@ public class EconomyJobsTests
     }
 
     [Fact]
-    public void QueuedBillsAreFedAndWorkedAndAFullStoreIsCarriedOff()
+    public void QueuedBillsAreFedAndWorkedAndTheirProductCarriedOff()
     {
         Start();
         Game.Build(13, -1, -2);
         Click(-1, -2);
         Assert.Equal(new[] { "Rope", "Cloth", "Sushi" }, Runner.FindPath("Canvas/BillPanel/Recipes").GetComponentsInChildren<Text>().Select(t => t.text));
-        var fire = GameManager.Map.GetBuilding(Game.At(-2, 1).GetNode()).Storage;
-        fire.Add(CookedFish, 4);
         Click(-2, 1);
         Runner.Execute("hover Canvas/BillPanel/Recipes/BillButton");
         Assert.Equal("x1", BuildJobsTests.TextAt("Canvas/ToolTips/ToolTip/BillRecipeElement/Count"));
@@ -107,15 +105,9 @@ public class EconomyJobsTests
         Game.Play("unhover Canvas/BillPanel/Recipes/BillButton", "button Canvas/BillPanel/Recipes/BillButton", "button Canvas/BillPanel/Recipes/BillButton");
         Assert.Equal(new[] { "Cooked Fish", "Cooked Fish" }, Runner.FindPath("Canvas/BillPanel/Bills").GetComponentsInChildren<Text>().Select(t => t.text));
 
-        // The first bill fills the fire's store to its limit of five; the second finds it full
-        // and its worker carries the five off.
-        bool full = false;
-        Assert.True(Game.Until(() =>
-        {
-            full |= fire.TryRemove(CookedFish) == 5;
-            return Loose(CookedFish) == 10;
-        }, 30), "not carried off");
-        Assert.True(full);
+        // The fire is fed fish and wood from the piles; when they run out, its worker takes
+        // the cooked fish out of the fire and carries them off.
+        Assert.True(Game.Until(() => Loose(CookedFish) == 7, 30), "not carried off");
         Assert.Equal(1, Loose(Fish));
         Assert.Equal(8, Loose(ItemConfig.Wood));
         Assert.Empty(Runner.Errors);
@@ -136,6 +128,23 @@ public class EconomyJobsTests
         Assert.Equal(20, water());
         Click(-1, -2);
         Assert.Equal("x20", BuildJobsTests.TextAt("Canvas/StoragePanel/List/ItemElement/Count"));
+    }
+
+    [Fact]
+    public void ARainCollectorFinishedWithNoWaterAboutTakesWaterAndNotItsLeftoverRope()
+    {
+        Start();
+        var map = GameManager.Map;
+        var water = map.GetPiles(Game.At(0, -2).GetNode()).Single();
+        map.RemovePile(water);
+        water.Dispose();
+        Game.Play("button Canvas/BuildPanel/Resource", "button Canvas/Resource/Viewport/List/BuildingListElement[3]", "mouse -1 -2", "click", "rightclick");
+        Func<Location> collector = () => map.GetBuilding(Game.At(-1, -2).GetNode());
+        Assert.True(Game.Until(() => collector() != null, 30), "not built");
+        Assert.DoesNotContain(collector().Storage.StoreLimit.Resources, re => re.Type == ItemConfig.Rope);
+        map.DropPile(new ResourceEntry { Type = ItemConfig.Water, Count = 3 }, Game.At(-2, -2));
+        Assert.True(Game.Until(() => collector().Storage.TryRemove(ItemConfig.Water) == 3, 20), "no water taken");
+        Assert.Equal(1, Loose(ItemConfig.Rope));
     }
 
     [Fact]

@@ -193,13 +193,19 @@ public class MenuJobsTests
         {
             Game.Build(2, 2, 0).transform.SetParent(GameManager.Map.Lands);
             GameManager.Map.GetBuilding(Game.At(-2, 1).GetNode()).Storage.Add(ItemConfig.Water, 2);
-            Game.Play("key Space", "key Escape");
+            Game.Play("key Space", "button Canvas/BuildPanel/Structure", "button Canvas/Structure/Viewport/List/BuildingListElement",
+                "mouse -3 -2", "click", "rightclick", "key Escape", "key Escape");
             Save("t8");
             var written = File.ReadAllText("save/t8");
+            Assert.Contains("\"BuildingState\": 1", written); // the raft blueprint at (-3, -2)
             Game.Play($"button Canvas/SystemMenu/SaveList/Slots/SaveElement[{Array.IndexOf(SaveList(), "t8")}]");
             GameManager.Main.SetPause(true); // paused from the loaded game's first frame, as Space would
             Game.Play("wait 0.1");
             Assert.Equal(written, JsonConvert.SerializeObject(GameManager.GetSaveData(), Formatting.Indented));
+
+            // The loaded blueprint is built as a placed one is.
+            GameManager.Main.SetPause(false);
+            Assert.True(Game.Until(() => GameManager.Map.GetLand(Game.At(-3, -2).GetNode()) != null, 30), "the blueprint was not built");
         }
         finally
         {

@@ -839,7 +839,7 @@ namespace Assets.Script
             {
                 if (!location.IsInteractResourceEnough())
                 {
-                    yield break;
+                    break;
                 }
 
                 location.ConsumeInteractResource();
