@@ -2,6 +2,7 @@
 // scene (the other files of this class); this part registers them and holds the small helpers
 // they share. UI positions are screen points (the Canvas spans 1920 x 1080); the world's map sits
 // near screen (0, 0) in the stand-in's top-down camera, so the UI keeps clear of that corner.
+using System.Linq;
 using Assets.Script;
 using UnityEngine;
 using UnityEngine.Events;
@@ -25,8 +26,8 @@ namespace Player
             Runner.RegisterScene(ColorPickerDemo, BuildColorPickerDemo);
         }
 
-        // What `screen` says about a world object of the game: its map node, and the model a
-        // damaged raft tile shows.
+        // What `screen` says about a world object of the game: its map node, the model a damaged
+        // raft tile shows, and the slots a pillar shows toward the tiles it holds.
         public static string DescribeWorld(GameObject go)
         {
             if (GameManager.Map == null || GameManager.Map.Graph == null)
@@ -37,6 +38,11 @@ namespace Player
             if (broken != null && !broken.perfectObject.activeSelf)
             {
                 return "node " + go.transform.position.GetNode() + (broken.brokenObject1.activeSelf ? ", Broken1" : ", Broken");
+            }
+            var pillar = go.GetComponent<Pillar>();
+            if (pillar != null)
+            {
+                return "node " + go.transform.position.GetNode() + string.Concat(pillar.slots.Where(s => s.gameObject.activeSelf).Select(s => ", " + s.name));
             }
             return "node " + go.transform.position.GetNode();
         }

@@ -109,7 +109,7 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
+        internal readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
 
         // The renderer this material was made or set for by Renderer.material.
         internal Renderer owner;

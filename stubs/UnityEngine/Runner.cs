@@ -220,8 +220,8 @@ namespace UnityEngine
                     Input.scroll = 0;
                     break;
                 case "axis":
-                    var nv = arg.Split(' ');
-                    Input.axes[nv[0]] = Number(nv[1]);
+                    int av = arg.LastIndexOf(' ');
+                    Input.axes[arg.Substring(0, av)] = Number(arg.Substring(av + 1));
                     break;
                 case "button":
                     UICommands.Press(Active(arg));
@@ -319,7 +319,7 @@ namespace UnityEngine
             var sounds = Object.FindObjectsOfType<AudioSource>();
             o.WriteLine("sound: {0}", sounds.Length == 0 ? "none" : string.Join(", ", sounds.Select(a => a.name + (a.mute ? " muted" : " on"))));
             foreach (var l in Object.FindObjectsOfType<Light>()) o.WriteLine("light {0}: intensity {1:0.00}", l.name, l.intensity);
-            if (Camera.main != null) o.WriteLine("camera: {0}", Camera.main.transform.position);
+            if (Camera.main != null) o.WriteLine("camera: {0}, background {1}", Camera.main.transform.position, Camera.main.backgroundColor);
             foreach (var canvas in Object.FindObjectsOfType<Canvas>().Where(c => c.transform.parent == null || c.transform.parent.GetComponentInParent<Canvas>() == null))
                 foreach (var g in canvas.GetComponentsInChildren<Graphic>())
                     if (g.enabled && (g is Text || g is Image))
@@ -347,7 +347,16 @@ namespace UnityEngine
 
         static void World(GameObject go, string group)
         {
-            Output.WriteLine("  {0}{1} at {2} {3}", group, go.name, go.transform.position, DescribeWorld(go));
+            var said = new[] { DescribeWorld(go) }.Concat(Colours(go)).Where(s => s != "");
+            Output.WriteLine("  {0}{1} at {2} {3}", group, go.name, go.transform.position, string.Join(", ", said));
+        }
+
+        // The colours scripts have set on the object's materials; a blank material's white says nothing.
+        static IEnumerable<string> Colours(GameObject go)
+        {
+            return go.GetComponentsInChildren<Renderer>().Where(r => r.sharedMaterial != null)
+                .SelectMany(r => r.sharedMaterial.colors.Where(c => c.Key != "_Color" || c.Value != Color.white)
+                    .Select(c => string.Format("{0} {1} {2}", r.name, c.Key, c.Value)));
         }
     }
 
