@@ -66,6 +66,7 @@ public class MenuJobsTests
         Game.Play("key Space");
         var jack = GameManager.EntityManager.AllPirates.First(p => p.name == "Jack");
         jack.transform.position = Game.At(-1, -2);
+        GameManager.EntityManager.AllPirates.First(p => p != jack).transform.position = Game.At(1, 1); // paused: Jack alone on his tile
         jack.PirateStatus.Thirsty = 80;
         Game.Play("mouse -1 -2", "click", "wait 0.1");
         Assert.Equal("Jack", Runner.FindPath("Canvas/CharacterPanel/Name").GetComponent<Text>().text);

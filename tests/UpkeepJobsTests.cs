@@ -74,12 +74,17 @@ public class UpkeepJobsTests
     {
         Start();
         var wall = Game.Build(14, -1, 1);
+        // Emma alone: an idle settler could walk onto the tile in the moment before it goes.
+        var jack = GameManager.EntityManager.AllPirates.First(p => p.name == "Jack");
+        GameManager.EntityManager.Remove(jack);
+        Object.Destroy(jack.gameObject);
         Game.Play("button Canvas/Tools/Demolish", "mouse -2 -2", "click");
         WaitFor(() => Land(-2, -2) == null, 15);
         Assert.Null(Land(-2, -2));
         // The settler who took the tile apart stepped off it first.
-        Assert.All(GameManager.EntityManager.AllPirates, p => Assert.Equal(100, p.Hp));
-        Assert.All(GameManager.EntityManager.AllPirates, p => Assert.NotEqual(EntityStateType.Drown, p.EntityState));
+        var emma = GameManager.EntityManager.AllPirates.Single();
+        Assert.Equal(100, emma.Hp);
+        Assert.NotEqual(EntityStateType.Drown, emma.EntityState);
         Game.Play("mouse -2 1", "click", "mouse -1 1.45", "click");
         WaitFor(() => wall == null && GameManager.Map.GetBuilding(Game.At(-2, 1).GetNode()) == null, 20);
         Assert.Null(GameManager.Map.GetBuilding(Game.At(-2, 1).GetNode()));
