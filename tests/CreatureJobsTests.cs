@@ -43,7 +43,7 @@ public class CreatureJobsTests
     }
 
     // Three sharks placed in the deep water round the raft, at night, until one bites while every
-    // settler is free.
+    // settler is free; the other two are then taken away, so none swims in front of the biting one.
     static Shark ABite(float hp)
     {
         var sharks = new[] { Game.At(3, 0), Game.At(-4, 0), Game.At(0, 3) }.Select(at => Place<Shark>("Shark", at, hp)).ToArray();
@@ -56,6 +56,11 @@ public class CreatureJobsTests
             biting = sharks.FirstOrDefault(s => s.Bitting != null && GameManager.EntityManager.AllPirates.All(p => p.CanBeUnderControl));
         }
         Assert.True(biting != null, "no bite by night");
+        foreach (var other in sharks.Where(s => s != biting))
+        {
+            GameManager.EntityManager.Remove(other);
+            UnityEngine.Object.DestroyImmediate(other.gameObject);
+        }
         return biting;
     }
 
