@@ -42,11 +42,24 @@ public class CreatureJobsTests
         return cursor;
     }
 
-    // Three sharks placed in the deep water round the raft, at night, until one bites while every
-    // settler is free; the other two are then taken away, so none swims in front of the biting one.
+    // Takes away the placed creatures but the one kept, so none comes in front of it.
+    static T Alone<T>(T[] placed, T kept) where T : Entity
+    {
+        foreach (var other in placed.Where(e => e != kept))
+        {
+            GameManager.EntityManager.Remove(other);
+            UnityEngine.Object.DestroyImmediate(other.gameObject);
+        }
+        return kept;
+    }
+
+    // Eight sharks placed in the deep water round the raft, at night, until one bites while every
+    // settler is free (each shark chooses now and then to bite); then it is the only creature about.
     static Shark ABite(float hp)
     {
-        var sharks = new[] { Game.At(3, 0), Game.At(-4, 0), Game.At(0, 3) }.Select(at => Place<Shark>("Shark", at, hp)).ToArray();
+        GameObject.Find("EntityGenerator").SetActive(false);
+        var sharks = new[] { 3, -4 }.SelectMany(x => new[] { Game.At(x, 0), Game.At(0, x), Game.At(x, x), Game.At(x, -1 - x) })
+            .Select(at => Place<Shark>("Shark", at, hp)).ToArray();
         Shark biting = null;
         for (float t = 0; t < 30 && biting == null; t += Time.deltaTime)
         {
@@ -56,12 +69,7 @@ public class CreatureJobsTests
             biting = sharks.FirstOrDefault(s => s.Bitting != null && GameManager.EntityManager.AllPirates.All(p => p.CanBeUnderControl));
         }
         Assert.True(biting != null, "no bite by night");
-        foreach (var other in sharks.Where(s => s != biting))
-        {
-            GameManager.EntityManager.Remove(other);
-            UnityEngine.Object.DestroyImmediate(other.gameObject);
-        }
-        return biting;
+        return Alone(sharks, biting);
     }
 
     [Fact]
@@ -71,8 +79,12 @@ public class CreatureJobsTests
         var shark = ABite(20); // a shark that has lost two fights
         var tile = shark.Bitting;
         var settlers = GameManager.EntityManager.AllPirates.ToArray();
+        foreach (var settler in settlers)
+        {
+            settler.StopCurrentState(); // standing on one tile, as a save places them
+            settler.transform.position = Game.At(-1, -1);
+        }
         settlers[0].PickUp(Pile.Add(ItemConfig.Wood, 1)); // busy carrying, as a save can hold it
-        settlers[1].transform.position = settlers[0].transform.position; // beside it, free
         Assert.Equal("Cursors/Attack", ClickOn(shark));
         Assert.Same(shark, settlers[1].Attacking);
         Assert.True(Until(() => !shark, 15), "the shark did not die");
@@ -122,19 +134,21 @@ public class CreatureJobsTests
     public void AGullEatsAnUnshelteredPileUntilAClickedSettlerDefeatsItAndStarvingItFallsToABody()
     {
         StartGame();
+        GameObject.Find("EntityGenerator").SetActive(false);
         var food = GameManager.Map.GetAllPiles().Where(p => p.ResourceEntry.Type.CanBeEat(null)).ToArray();
         var roofed = food[0].transform.position;
         Game.Build(2, roofed.x, roofed.z, 1); // a floor above the first food pile shelters it
-        var gulls = new[] { Game.At(0, 3, 1), Game.At(3, 0, 1), Game.At(-4, 0, 1) }.Select(at => Place<Seagull>("Seagull", at, 50)).ToArray();
+        // Five gulls, each choosing now and then to eat; the first to eat is then the only one.
+        var gulls = new[] { Game.At(0, 3, 1), Game.At(3, 0, 1), Game.At(-4, 0, 1), Game.At(0, -4, 1), Game.At(3, 3, 1) }.Select(at => Place<Seagull>("Seagull", at, 50)).ToArray();
         Seagull gull = null;
         Assert.True(Until(() => (gull = gulls.FirstOrDefault(g => g.Bitting != null)) != null, 40), "no gull ate");
+        Alone(gulls, gull);
         var pile = gull.Bitting;
         Assert.Same(food[1], pile);
         int count = pile.ResourceEntry.Count;
         Assert.True(Until(() => pile.ResourceEntry.Count < count, 11), "nothing eaten");
 
-        Assert.True(Until(() => Hover(gull) == "Cursors/Attack", 20), "no attack cursor"); // once no other gull hovers above it
-        Runner.Execute("click");
+        Assert.Equal("Cursors/Attack", ClickOn(gull));
         Assert.Contains(GameManager.EntityManager.AllPirates, p => p.Attacking == gull);
         float hp = gull.Hp;
         Assert.True(Until(() => { hp = gull.Bitting == null ? hp : gull.Hp; return gull.Bitting == null; }, 8));

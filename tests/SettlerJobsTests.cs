@@ -28,8 +28,11 @@ public class SettlerJobsTests
         StartGame();
         var settlers = GameManager.EntityManager.AllPirates.ToArray();
         var drowning = settlers[0];
-        Walking(drowning, () => !settlers[1].GetNode().Equals(drowning.GetNode()) && settlers[1].CanBeUnderControl);
+        Walking(drowning, () => settlers[1].CanBeUnderControl);
         var tile = GameManager.Map.GetLand(drowning.GetNode());
+        // The helper stands on another tile, as a save places it, so no walk begun before the break crosses the hole.
+        settlers[1].StopCurrentState();
+        settlers[1].transform.position = GameManager.Map.AllLands.First(l => l != tile).transform.position;
         tile.Dispose();
         Assert.Equal(EntityStateType.Drown, drowning.EntityState);
         Runner.Wait(1);
@@ -63,7 +66,8 @@ public class SettlerJobsTests
         Assert.Equal(EntityStateType.Drown, settlers[1].EntityState);
 
         var sharks = new[] { Game.At(-4, 0), Game.At(0, 3), Game.At(0, -4), Game.At(3, 3), Game.At(3, -3) }.Select(at => Place<Shark>("Shark", at, 60)).ToArray();
-        Assert.True(Until(() => sharks.Any(s => s.EntityState == EntityStateType.AttackEntity), 18), "the sharks let it be");
+        // By day, when sharks bite no tiles.
+        Assert.True(Until(() => { GameManager.Main.dayTimer = 0; return sharks.Any(s => s.EntityState == EntityStateType.AttackEntity); }, 18), "the sharks let it be");
     }
 
     [Fact]
