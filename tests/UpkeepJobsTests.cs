@@ -78,11 +78,13 @@ public class UpkeepJobsTests
         var jack = GameManager.EntityManager.AllPirates.First(p => p.name == "Jack");
         GameManager.EntityManager.Remove(jack);
         Object.Destroy(jack.gameObject);
+        var emma = GameManager.EntityManager.AllPirates.Single(p => p != jack);
         Game.Play("button Canvas/Tools/Demolish", "mouse -2 -2", "click");
-        WaitFor(() => Land(-2, -2) == null, 15);
+        bool steppedOff = false;
+        WaitFor(() => (steppedOff |= emma.EntityState == EntityStateType.ForceMoveTo) && Land(-2, -2) == null, 15);
         Assert.Null(Land(-2, -2));
         // The settler who took the tile apart stepped off it first.
-        var emma = GameManager.EntityManager.AllPirates.Single();
+        Assert.True(steppedOff, "not sent off the tile");
         Assert.Equal(100, emma.Hp);
         Assert.NotEqual(EntityStateType.Drown, emma.EntityState);
         Game.Play("mouse -2 1", "click", "mouse -1 1.45", "click");
