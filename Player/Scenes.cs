@@ -34,17 +34,18 @@ namespace Player
             {
                 return "";
             }
+            var node = "node " + go.transform.position.GetNode();
             var broken = go.GetComponent<BrokenRender>();
             if (broken != null && !broken.perfectObject.activeSelf)
             {
-                return "node " + go.transform.position.GetNode() + (broken.brokenObject1.activeSelf ? ", Broken1" : ", Broken");
+                return node + (broken.brokenObject1.activeSelf ? ", Broken1" : ", Broken");
             }
             var pillar = go.GetComponent<Pillar>();
             if (pillar != null)
             {
-                return "node " + go.transform.position.GetNode() + string.Concat(pillar.slots.Where(s => s.gameObject.activeSelf).Select(s => ", " + s.name));
+                return node + string.Concat(pillar.slots.Where(s => s.gameObject.activeSelf).Select(s => ", " + s.name));
             }
-            return "node " + go.transform.position.GetNode();
+            return node;
         }
 
         static GameObject Node(string name, Transform parent)

@@ -42,9 +42,10 @@ public class CreatureJobsTests
         return cursor;
     }
 
-    // Takes away the placed creatures but the one kept, so none comes in front of it.
-    static T Alone<T>(T[] placed, T kept) where T : Entity
+    // Takes away the placed creatures but the one kept, and stops the generator, so none comes in front of it.
+    internal static T Alone<T>(T[] placed, T kept) where T : Entity
     {
+        GameObject.Find("EntityGenerator").SetActive(false);
         foreach (var other in placed.Where(e => e != kept))
         {
             GameManager.EntityManager.Remove(other);
@@ -57,7 +58,6 @@ public class CreatureJobsTests
     // settler is free (each shark chooses now and then to bite); then it is the only creature about.
     static Shark ABite(float hp)
     {
-        GameObject.Find("EntityGenerator").SetActive(false);
         var sharks = new[] { 3, -4 }.SelectMany(x => new[] { Game.At(x, 0), Game.At(0, x), Game.At(x, x), Game.At(x, -1 - x) })
             .Select(at => Place<Shark>("Shark", at, hp)).ToArray();
         Shark biting = null;
@@ -134,7 +134,6 @@ public class CreatureJobsTests
     public void AGullEatsAnUnshelteredPileUntilAClickedSettlerDefeatsItAndStarvingItFallsToABody()
     {
         StartGame();
-        GameObject.Find("EntityGenerator").SetActive(false);
         var food = GameManager.Map.GetAllPiles().Where(p => p.ResourceEntry.Type.CanBeEat(null)).ToArray();
         var roofed = food[0].transform.position;
         Game.Build(2, roofed.x, roofed.z, 1); // a floor above the first food pile shelters it

@@ -75,10 +75,8 @@ public class UpkeepJobsTests
         Start();
         var wall = Game.Build(14, -1, 1);
         // Emma alone: an idle settler could walk onto the tile in the moment before it goes.
-        var jack = GameManager.EntityManager.AllPirates.First(p => p.name == "Jack");
-        GameManager.EntityManager.Remove(jack);
-        Object.Destroy(jack.gameObject);
-        var emma = GameManager.EntityManager.AllPirates.Single(p => p != jack);
+        var settlers = GameManager.EntityManager.AllPirates.ToArray();
+        var emma = CreatureJobsTests.Alone(settlers, settlers.First(p => p.name == "Emma"));
         Game.Play("button Canvas/Tools/Demolish", "mouse -2 -2", "click");
         bool steppedOff = false;
         WaitFor(() => (steppedOff |= emma.EntityState == EntityStateType.ForceMoveTo) && Land(-2, -2) == null, 15);
