@@ -25,6 +25,15 @@ public class BuildingListTooltip : EventTrigger
 		tooltip.gameObject.SetActive(false);
 	}
 
+	// A tooltip moved out to ToolTips goes with its button.
+	void OnDestroy()
+	{
+		if (tooltip != null && tooltip.parent != transform)
+		{
+			Destroy(tooltip.gameObject);
+		}
+	}
+
 	void Start()
 	{
 

@@ -9,7 +9,7 @@ using UnityEngine;
 		// Use this for initialization
 		void Start ()
         {
-            Color color = new Color(255,255,255,5);
+            Color color = new Color(1,1,1,5/255f);
             GetComponent<MeshRenderer>().material.color = color;
                
         }

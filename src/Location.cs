@@ -141,7 +141,7 @@ public class Location : MonoBehaviour
     public IEnumerable<ResourceEntry> GetNeedResource()
     {
         var need = GetNeedResourceIndeed();
-        var onTheWay = GameManager.EntityManager.AllPirates.Where(p => p.EntityState == EntityStateType.Feed && p.occupy)
+        var onTheWay = GameManager.EntityManager.AllPirates.Where(p => p.EntityState == EntityStateType.Feed && p.occupy && p.Feeding == this)
             .Select(p => p.occupy.ResourceEntry).Concat(Storage.Store.Resources)
             .GroupBy(e => e.Type)
             .ToDictionary(g => g.Key, g => g.Aggregate(0, (val, e) => val + e.Count)); //正在运送和已经在库房中的资源类型和数量
@@ -439,7 +439,7 @@ public class Location : MonoBehaviour
         {
             Repairing = true;
             State = LocationState.WaitForFeed;
-            CheckBuildResource();
+            CheckInteractResource();
         }
         else
         {

@@ -633,8 +633,10 @@ public class Main : MonoBehaviour {
                             }
                             break;
                         case OperationMode.Repair:
+                            SetCursor(RepairCursor);
                             break;
                         case OperationMode.Demolish:
+                            SetCursor(DemolishCursor);
                             break;
                     }
                 }

@@ -7,8 +7,8 @@ public class ObjectColor : MonoBehaviour
 {
 	void OnSetColor(Color color)
 	{
-		// Copies the shared material so the recolour applies to this renderer alone.
-		Material newMaterial = new Material(GetComponent<Renderer>().sharedMaterial);
+		// The renderer's own copy of the shared material, made once, so the recolour applies to this renderer alone.
+		Material newMaterial = GetComponent<Renderer>().material;
 		newMaterial.color = color;
 		GetComponent<Renderer>().material = newMaterial;
 	}

@@ -84,6 +84,32 @@ public class BuildJobsTests
     }
 
     [Fact]
+    public void ASettlerFeedsABlueprintOnlyOverAPathAndItsLoadCountsForThatBlueprintAlone()
+    {
+        Game.Start();
+        GameManager.Main.AutoSave = false;
+        var settlers = GameManager.EntityManager.AllPirates.ToArray();
+        var jack = CreatureJobsTests.Alone(settlers, settlers.First(p => p.name == "Jack"));
+        Func<float, float, Location> place = (x, z) =>
+        {
+            // placed while paused, so the settler starts on it after this
+            Game.Play("key Space", "button Canvas/BuildPanel/Structure", "button Canvas/Structure/Viewport/List/BuildingListElement", "mouse " + x + " " + z, "click", "rightclick", "key Space");
+            return GameManager.Map.GetBlueprint(Game.At(x, z).GetNode());
+        };
+        Func<Location, int> wood = b => b.GetNeedResource().Where(e => e.Type == ItemConfig.Wood).Sum(e => e.Count);
+
+        var cutOff = place(-3, 1);
+        Assert.True(Game.Until(() => jack.EntityState == EntityStateType.Feed, 10), "not fed");
+        Game.Build(14, -2, 1, facing: 270); // a wall goes up between it and the raft while the wood is fetched
+        Assert.True(Game.Until(() => jack.EntityState != EntityStateType.Feed, 10));
+        Assert.Equal(LocationState.WaitForFeed, cutOff.State); // no wood fed from across the wall
+
+        var both = new[] { place(2, -1), place(-3, -2) };
+        Assert.True(Game.Until(() => jack.EntityState == EntityStateType.Feed && jack.Occupy != null, 10), "not fed");
+        Assert.Equal(new[] { 0, 2 }, both.Select(wood).OrderBy(n => n)); // the other still needs its 2 wood
+    }
+
+    [Fact]
     public void ThePreviewShowsOnlyWhereThePlacementRulesAllow()
     {
         Game.Start();

@@ -40,6 +40,9 @@ public class GraphTests
         Assert.True(up > 0, "no path up");
         Assert.Equal(Game.At(-1, -1), path[up - 1]);
         Assert.Equal(Game.At(-1, -1, 1), path[up]);
+
+        GameManager.Map.GetBuilding(Game.At(-1, -1).GetNode()).Dispose(); // the stair taken down
+        Assert.Empty(GameManager.Map.GetPath(from, Game.At(-1, -1, 1), Tag.Land));
     }
 
     [Fact]
@@ -60,5 +63,26 @@ public class GraphTests
         }
         var path = graph.GetPath(new Vector3(0, 0, 3), new Vector3(4, 0, 3), (int)Tag.Land);
         Assert.Equal(2 + 2 * Mathf.Sqrt(2), path.TotalWeight, 3); // round above, not below
+
+        graph = new Graph(5, 5, Vector3.zero);
+        for (int id = 0; id < 25; id++)
+        {
+            graph.AddNodeTag(id, id == 21 ? (int)Tag.Water : (int)Tag.Land); // sea at (1, 4)
+        }
+        path = graph.GetPath(new Vector3(4, 0, 3), new Vector3(0, 0, 4), (int)Tag.Land);
+        Assert.Equal(5, path.TotalWeight, 3); // along z 3 and up, not up first and round the sea
+    }
+
+    [Fact]
+    public void ARayStopsAtTheEdgeOfTheGrid()
+    {
+        var graph = new Graph(5, 5, Vector3.zero);
+        for (int id = 0; id < 25; id++)
+        {
+            graph.AddNodeTag(id, (int)Tag.Water);
+        }
+        int to;
+        Assert.Single(graph.GetRaycastPath(new Vector3(0, 0, 2), 270, (int)Tag.Water, out to)); // west from the left edge
+        Assert.Equal(-1, to);
     }
 }

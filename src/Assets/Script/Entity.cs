@@ -134,6 +134,8 @@ namespace Assets.Script
                 //若有判定条件且条件不满足时，退出当前状态
                 if (pred != null && !pred())
                 {
+                    moveCoroutine = null;
+                    Animator.SetFloat("Speed", 0);
                     StopCurrentState();
                     yield break;
                 }

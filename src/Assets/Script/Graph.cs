@@ -325,7 +325,7 @@ namespace Assets.Script
 
             while (true)
             {
-                path.Add(GetNodePos(nodeId));
+                path.Add(GetNodePos(nodeId, level));
                 // tryX
                 int xSrc, zSrc;
                 NodeIdToXZ(nodeId, out xSrc, out zSrc);
@@ -343,15 +343,16 @@ namespace Assets.Script
                 int xDst, zDst;
                 NodeIdToXZ(destNodeId, out xDst, out zDst);
                 // 如果达到边缘 返回终点
-                if (xDst < 0 || xDst >= CellXNum || zDst < 0 || zDst >= CellZNum)
+                // A step past the left or right edge wraps the id into the next row, so x jumps by more than 1; off the grid, to is -1.
+                if (xDst < 0 || xDst >= CellXNum || zDst < 0 || zDst >= CellZNum || Math.Abs(xDst - xSrc) > 1)
                 {
-                    to = destNodeId;
+                    to = -1;
                     break;
                 }
 
                 bool isXCrossZ = (Math.Abs(xDst - xSrc) == 1 && Math.Abs(zDst - zSrc) == 1);
                 // 如果是横向跨越节点 且横向节点不可走 返回终点
-                if (!isXCrossZ && (GetNodeTag(destNodeId) & navMask) == 0)
+                if (!isXCrossZ && (GetNodeTag(destNodeId, level) & navMask) == 0)
                 {
                     to = destNodeId;
                     break;
@@ -363,12 +364,12 @@ namespace Assets.Script
                     // 取一个最近的非障碍物节点输出路径
                     int nearNodeId1 = XZToNodeId(xSrc, zDst);
                     int nearNodeId2 = XZToNodeId(xDst, zSrc);
-                    float dis1 = Utils.DistancePointLine(GetNodePos(nearNodeId1), lastTo, curTo);
-                    float dis2 = Utils.DistancePointLine(GetNodePos(nearNodeId2), lastTo, curTo);
+                    float dis1 = Utils.DistancePointLine(GetNodePos(nearNodeId1, level), lastTo, curTo);
+                    float dis2 = Utils.DistancePointLine(GetNodePos(nearNodeId2, level), lastTo, curTo);
                     int chosedNode = dis1 > dis2 ? nearNodeId2 : nearNodeId1;
-                    if ((GetNodeTag(chosedNode) & navMask) != 0)
+                    if ((GetNodeTag(chosedNode, level) & navMask) != 0)
                     {
-                        path.Add(GetNodePos(chosedNode));
+                        path.Add(GetNodePos(chosedNode, level));
                     }
                     else
                     {
@@ -376,7 +377,7 @@ namespace Assets.Script
                         break;
                     }
                     // 如果终点节点不可走 原路返回
-                    if ((GetNodeTag(destNodeId) & navMask) == 0)
+                    if ((GetNodeTag(destNodeId, level) & navMask) == 0)
                     {
                         to = destNodeId;
                         break;
@@ -926,7 +927,7 @@ namespace Assets.Script
         /** 两个坐标点之间的距离 */
         float H(int from, int to)
         {
-            return (GetNodePosByUnionId(from) - GetNodePosByUnionId(to)).sqrMagnitude;
+            return (GetNodePosByUnionId(from) - GetNodePosByUnionId(to)).magnitude;
         }
         #endregion
 

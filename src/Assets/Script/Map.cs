@@ -264,9 +264,18 @@ namespace Assets.Script
 
         public void RemoveBuilding(Node node)
         {
-            if (nodeIdToBuilding.Remove(node))
+            Location building;
+            if (nodeIdToBuilding.TryGetValue(node, out building) && nodeIdToBuilding.Remove(node))
             {
-
+                // the tags AddBuilding gave a pillar or a stair
+                if (building.LocationType == LocationType.Pillar || building.LocationType == LocationType.Stair)
+                {
+                    Graph.RemoveNodeTag(node.NodeId, (int)(Tag.Pillar | Tag.UpStairs), node.Level);
+                }
+                if (building.LocationType == LocationType.Stair)
+                {
+                    Graph.RemoveNodeTag(node.NodeId, (int)(Tag.Land | Tag.DownStairs), node.Level + 1);
+                }
             }
             Graph.RemoveNodeTag(node.NodeId, (int)Tag.Building, node.Level);
         }

@@ -23,6 +23,7 @@ namespace Assets.Script
 		public Location interactingLocation;
 		public Pile Carrying;
 		public Pirate Helping;
+		public Location Feeding; // what a Feed state takes its load to
 		
 		private PirateAI ai;
 

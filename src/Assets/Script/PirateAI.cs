@@ -212,8 +212,8 @@ namespace Assets.Script
                     Log.Debug("MergePile pirate={0} land={1}", pirate.Id, land.gameObject.name);
                     pirate.Occupy = pile;
                     pirate.StartState(EntityStateType.MergePile, MergePileRoutine(pile, pathToPile), () => { pirate.Occupy = null; });
+                    return true;
                 }
-                return true;
             }
             return false;
         }
@@ -410,6 +410,7 @@ namespace Assets.Script
             }, Tag.Land, out feedNode);
             if (path.Count == 0 || feedType == FeedType.None) return false;
             
+            pirate.Feeding = feedTo;
             switch (feedType)
             {
                 case FeedType.UseCarry:
@@ -1038,7 +1039,7 @@ namespace Assets.Script
             if (storage.Disposed) yield break;
             var want = storage.Store.Resources.FirstOrDefault(e => Utils.CanBeEat(e.Type, pirate) && e.Count > 0);
             if (want == null) yield break;
-            GameManager.Map.PiratePickUpPileFromStorage(pirate, storage, want.Type, want.Count);
+            GameManager.Map.PiratePickUpPileFromStorage(pirate, storage, want.Type, count == 0 ? want.Count : count);
         }
 
         public IEnumerator FuckRoutine(List<Vector3> path, bool isFucker, Pirate partner)
@@ -1084,7 +1085,7 @@ namespace Assets.Script
             if (feedTo.LocationType == LocationType.Land && feedTo.IsBlueprint)
             {
                 pathToLocation = GameManager.Map.GetPathToNear(Position, feedTo.transform.position, Tag.Land);
-                pathToLocation.Add(feedTo.transform.position);
+                if (pathToLocation.Count > 0) pathToLocation.Add(feedTo.transform.position);
             }
             else
             {

@@ -154,7 +154,7 @@ namespace ProBuilder2.Examples
 				float scroll = Input.GetAxis (INPUT_MOUSE_SCROLLWHEEL);
 				// The zoom step is zoomSpeed × deltaTime × scroll × 100: a scroll of 0.1 with
 				// zoomSpeed 8 moves the child 80 × deltaTime.
-				transform.GetChild (0).Translate (transform.GetChild (0).forward * zoomSpeed
+				transform.GetChild (0).Translate (Vector3.forward * zoomSpeed
 				                                  * Time.deltaTime * scroll * 100f);
 			}
 
