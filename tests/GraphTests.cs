@@ -45,14 +45,21 @@ public class GraphTests
         Assert.Empty(GameManager.Map.GetPath(from, Game.At(-1, -1, 1), Tag.Land));
     }
 
-    [Fact]
-    public void PathsAreTheShortest()
+    // A 5 x 5 graph at the origin, every node with the tag.
+    static Graph Grid(Tag tag)
     {
         var graph = new Graph(5, 5, Vector3.zero);
         for (int id = 0; id < 25; id++)
         {
-            graph.AddNodeTag(id, (int)Tag.Land);
+            graph.AddNodeTag(id, (int)tag);
         }
+        return graph;
+    }
+
+    [Fact]
+    public void PathsAreTheShortest()
+    {
+        var graph = Grid(Tag.Land);
         Node found;
         graph.GetPath(new Vector3(0, 0, 4), (id, level) => id == 24 || id == 8, (int)Tag.Land, out found);
         Assert.Equal(24, found.NodeId); // from (0, 4): (4, 4), 4 steps straight, is nearer than (3, 1), 3 steps across
@@ -64,25 +71,17 @@ public class GraphTests
         var path = graph.GetPath(new Vector3(0, 0, 3), new Vector3(4, 0, 3), (int)Tag.Land);
         Assert.Equal(2 + 2 * Mathf.Sqrt(2), path.TotalWeight, 3); // round above, not below
 
-        graph = new Graph(5, 5, Vector3.zero);
-        for (int id = 0; id < 25; id++)
-        {
-            graph.AddNodeTag(id, id == 21 ? (int)Tag.Water : (int)Tag.Land); // sea at (1, 4)
-        }
+        graph = Grid(Tag.Land);
+        graph.RemoveNodeTag(21, (int)Tag.Land); // a block at (1, 4)
         path = graph.GetPath(new Vector3(4, 0, 3), new Vector3(0, 0, 4), (int)Tag.Land);
-        Assert.Equal(5, path.TotalWeight, 3); // along z 3 and up, not up first and round the sea
+        Assert.Equal(5, path.TotalWeight, 3); // along z 3 and up, not up first and round the block
     }
 
     [Fact]
     public void ARayStopsAtTheEdgeOfTheGrid()
     {
-        var graph = new Graph(5, 5, Vector3.zero);
-        for (int id = 0; id < 25; id++)
-        {
-            graph.AddNodeTag(id, (int)Tag.Water);
-        }
         int to;
-        Assert.Single(graph.GetRaycastPath(new Vector3(0, 0, 2), 270, (int)Tag.Water, out to)); // west from the left edge
+        Assert.Single(Grid(Tag.Water).GetRaycastPath(new Vector3(0, 0, 2), 270, (int)Tag.Water, out to)); // west from the left edge
         Assert.Equal(-1, to);
     }
 }
