@@ -128,11 +128,11 @@ namespace Assets.Script
             float minDist = float.MaxValue;
             for (int i = 0; i < nodes.Length; i++)
             {
-                float mag = (GetNodePos(i) - pos).sqrMagnitude;
-                if (mag < minDist)
+                float sqrDist = (GetNodePos(i) - pos).sqrMagnitude;
+                if (sqrDist < minDist)
                 {
                     nodeId = i;
-                    minDist = mag;
+                    minDist = sqrDist;
                 }
             }
             level = PosYToLevel(pos.y);
@@ -366,14 +366,14 @@ namespace Assets.Script
                     int nearNodeId2 = XZToNodeId(xDst, zSrc);
                     float dis1 = Utils.DistancePointLine(GetNodePos(nearNodeId1, level), lastTo, curTo);
                     float dis2 = Utils.DistancePointLine(GetNodePos(nearNodeId2, level), lastTo, curTo);
-                    int chosedNode = dis1 > dis2 ? nearNodeId2 : nearNodeId1;
-                    if ((GetNodeTag(chosedNode, level) & navMask) != 0)
+                    int chosenNode = dis1 > dis2 ? nearNodeId2 : nearNodeId1;
+                    if ((GetNodeTag(chosenNode, level) & navMask) != 0)
                     {
-                        path.Add(GetNodePos(chosedNode, level));
+                        path.Add(GetNodePos(chosenNode, level));
                     }
                     else
                     {
-                        to = chosedNode;
+                        to = chosenNode;
                         break;
                     }
                     // 如果终点节点不可走 原路返回
@@ -552,8 +552,7 @@ namespace Assets.Script
             Dictionary<int, bool> closedSet = new Dictionary<int, bool>(GetNodesCount());
             PriorityQueue<int> toCheck = new PriorityQueue<int>(dijComparer);
             Dictionary<int, int> lastNode = new Dictionary<int, int>(GetNodesCount());
-            DijGetPathContext dijGetPathContext = new DijGetPathContext() {closedSet = closedSet, toCheck = toCheck, lastNode = lastNode, gArr = gArr};
-            return dijGetPathContext;
+            return new DijGetPathContext() {closedSet = closedSet, toCheck = toCheck, lastNode = lastNode, gArr = gArr};
         }
 
         private NavPath GetPath(int from, Func<int, int, bool> pred, int navMask, out int targetNodeId, bool useCache = true)
@@ -623,14 +622,14 @@ namespace Assets.Script
             {
                 return path;
             }
-            int t = to;
+            int target = to;
             path.TotalWeight = ctx.gArr[to];
             while (to != from)
             {
                 path.WayPoints.Add(GetNodePosByUnionId(to));
                 if (!ctx.lastNode.ContainsKey(to))
                 {
-                    Log.Error("error lastnode current={0} from={1} to={2}", to, from, t);
+                    Log.Error("error lastnode current={0} from={1} to={2}", to, from, target);
                     return path;
                 }
                 to = ctx.lastNode[to];
@@ -678,13 +677,13 @@ namespace Assets.Script
             // 增加边
             Neighbor edges = AllocEdges();
             // 如果是楼梯 并且可以通过下楼梯 则增加一条下楼梯边
-            if (srcLevel > 0 && nodes[srcNodeId].HasTag(64, srcLevel) && IsWalkable(srcNodeId, srcLevel - 1, navMask))
+            if (srcLevel > 0 && nodes[srcNodeId].HasTag((int)Tag.DownStairs, srcLevel) && IsWalkable(srcNodeId, srcLevel - 1, navMask))
             {
                 edges.AddEdge(srcNodeId, srcLevel - 1, downstairsDis);
             }
 
             // 如果是楼梯 并且可以通过上楼梯 则增加一条上楼梯边
-            if (srcLevel < MaxLevel && nodes[srcNodeId].HasTag(32, srcLevel) && IsWalkable(srcNodeId, srcLevel + 1, navMask))
+            if (srcLevel < MaxLevel && nodes[srcNodeId].HasTag((int)Tag.UpStairs, srcLevel) && IsWalkable(srcNodeId, srcLevel + 1, navMask))
             {
                 edges.AddEdge(srcNodeId, srcLevel + 1, upstairsDis);
             }
@@ -766,12 +765,11 @@ namespace Assets.Script
         public Node GetNearNode(Node fromNode, float facing, float dist)
         {
             var src = GetNodePos(fromNode);
-            var to = Utils.GetDistPointByFacingAndDis(src, facing, dist);
-            return Vector3ToNode(to);
+            return Vector3ToNode(Utils.GetDistPointByFacingAndDis(src, facing, dist));
         }
         #endregion
 
-        #region Boarder
+        #region Border
         public void SetBorderTag(int fromNodeId, int level, int toNodeId, QuarterBorderTag tag)
         {
             int xFrom;
@@ -848,8 +846,7 @@ namespace Assets.Script
         /** 是否可以走通 */
         bool IsWalkable(int nodeId, int level, int navMask)
         {
-            var tag = GetNodeTag(nodeId, level);
-            return (tag & navMask) != 0;
+            return (GetNodeTag(nodeId, level) & navMask) != 0;
         }
 
         #region astar
@@ -893,18 +890,18 @@ namespace Assets.Script
             }
 
             NavPath path = new NavPath() {WayPoints = new List<Vector3>()};
-            int t = to;
-            if (!lastNodeCache.ContainsKey(t))
+            int target = to;
+            if (!lastNodeCache.ContainsKey(target))
             {
                 return path;
             }
-            path.TotalWeight = gCache[t];
+            path.TotalWeight = gCache[target];
             while (to != from)
             {
                 path.WayPoints.Add(GetNodePosByUnionId(to));
                 if (!lastNodeCache.ContainsKey(to))
                 {
-                    Log.Error("error lastnode current={0} from={1} to={2}", to, from, t);
+                    Log.Error("error lastnode current={0} from={1} to={2}", to, from, target);
                     return path;
                 }
                 to = lastNodeCache[to];

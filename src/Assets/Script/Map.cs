@@ -92,10 +92,10 @@ namespace Assets.Script
                 TouchLayers = new List<Transform>();
             for (var i = TouchLayers.Count; i <= level; ++i)
             {
-                var obj = Instantiate(Resources.Load("TouchLayer")) as GameObject;
-                obj.transform.position = new Vector3(0, Graph.GetPosYByLevel(i) + 0.12f, 0);
-                obj.transform.SetParent(TouchLayerRoot);
-                TouchLayers.Add(obj.transform);
+                var touchLayer = Instantiate(Resources.Load("TouchLayer")) as GameObject;
+                touchLayer.transform.position = new Vector3(0, Graph.GetPosYByLevel(i) + 0.12f, 0);
+                touchLayer.transform.SetParent(TouchLayerRoot);
+                TouchLayers.Add(touchLayer.transform);
             }
 
             for (var i = 0; i < TouchLayers.Count; ++i)
@@ -109,11 +109,11 @@ namespace Assets.Script
             Graph.ShowLevel = level;
             GameManager.Main.cameraHeight = Graph.GetPosYByLevel(level);
 
-            foreach (var i in AllLocations)
+            foreach (var location in AllLocations)
             {
-                if (i.HideModel)
+                if (location.HideModel)
                     continue;
-                CheckShow(i.gameObject);
+                CheckShow(location.gameObject);
             }
 
             foreach (var p in GetAllPiles())
@@ -131,8 +131,7 @@ namespace Assets.Script
             foreach (var pirate in GameManager.EntityManager.AllPirates)
             {
                 var nodeLevel = pirate.transform.position.GetNode().Level;
-                var show = IsShow(nodeLevel);
-                if (!show)
+                if (!IsShow(nodeLevel))
                 {
                     SetModelActive(pirate.gameObject, false);
                 }
@@ -176,8 +175,7 @@ namespace Assets.Script
         private void CheckShow(GameObject obj)
         {
             var node = obj.transform.position.GetNode();
-            var show = IsShow(node.Level);
-            SetModelActive(obj, show);
+            SetModelActive(obj, IsShow(node.Level));
         }
 
         public Location GetBottomLand(int nodeId, int level)
@@ -357,11 +355,11 @@ namespace Assets.Script
             {
                 var node2 = Graph.GetNearNode(node, angleY, Graph.CellX);
                 var building = GetBuilding(node2);
-                if (building == null || building.Config.Id != 3) // not tree
+                if (building == null || building.Config.Id != LocationConfig.Tree) // not tree
                     return false;
 
-                var border_tag = Graph.GetBorderTag(node.NodeId, node.Level, node2.NodeId);
-                if (border_tag != QuarterBorderTag.None)
+                var borderTag = Graph.GetBorderTag(node.NodeId, node.Level, node2.NodeId);
+                if (borderTag != QuarterBorderTag.None)
                     return false;
                 return true;
             };
@@ -405,10 +403,10 @@ namespace Assets.Script
             {
                 for (var i = 0; i < root.childCount; ++i)
                 {
-                    var obj = root.GetChild(i).gameObject;
-                    if (!obj.activeSelf)
+                    var child = root.GetChild(i).gameObject;
+                    if (!child.activeSelf)
                         continue;
-                    allLocations.Add(obj.GetComponent<Location>());
+                    allLocations.Add(child.GetComponent<Location>());
                 }
             };
             handleRoot(Buildings);
@@ -439,14 +437,14 @@ namespace Assets.Script
                     {
                         var localBounds = filter.sharedMesh.bounds;
                         var localToWorld = filter.gameObject.transform.localToWorldMatrix;
-                        var bouds = new Bounds(localToWorld.MultiplyPoint(localBounds.center), localToWorld.MultiplyVector(localBounds.size));
+                        var worldBounds = new Bounds(localToWorld.MultiplyPoint(localBounds.center), localToWorld.MultiplyVector(localBounds.size));
                         if (init)
                         {
-                            bounds = bouds;
+                            bounds = worldBounds;
                         }
                         else
                         {
-                            bounds.Encapsulate(bouds);
+                            bounds.Encapsulate(worldBounds);
                         }
                         init = false;
                     }
@@ -464,7 +462,7 @@ namespace Assets.Script
             bounds.extents = new Vector3(bounds.extents.x + 3 * Graph.CellX, bounds.extents.y, bounds.extents.z + 3 * Graph.CellZ);
             int width = (int)(bounds.extents.x * 2 / Graph.CellX);
             int height = (int)(bounds.extents.z * 2 / Graph.CellZ);
-            var LeftBottomCenter = new Vector3(Mathf.Ceil(bounds.center.x - bounds.extents.x + Graph.CellX / 2),
+            var leftBottomCenter = new Vector3(Mathf.Ceil(bounds.center.x - bounds.extents.x + Graph.CellX / 2),
                 4.1f,
                 Mathf.Ceil(bounds.center.z - bounds.extents.z + Graph.CellZ / 2));
 
@@ -475,26 +473,26 @@ namespace Assets.Script
                 maxLevel = Graph.MaxLevel;
                 showLevel = Graph.ShowLevel;
             }
-            Graph = new Graph(width, height, LeftBottomCenter) { Bounds = bounds, MaxLevel = maxLevel, ShowLevel = showLevel };
+            Graph = new Graph(width, height, leftBottomCenter) { Bounds = bounds, MaxLevel = maxLevel, ShowLevel = showLevel };
 
-            foreach (var i in allLocations)
+            foreach (var location in allLocations)
             {
-                var node = i.GetNode();
-                if (i.IsBlueprint)
+                var node = location.GetNode();
+                if (location.IsBlueprint)
                 {
-                    AddBlueprint(node, i);
+                    AddBlueprint(node, location);
                 }
-                else if (i.LocationType == LocationType.Land)
+                else if (location.LocationType == LocationType.Land)
                 {
-                    AddLand(node, i);
+                    AddLand(node, location);
                 }
-                else if (i.LocationType == LocationType.Wall)
+                else if (location.LocationType == LocationType.Wall)
                 {
-                    AddWall(node, i);
+                    AddWall(node, location);
                 }
                 else
                 {
-                    AddBuilding(node, i);
+                    AddBuilding(node, location);
                 }
             }
 
@@ -502,10 +500,10 @@ namespace Assets.Script
             {
                 Location land;
                 nodeIdToLand.TryGetValue(node, out land);
-                Location blue;
-                nodeIdToBlueprint.TryGetValue(node, out blue);
-                Location build;
-                nodeIdToBuilding.TryGetValue(node, out build);
+                Location blueprint;
+                nodeIdToBlueprint.TryGetValue(node, out blueprint);
+                Location building;
+                nodeIdToBuilding.TryGetValue(node, out building);
                 if (node.Level == 0 && land == null)
                 {
                     Graph.AddNodeTag(node.NodeId, (int)Tag.Water, node.Level);
@@ -517,7 +515,7 @@ namespace Assets.Script
                 if (!Graph.HasTag(node.NodeId, node.Level, (int)Tag.Water))
                     continue;
                 var allTrue = true;
-                foreach (var near in Graph.GetNearNodes8(node.NodeId, node.Level, 31))
+                foreach (var near in Graph.GetNearNodes8(node.NodeId, node.Level, (int)NavTag.All))
                 {
                     if (!Graph.HasTag(near, node.Level, (int)Tag.Water))
                     {
@@ -572,8 +570,7 @@ namespace Assets.Script
 
         public Tag GetTag(Vector3 pos)
         {
-            var node = Graph.Vector3ToNode(pos);
-            return GetTag(node);
+            return GetTag(Graph.Vector3ToNode(pos));
         }
 
         public void AddTag(Node node, Tag tag)
@@ -600,13 +597,12 @@ namespace Assets.Script
 
         public bool TryGetNearNode(Tag mask, Vector3 pos, out Vector3 near, bool ortho = true)
         {
-            int x, y;
-            Graph.Vector3ToNodeId(pos, out x, out y);
+            int srcNodeId, srcLevel;
+            Graph.Vector3ToNodeId(pos, out srcNodeId, out srcLevel);
             near = Vector3.zero;
 
             int nodeId;
-            var find = Graph.TryGetNearNode((int)mask, x, y, out nodeId, ortho);
-            if (!find)
+            if (!Graph.TryGetNearNode((int)mask, srcNodeId, srcLevel, out nodeId, ortho))
                 return false;
             near = Graph.GetNodePos(nodeId);
             return true;
@@ -654,9 +650,9 @@ namespace Assets.Script
             int nodeId, level;
             Graph.Vector3ToNodeId(target, out nodeId, out level);
             var tos = Graph.GetNearNodes4(nodeId, level, (int)navMask);
-            foreach (var ie in tos)
+            foreach (var edge in tos)
             {
-                var path = GetPath(from, Graph.GetNodePos(ie.ToNode()), navMask);
+                var path = GetPath(from, Graph.GetNodePos(edge.ToNode()), navMask);
                 if (path.Count == 0)
                     continue;
                 return path;
@@ -681,11 +677,7 @@ namespace Assets.Script
 
         public List<Vector3> GetPathToFoodStorage(Entity entity, Tag navMask, out Node targetNode, bool useCache = true)
         {
-            return GetPathToStorage(entity.transform.position, (t) =>
-            {
-                var eat = Utils.CanBeEat(t, entity);
-                return eat;
-            }, navMask, out targetNode, useCache);
+            return GetPathToStorage(entity.transform.position, (t) => Utils.CanBeEat(t, entity), navMask, out targetNode, useCache);
         }
 
         public List<Vector3> GetPathToDrinkStorage(Entity entity, Tag navMask, out Node targetNode, bool useCache = true)
@@ -755,13 +747,13 @@ namespace Assets.Script
             feedPile = null;
             pathToFeedSource = null;
             feedStorage = null;
-            foreach (var i in feedTo.GetNeedResource())
+            foreach (var need in feedTo.GetNeedResource())
             {
-                if (pirate.Carrying != null && i.Type == pirate.Carrying.ResourceEntry.Type)
+                if (pirate.Carrying != null && need.Type == pirate.Carrying.ResourceEntry.Type)
                     return FeedType.UseCarry;
                 if (pirate.Carrying == null)
                 {
-                    var pileType = i.Type;
+                    var pileType = need.Type;
                     Pile targetPile;
                     var path = GameManager.Map.GetPathToPile(pirate.transform.position, Tag.Land, out targetPile, (p) => p.ResourceEntry.Type == pileType, false);
                     if (path.Count > 0 && targetPile != null)
@@ -907,8 +899,8 @@ namespace Assets.Script
         {
             if (storage.TryRemove(type) == 0)
                 return;
-            var add = storage.Remove(type, count);
-            var pile = Pile.Add(type, add);
+            var removed = storage.Remove(type, count);
+            var pile = Pile.Add(type, removed);
             pirate.PickUp(pile);
         }
 
