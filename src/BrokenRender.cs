@@ -16,14 +16,14 @@ public class BrokenRender : MonoBehaviour
 	void Update () 
 	{
 		var hp = GetComponent<Location>().Hp;
-		var hpm = GetComponent<Location>().Config.HpMax;
-		if (hp / hpm < 0.3)
+		var hpMax = GetComponent<Location>().Config.HpMax;
+		if (hp / hpMax < 0.3)
 		{
 			brokenObject1.SetActive(true);
 			brokenObject.SetActive(false);
 			perfectObject.SetActive(false);
 		}
-		else if (hp / hpm < 0.6)
+		else if (hp / hpMax < 0.6)
 		{
 			brokenObject1.SetActive(false);
 			brokenObject.SetActive(true);

@@ -13,10 +13,10 @@ public class BuildingSelectEffect : MonoBehaviour {
 		
 	}
 
-	public void Refresh(bool isC)
+	public void Refresh(bool isChosen)
 	{
-		isChosed = isC;
-		if (isC==true)
+		isChosed = isChosen;
+		if (isChosen==true)
 		{
 			transform.Find("ChooseEffect").gameObject.SetActive(true);
 		}

@@ -70,26 +70,26 @@ public class CameraController : MonoBehaviour
 			if (!Application.isEditor || !GameManager.Main.Pause)
 			{
 				var border = 0.05f;//规定了边缘的宽度 相对于屏幕宽高的比值
-				var standardX = Screen.width;
-				var standardY = Screen.height;
+				var screenWidth = Screen.width;
+				var screenHeight = Screen.height;
 
-				var X = Input.mousePosition.x;
-				var Y = Input.mousePosition.y;
+				var mouseX = Input.mousePosition.x;
+				var mouseY = Input.mousePosition.y;
 
 
-				if (X < 0)
+				if (mouseX < 0)
 				{
 					transform.Translate(Vector3.right * xMoveSpeed2 * Time.unscaledDeltaTime * -1, Space.Self);
 				}
-				else if (X > standardX)
+				else if (mouseX > screenWidth)
 				{
 					transform.Translate(Vector3.right * xMoveSpeed2 * Time.unscaledDeltaTime * 1, Space.Self);
 				}
-				else if (Y < 0)
+				else if (mouseY < 0)
 				{
 					transform.Translate(Vector3.forward * yMoveSpeed2 * Time.unscaledDeltaTime * -1, Space.Self);
 				}
-				else if (Y > standardY)
+				else if (mouseY > screenHeight)
 				{
 					transform.Translate(Vector3.forward * yMoveSpeed2 * Time.unscaledDeltaTime * 1, Space.Self);
 				}
@@ -121,10 +121,10 @@ public class CameraController : MonoBehaviour
 			if (Input.GetAxisRaw(INPUT_MOUSE_SCROLLWHEEL) != 0)
 			{
 				var axis = Input.GetAxisRaw(INPUT_MOUSE_SCROLLWHEEL);
-				var door = transform.GetChild(0);
-				var cachePos = door.transform.position;
-				door.Translate(Vector3.forward * zoomSpeed * Time.unscaledDeltaTime * axis * 200, Space.Self);
-				if (door.localPosition.y < MIN_CAM_DISTANCE || door.localPosition.y > MAX_CAM_DISTANCE) door.transform.position = cachePos;
+				var zoomChild = transform.GetChild(0);
+				var cachePos = zoomChild.transform.position;
+				zoomChild.Translate(Vector3.forward * zoomSpeed * Time.unscaledDeltaTime * axis * 200, Space.Self);
+				if (zoomChild.localPosition.y < MIN_CAM_DISTANCE || zoomChild.localPosition.y > MAX_CAM_DISTANCE) zoomChild.transform.position = cachePos;
 			}
 		}
 

@@ -6,11 +6,11 @@ public class CharacterPanel : MonoBehaviour
 {
 	public Pirate player;
 	private GameObject buffElement;
-	private CanvasManager Canvas;
+	private CanvasManager canvasManager;
 	// Use this for initialization
 	void Start ()
 	{
-		Canvas = GameManager.Main.Canvas.GetComponent<CanvasManager>();
+		canvasManager = GameManager.Main.Canvas.GetComponent<CanvasManager>();
 		buffElement = Resources.Load("UI/BuffElement") as GameObject;
 	}
 
@@ -24,21 +24,21 @@ public class CharacterPanel : MonoBehaviour
 		}
 		transform.Find("Name").GetComponent<Text>().text = player.GetComponent<CharacterRender>().name;
 		var buffList = transform.Find("BuffList").gameObject;
-		Canvas.ClearList(buffList);
+		canvasManager.ClearList(buffList);
         if (player.IsHungry())
         {
-            var v = Canvas.AddUI(buffElement, buffList);
-            v.GetComponent<Text>().text = "Hungry";
+            var buff = canvasManager.AddUI(buffElement, buffList);
+            buff.GetComponent<Text>().text = "Hungry";
         }
         if (player.IsThirsty())
         {
-            var v = Canvas.AddUI(buffElement, buffList);
-            v.GetComponent<Text>().text = "Thirsty";
+            var buff = canvasManager.AddUI(buffElement, buffList);
+            buff.GetComponent<Text>().text = "Thirsty";
         }
         if (player.IsSleepy())
         {
-            var v = Canvas.AddUI(buffElement, buffList);
-            v.GetComponent<Text>().text = "Sleepy";
+            var buff = canvasManager.AddUI(buffElement, buffList);
+            buff.GetComponent<Text>().text = "Sleepy";
         }
 	}//buff显示特效(饥饿状态)
 

@@ -53,8 +53,8 @@ public class CharacterRender : MonoBehaviour
         if (AppearanceData == null || AppearanceData.Count == 0)
         {
             // The enum order makes man 0 and woman 1, matching the sex argument of
-            // GenerateApperance.
-            AppearanceData = data.GenerateApperance((int)this.gender);
+            // GenerateAppearance.
+            AppearanceData = data.GenerateAppearance((int)this.gender);
             ChangeAppearanceByData();
         }
     }
@@ -65,10 +65,10 @@ public class CharacterRender : MonoBehaviour
             
     }
     
-    public void ChangeAppearanceData(List<int> data)
+    public void ChangeAppearanceData(List<int> appearanceData)
     {
         // Stores the caller's list itself, so later edits to that list also change AppearanceData.
-        AppearanceData = data;
+        AppearanceData = appearanceData;
         ChangeAppearanceByData();
     }
     public void ChangeAppearanceByData()
@@ -120,37 +120,37 @@ public class CharacterRender : MonoBehaviour
 
         // Each part is parented to its slot first, then zeroed locally so it sits exactly on the
         // slot's pivot.
-        Transform newHeadPrefab = GameObject.Instantiate(headPrefab).transform;
-        newHeadPrefab.SetParent(headSlot);
-        newHeadPrefab.localPosition = Vector3.zero;
-        newHeadPrefab.localEulerAngles = Vector3.zero;
+        Transform headInstance = GameObject.Instantiate(headPrefab).transform;
+        headInstance.SetParent(headSlot);
+        headInstance.localPosition = Vector3.zero;
+        headInstance.localEulerAngles = Vector3.zero;
 
-        Transform newHairPrefab = GameObject.Instantiate(hairPrefab).transform;
+        Transform hairInstance = GameObject.Instantiate(hairPrefab).transform;
         // Tinting runs over the direct children only. Each child needs a MeshRenderer in its own
         // hierarchy, and .material gives each renderer its own copy so the shared prefab material
         // keeps its colour.
-        if (newHairPrefab.GetComponentInChildren<MeshRenderer>())
+        if (hairInstance.GetComponentInChildren<MeshRenderer>())
         {
-            foreach (Transform item in newHairPrefab.transform)
+            foreach (Transform item in hairInstance.transform)
             {
                 item.GetComponentInChildren<MeshRenderer>().material.color = data.HairPalatte[AppearanceData[4]];
             }
         }
-        newHairPrefab.SetParent(headSlot);
-        newHairPrefab.localPosition = Vector3.zero;
-        newHairPrefab.localEulerAngles = Vector3.zero;
+        hairInstance.SetParent(headSlot);
+        hairInstance.localPosition = Vector3.zero;
+        hairInstance.localEulerAngles = Vector3.zero;
 
-        Transform newBodyPrefab = GameObject.Instantiate(bodyPrefab).transform;
-        newBodyPrefab.SetParent(bodySlot);
-        newBodyPrefab.localPosition = Vector3.zero;
-        newBodyPrefab.localEulerAngles = Vector3.zero;
+        Transform bodyInstance = GameObject.Instantiate(bodyPrefab).transform;
+        bodyInstance.SetParent(bodySlot);
+        bodyInstance.localPosition = Vector3.zero;
+        bodyInstance.localEulerAngles = Vector3.zero;
         // The hat is optional. With no hat prefab the hat slot stays empty.
         if (hatPrefab != null)
         {
-            Transform newHatPrefab = GameObject.Instantiate(hatPrefab).transform;
-            newHatPrefab.SetParent(hatSlot);
-            newHatPrefab.localPosition = Vector3.zero;
-            newHatPrefab.localEulerAngles = Vector3.zero;
+            Transform hatInstance = GameObject.Instantiate(hatPrefab).transform;
+            hatInstance.SetParent(hatSlot);
+            hatInstance.localPosition = Vector3.zero;
+            hatInstance.localEulerAngles = Vector3.zero;
         }
 
         // The scene object takes the character's first name, for example "Emma".

@@ -35,8 +35,8 @@ public class CharacterRenderData : MonoBehaviour {
             ManHead.Add(go);
         }
 
-        GameObject[] manBodys = Resources.LoadAll<GameObject>("Skins/ManBody");
-        foreach (var go in manBodys)
+        GameObject[] manBodies = Resources.LoadAll<GameObject>("Skins/ManBody");
+        foreach (var go in manBodies)
         {
             ManBody.Add(go);
         }
@@ -59,8 +59,8 @@ public class CharacterRenderData : MonoBehaviour {
             ManHiar.Add(go);
         }
 
-        GameObject[] womanBodys = Resources.LoadAll<GameObject>("Skins/WomanBody");
-        foreach (var go in womanBodys)
+        GameObject[] womanBodies = Resources.LoadAll<GameObject>("Skins/WomanBody");
+        foreach (var go in womanBodies)
         {
             WomanBody.Add(go);
         }
@@ -80,7 +80,7 @@ public class CharacterRenderData : MonoBehaviour {
     /// sex 0 rolls from the man lists and any other value from the woman lists. Random.Range with
     /// ints excludes the upper bound, so ManHead.Count 4 gives 0 to 3, and an empty list gives 0.
     /// </summary>
-    public List<int> GenerateApperance(int sex)
+    public List<int> GenerateAppearance(int sex)
     {
         if (sex == 0)
         {

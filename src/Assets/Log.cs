@@ -4,14 +4,14 @@ namespace Assets
 {
     class Log
     {
-        public static void Debug(string formmater, params object[] objs)
+        public static void Debug(string format, params object[] objs)
         {
-            UnityEngine.Debug.Log(string.Format(formmater, objs));
+            UnityEngine.Debug.Log(string.Format(format, objs));
         }
 
-        public static void Error(string formmater, params object[] objs)
+        public static void Error(string format, params object[] objs)
         {
-            UnityEngine.Debug.LogError(string.Format(formmater, objs));
+            UnityEngine.Debug.LogError(string.Format(format, objs));
         }
 
         public static void Error(object obj)

@@ -76,7 +76,7 @@ namespace Assets.Script
 
             Add(new LocationConfig
             {
-                Id = 3,
+                Id = Tree,
                 Type = LocationType.Resource,
                 Name = "Tree",
                 PirateInteractAnimation = "IsTreeing",

@@ -71,9 +71,9 @@ namespace ProBuilder2.Examples
 			//鼠标移出屏幕时的卷动
 			if(canOutScreenScroll)
 			{
-				float sroll = 0.05f;
-				float ww = Screen.width;
-				float hh = Screen.height;
+				float border = 0.05f;
+				float screenWidth = Screen.width;
+				float screenHeight = Screen.height;
 
 				float mouse_X = Input.mousePosition.x;
 				float mouse_Y = Input.mousePosition.y;
@@ -84,28 +84,28 @@ namespace ProBuilder2.Examples
 				if(mouse_X < 0f)
 				{
 					transform.Translate (Vector3.right
-					                    * 10f
+					                    * xMoveSpeed2
 					                    * Time.deltaTime
 					                    * -1f, Space.Self);
 				}
-				else if(mouse_X > ww)
+				else if(mouse_X > screenWidth)
 				{
 					transform.Translate (Vector3.right
-					                    * 10f 
+					                    * xMoveSpeed2 
 					                    * Time.deltaTime 
 					                    * 1f, Space.Self);
 				}
 				else if(mouse_Y < 0f)
 				{
 					transform.Translate (Vector3.forward 
-					                    * 10f
+					                    * yMoveSpeed2
 					                    * Time.deltaTime
 					                    * -1f, Space.Self);
 				}
-				else if(mouse_Y > hh)
+				else if(mouse_Y > screenHeight)
 				{
 					transform.Translate (Vector3.forward 
-					                    * 10f 
+					                    * yMoveSpeed2 
 					                    * Time.deltaTime 
 					                    * 1f, Space.Self);
 				}
@@ -139,11 +139,11 @@ namespace ProBuilder2.Examples
 					// The pan runs at 20 units per second scaled by the axis value, in the rig's
 					// local frame, so it follows the current yaw.
 					transform.Translate (Vector3.right
-					                     * 20f
+					                     * xMoveSpeed1
 					                     * Time.deltaTime
 					                     * Input.GetAxis ("Horizontal"), Space.Self);
 					transform.Translate (Vector3.forward 
-					                     * 20f 
+					                     * yMoveSpeed1 
 					                     * Time.deltaTime 
 					                     * Input.GetAxis ("Vertical"), Space.Self);
 				}
