@@ -14,7 +14,7 @@ namespace Assets.Script
         public State CurrentState;
         protected Coroutine moveCoroutine;
 
-        public EntityStateType EntityState { get { return (EntityStateType) (CurrentState == null ? 0 : CurrentState.Type); } }
+        public EntityStateType EntityState { get { return CurrentState == null ? EntityStateType.None : CurrentState.Type; } }
 
         /// <summary>
         /// 生物的血量
@@ -64,12 +64,12 @@ namespace Assets.Script
             }
            
 
-            var hudgo = Instantiate(Resources.Load<GameObject>("PirateHUD"));
-            hudgo.name = name;
-            hudgo.transform.SetParent(GameManager.Main.Canvas.transform);
-            hudgo.transform.SetAsFirstSibling();
-            hudgo.SetActive(true);
-            HUDView = hudgo.GetComponent<EntityHUD>();
+            var hudObject = Instantiate(Resources.Load<GameObject>("PirateHUD"));
+            hudObject.name = name;
+            hudObject.transform.SetParent(GameManager.Main.Canvas.transform);
+            hudObject.transform.SetAsFirstSibling();
+            hudObject.SetActive(true);
+            HUDView = hudObject.GetComponent<EntityHUD>();
             HUDView.SetRoot(this, HUD);
         }
 

@@ -10,7 +10,7 @@ namespace Assets.Script
     /// </summary>
     public class EntityManager : MonoBehaviour
     {
-        private int index;
+        private int lastId;
 
         public IEnumerable<Pirate> AllPirates { get { return All<Pirate>(); } }
         public IEnumerable<Shark> AllSharks { get { return All<Shark>(); } }
@@ -46,7 +46,7 @@ namespace Assets.Script
         /// </summary>
         public void Add<T>(T e) where T : Entity
         {
-            int id = ++index;
+            int id = ++lastId;
             GetDict<T>()[id] = e;
             e.Id = id;
         }

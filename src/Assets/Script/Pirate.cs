@@ -118,7 +118,7 @@ namespace Assets.Script
 				List<Vector3> pathToEmptyLand = GameManager.Map.GetPathToEmptyLand(base.transform.position, Tag.Land, out node, true);
 				if (pathToEmptyLand.Count > 0)
 				{
-					Location location = Location.Load(15);
+					Location location = Location.Load(LocationConfig.PirateBody);
 					location.transform.position = Utils.ToVector3(node);
 					location.transform.eulerAngles = new Vector3(0f, base.transform.eulerAngles.y, 0f);
 					GameManager.Map.AddLocation(node, location);
@@ -132,24 +132,24 @@ namespace Assets.Script
 
 		private void CheckHarm()
 		{
-			int num = 0;
+			int harmfulNeeds = 0;
 			if (this.PirateStatus.Hunger > this.PirateAttr.HungerHarmThreshold)
 			{
-				num++;
+				harmfulNeeds++;
 			}
 			if (this.PirateStatus.Thirsty > this.PirateAttr.ThirstyHarmThreshold)
 			{
-				num++;
+				harmfulNeeds++;
 			}
 			if (this.PirateStatus.Sleepy > this.PirateAttr.SleepyHarmThreshold)
 			{
-				num++;
+				harmfulNeeds++;
 			}
-			if ((this.EntityState == EntityStateType.Eat || this.EntityState == EntityStateType.Drink || this.EntityState == EntityStateType.Sleep) && num == 1)
+			if ((this.EntityState == EntityStateType.Eat || this.EntityState == EntityStateType.Drink || this.EntityState == EntityStateType.Sleep) && harmfulNeeds == 1)
 			{
 				return;
 			}
-			this.Hp -= GameManager.RuntimeConfig.HpDropSpeed * (float)num * Time.deltaTime;
+			this.Hp -= GameManager.RuntimeConfig.HpDropSpeed * harmfulNeeds * Time.deltaTime;
 		}
 		
 		private IEnumerator EveryHalfSecond()
@@ -190,22 +190,22 @@ namespace Assets.Script
 			}
 			if (this.EntityState != EntityStateType.Sleep)
 			{
-				this.PirateStatus.Sleepy += this.PirateAttr.SleepyIncSpeed * Time.deltaTime * (float)(GameManager.Main.IsNight ? 2 : 1);
+				this.PirateStatus.Sleepy += this.PirateAttr.SleepyIncSpeed * Time.deltaTime * (GameManager.Main.IsNight ? 2 : 1);
 			}
-			int num = 0;
+			int pressingNeeds = 0;
 			if (this.IsHungry())
 			{
-				num++;
+				pressingNeeds++;
 			}
 			if (this.IsThirsty())
 			{
-				num++;
+				pressingNeeds++;
 			}
 			if (this.IsSleepy())
 			{
-				num++;
+				pressingNeeds++;
 			}
-			if (num == 0 && this.Hp < GameManager.RuntimeConfig.HpMax)
+			if (pressingNeeds == 0 && this.Hp < GameManager.RuntimeConfig.HpMax)
 			{
 				this.Hp += GameManager.RuntimeConfig.HpIncSpeed * Time.deltaTime;
 			}
@@ -277,7 +277,7 @@ namespace Assets.Script
 			{
 				this.InteractingLocation.InteractStop();
 			}
-			this.StartState(EntityStateType.FallDown, ai.FallDownRotuine(), delegate()
+			this.StartState(EntityStateType.FallDown, ai.FallDownRoutine(), delegate()
 			{
 				this.Animator.SetBool("IsDrowning", false);
 			}, null);
@@ -394,8 +394,8 @@ namespace Assets.Script
 			{
 				return;
 			}
-			int num = storage.Remove(resourceEntry.Type, resourceEntry.Count);
-			this.FetchResource(resourceEntry.Type, num);
+			int removedCount = storage.Remove(resourceEntry.Type, resourceEntry.Count);
+			this.FetchResource(resourceEntry.Type, removedCount);
 			GameManager.ItemManager.Refresh();
 		}
 		

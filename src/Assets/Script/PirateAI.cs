@@ -312,7 +312,7 @@ namespace Assets.Script
 
         IEnumerable<Location> GetNearToFeedLandBlueprint(Node node)
         {
-            var nears = GameManager.Map.Graph.GetNearNodes4(node.NodeId, node.Level, 8);
+            var nears = GameManager.Map.Graph.GetNearNodes4(node.NodeId, node.Level, (int)Tag.Blueprint);
             for (int i = 0; i < nears.Length; ++i)
             {
                 Location l = GameManager.Map.GetBlueprint(nears[i].ToNode());
@@ -355,29 +355,29 @@ namespace Assets.Script
                 
                 Location targetLocation = null;
                 FeedType type = FeedType.None;
-                Pile p = null;
+                Pile sourcePile = null;
                 List<Vector3> sourcePath = null;
-                Location s = null;
-                foreach (Location tl in locations)
+                Location sourceStorage = null;
+                foreach (Location candidate in locations)
                 {
-                    if (tl.State == LocationState.WaitForFeed)
+                    if (candidate.State == LocationState.WaitForFeed)
                     {
-                        type = GameManager.Map.TryFeedLocation(pirate, tl, out p, out sourcePath, out s);
+                        type = GameManager.Map.TryFeedLocation(pirate, candidate, out sourcePile, out sourcePath, out sourceStorage);
                         if (type != FeedType.None)
                         {
-                            targetLocation = tl;
+                            targetLocation = candidate;
                             break;
                         }
                     }
 
-                    if (tl.State != LocationState.WaitForFeed || type == FeedType.None)
+                    if (candidate.State != LocationState.WaitForFeed || type == FeedType.None)
                     {
-                        foreach (Location fl in GetNearToFeedLandBlueprint(node))
+                        foreach (Location nearBlueprint in GetNearToFeedLandBlueprint(node))
                         {
-                            type = GameManager.Map.TryFeedLocation(pirate, fl, out p, out sourcePath, out s);
+                            type = GameManager.Map.TryFeedLocation(pirate, nearBlueprint, out sourcePile, out sourcePath, out sourceStorage);
                             if (type != FeedType.None)
                             {
-                                targetLocation = fl;
+                                targetLocation = nearBlueprint;
                                 break;
                             }
                         }
@@ -394,13 +394,13 @@ namespace Assets.Script
                         break;
                     case FeedType.PickUpPileFromLand:
                         feedTo = targetLocation;
-                        feedPile = p;
+                        feedPile = sourcePile;
                         feedStorage = null;
                         pathToFeedSource = sourcePath;
                         break;
                     case FeedType.PickUpPileFromStorage:
                         feedTo = targetLocation;
-                        feedStorage = s;
+                        feedStorage = sourceStorage;
                         feedPile = null;
                         pathToFeedSource = sourcePath;
                         break;
@@ -567,9 +567,9 @@ namespace Assets.Script
                 return;
             }
 
-            foreach(var t in thinkRoot)
+            foreach(var check in thinkRoot)
             {
-                if (t()) return;
+                if (check()) return;
             }
         }
 
@@ -875,7 +875,7 @@ namespace Assets.Script
             }
             else if (entity is Seagull)
             {
-                pirate.transform.eulerAngles = new Vector3(0, 0, 0);
+                pirate.transform.eulerAngles = Vector3.zero;
                 pirate.Animator.SetBool("IsFightingBareHand_SameFloor", true);
             }
             yield return new WaitForSeconds(3f);
@@ -884,20 +884,20 @@ namespace Assets.Script
             entity.Defeated = true;
         }
 
-        public IEnumerator HelpRoutine(Pirate help, List<Vector3> pathToLand)
+        public IEnumerator HelpRoutine(Pirate drowning, List<Vector3> pathToLand)
         {
             yield return pirate.BeginFollowPath(pathToLand);
             pirate.Animator.SetBool("IsHelping", true);
             float helpTime = 0;
-            while (!help.Die)
+            while (!drowning.Die)
             {
                 yield return null;
                 if (helpTime > 3) break;
                 helpTime += Time.deltaTime;
             }
             pirate.Animator.SetBool("IsHelping", false);
-            help.transform.position = Position;
-            help.StopCurrentState();
+            drowning.transform.position = Position;
+            drowning.StopCurrentState();
         }
 
         public IEnumerator DrownRoutine(Vector3 pos)
@@ -924,14 +924,14 @@ namespace Assets.Script
         {
             yield return pirate.BeginFollowPath(pathToPile);
             Pile anotherPile;
-            var pathToAnthoerPile = GameManager.Map.GetPathToPile(Position, Tag.Land, out anotherPile, 
+            var pathToAnotherPile = GameManager.Map.GetPathToPile(Position, Tag.Land, out anotherPile, 
                 p => p != pile && p.ResourceEntry.Type == pile.ResourceEntry.Type && !p.IsFull);
-            if (pathToAnthoerPile.Count > 0 && anotherPile != null)
+            if (pathToAnotherPile.Count > 0 && anotherPile != null)
             {
                 GameManager.Map.PiratePickUpPile(pirate, pile.ResourceEntry.Type, 0);
                 pirate.Occupy = null;
                 if (Carrying == null) yield break;
-                yield return pirate.BeginFollowPath(pathToAnthoerPile);
+                yield return pirate.BeginFollowPath(pathToAnotherPile);
                 pirate.Drop(Position);
             }
         }
@@ -986,13 +986,12 @@ namespace Assets.Script
             }
         }
 
-        public IEnumerator FallDownRotuine()
+        public IEnumerator FallDownRoutine()
         {
-            var current = pirate.transform.position;
-            var to = new Vector3(current.x, GameManager.Map.Graph.InitialPos.y, current.z);
+            Vector3 originPos = pirate.transform.position;
+            var to = new Vector3(originPos.x, GameManager.Map.Graph.InitialPos.y, originPos.z);
 
             float time = 0;
-            Vector3 originPos = current;
             bool onLand = false;
             pirate.Animator.SetBool("IsDrowning", true);
             while (time < GameManager.RuntimeConfig.PirateFallDownTime)
