@@ -31,20 +31,20 @@ public class BillPanel : MonoBehaviour
 		}
 		var config = Location.Config;
 		//可以制作的对象
-		foreach (var i in config.Bills)
+		foreach (var billId in config.Bills)
 		{
-			var vb = Instantiate(billButtomPrefab);
-			vb.GetComponent<Image>().sprite = Resources.Load<Sprite>("Icons/" + BillConfig.Get(i).Name);
-			vb.GetComponentInChildren<Text>().text = BillConfig.Get(i).Name;
-			vb.transform.SetParent(recipeRoot);
-			vb.GetComponent<Button>().onClick.AddListener(() => { AddTask(i); });
+			var billButton = Instantiate(billButtomPrefab);
+			billButton.GetComponent<Image>().sprite = Resources.Load<Sprite>("Icons/" + BillConfig.Get(billId).Name);
+			billButton.GetComponentInChildren<Text>().text = BillConfig.Get(billId).Name;
+			billButton.transform.SetParent(recipeRoot);
+			billButton.GetComponent<Button>().onClick.AddListener(() => { AddTask(billId); });
 
-			foreach (var recipe in BillConfig.Get(i).Consume)
+			foreach (var ingredient in BillConfig.Get(billId).Consume)
 			{
-				var ve = Instantiate(billRecipeElementPrefab);
-				ve.transform.SetParent(vb.GetComponent<BuildingListTooltip>().tooltip);
-				ve.GetComponentInChildren<Text>().text = "x" + recipe.Value;
-				ve.GetComponentInChildren<Image>().sprite = Resources.Load<Sprite>("Icons/" + ItemConfig.Get(recipe.Key).Name);
+				var recipeElement = Instantiate(billRecipeElementPrefab);
+				recipeElement.transform.SetParent(billButton.GetComponent<BuildingListTooltip>().tooltip);
+				recipeElement.GetComponentInChildren<Text>().text = "x" + ingredient.Value;
+				recipeElement.GetComponentInChildren<Image>().sprite = Resources.Load<Sprite>("Icons/" + ItemConfig.Get(ingredient.Key).Name);
 			}
 		}
 
@@ -68,14 +68,14 @@ public class BillPanel : MonoBehaviour
 		AddQueueBill(id);
 	}
 
-	public void AddQueueBill(int b)
+	public void AddQueueBill(int billId)
 	{
-		var vb = Instantiate(billPrefab);
-		vb.transform.SetParent(billsRoot);
-		vb.GetComponent<Image>().sprite = Resources.Load<Sprite>("Icons/" + BillConfig.Get(b).Name);
-		if (vb.GetComponentInChildren<Text>())
+		var billElement = Instantiate(billPrefab);
+		billElement.transform.SetParent(billsRoot);
+		billElement.GetComponent<Image>().sprite = Resources.Load<Sprite>("Icons/" + BillConfig.Get(billId).Name);
+		if (billElement.GetComponentInChildren<Text>())
 		{
-			vb.GetComponentInChildren<Text>().text = BillConfig.Get(b).Name;
+			billElement.GetComponentInChildren<Text>().text = BillConfig.Get(billId).Name;
 		}
 	}
 }

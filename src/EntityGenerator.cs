@@ -16,12 +16,12 @@ public class EntityGenerator : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        StartCoroutine(Do());
+        StartCoroutine(GenerateRoutine());
     }
     /// <summary>
     /// One pass takes at least 25 seconds, because of the 15 second and 10 second waits.
     /// </summary>
-    IEnumerator Do()
+    IEnumerator GenerateRoutine()
     {
         // Both values are locals of the coroutine, so the cooldown resets only if the coroutine is
         // restarted. The first pairing needs Time.time above 180.
@@ -36,10 +36,10 @@ public class EntityGenerator : MonoBehaviour
             // passes.
             if (GameManager.EntityManager.Count<Shark>() < sharkCount)
             {
-                var s = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Shark")).GetComponent<Shark>();
-                s.transform.position = new Vector3(0, -2.5f, 0);
-                GameManager.EntityManager.Add(s);
-                s.transform.SetParent(GameManager.Map.Animals);
+                var shark = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Shark")).GetComponent<Shark>();
+                shark.transform.position = new Vector3(0, -2.5f, 0);
+                GameManager.EntityManager.Add(shark);
+                shark.transform.SetParent(GameManager.Map.Animals);
             }
 
             yield return new WaitForSeconds(10);
@@ -47,10 +47,10 @@ public class EntityGenerator : MonoBehaviour
             var seagullCount = ActiveSeagullCount();
             if (GameManager.EntityManager.Count<Seagull>() < seagullCount)
             {
-                var s = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Seagull")).GetComponent<Seagull>();
-                s.transform.position = Seagull.GetRandomShowUpPosition();
-                GameManager.EntityManager.Add(s);
-                s.transform.SetParent(GameManager.Map.Animals);
+                var seagull = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Seagull")).GetComponent<Seagull>();
+                seagull.transform.position = Seagull.GetRandomShowUpPosition();
+                GameManager.EntityManager.Add(seagull);
+                seagull.transform.SetParent(GameManager.Map.Animals);
             }
 
             // FirstOrDefault takes the first match in AllPirates order, giving null when no pirate

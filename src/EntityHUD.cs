@@ -83,8 +83,8 @@ public class EntityHUD : MonoBehaviour
             {
                 // Example: a pirate that is hungry and sleepy gives the list [0, 2], so each icon
                 // has about an even chance of being shown.
-                var n = DiesreTooltipIconList[UnityEngine.Random.Range(0, DiesreTooltipIconList.Count)];
-                DiesreTooltipIcon.sprite = DiesreTooltipTex[n];
+                var iconIndex = DiesreTooltipIconList[UnityEngine.Random.Range(0, DiesreTooltipIconList.Count)];
+                DiesreTooltipIcon.sprite = DiesreTooltipTex[iconIndex];
                 DiesreTooltip.SetActive(true);
             }
             else
@@ -191,10 +191,10 @@ public class EntityHUD : MonoBehaviour
     }
 
 
-    public void Play(int t, int val)
+    public void Play(int itemType, int count)
     {
         // An int turns into plain digits here, so type 3 loads the prefab at PiaoZi/3.
-        Play(t.ToString().ToLower(), val);
+        Play(itemType.ToString().ToLower(), count);
     }
 
     public void Play(string resourceName, int val)
@@ -246,9 +246,9 @@ public class EntityHUD : MonoBehaviour
 
 
 
-    public void PlayLack(int t, int val)
+    public void PlayLack(int itemType, int count)
     {
-        PlayLack(t.ToString().ToLower(), val);
+        PlayLack(itemType.ToString().ToLower(), count);
     }
 
     public void PlayLack(Resource lack)

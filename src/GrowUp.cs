@@ -30,7 +30,7 @@ public class GrowUp : MonoBehaviour
         if (age > growTime)
         {
 
-            var child = GameObject.Instantiate(playerPrefab, transform.position, Quaternion.identity) as GameObject;
+            var child = GameObject.Instantiate(playerPrefab, transform.position, Quaternion.identity);
 
             if (Random.Range(0f, 1f) > 0.5f)
             {

@@ -15,10 +15,10 @@ public class ItemManager : MonoBehaviour
         public int amount;
         public GameObject UIObject;
 
-        public ItemUIlist(int a, int b, GameObject ui)
+        public ItemUIlist(int id, int amount, GameObject ui)
         {
-            this.id = a;
-            this.amount = b;
+            this.id = id;
+            this.amount = amount;
             this.UIObject = ui;
         }
     }
@@ -41,7 +41,6 @@ public class ItemManager : MonoBehaviour
 
     private IEnumerator ForceRefreshInterval()
     {
-        var threshold = 5;
         while (true)
         {
             yield return new WaitForSeconds(0.5f);
@@ -72,9 +71,8 @@ public class ItemManager : MonoBehaviour
         var allItems = ConfigBase<ItemConfig>.Configs;
         foreach (var item in allItems)
         {
-            var count = GetResourceCount(item.Id);
-            resources.TryGetValue(item.Id, out var thisId);
-            allResources.Add(item.Id, thisId);
+            resources.TryGetValue(item.Id, out var count);
+            allResources.Add(item.Id, count);
         }
 
         foreach (var pair in allResources)
@@ -107,8 +105,7 @@ public class ItemManager : MonoBehaviour
     public void RemoveItemUI(int id)
     {
         itemCountList.TryGetValue(id, out var entry);
-        var UIObject = entry.UIObject;
-        Destroy(UIObject);
+        Destroy(entry.UIObject);
         itemCountList.Remove(id);
     }
 
@@ -124,10 +121,10 @@ public class ItemManager : MonoBehaviour
             Resources.Load<Sprite>("Icons/" + itemName.ToLower());
     }
 
-    public int GetResourceCount(int t)
+    public int GetResourceCount(int itemId)
     {
         var count = 0;
-        resources.TryGetValue(t, out count);
+        resources.TryGetValue(itemId, out count);
         return count;
     }
 }

@@ -80,21 +80,21 @@ public class Pile : MonoBehaviour
         if (Disposed) return;
         Disposed = true;
         //执行物理消亡的逻辑
-        foreach (var i in items)
+        foreach (var item in items)
         {
             // Clearing isKinematic hands each item to physics, so the push and spin below move it.
             // The pile object is removed 3 s later, since physics gives no signal when it has
             // finished.
-            i.GetComponent<Rigidbody>().isKinematic = false;
+            item.GetComponent<Rigidbody>().isKinematic = false;
 
             // Random sideways push of up to 50 per axis in the item's own space, plus a random
             // spin, so the items scatter in different ways.
-            var dir = new Vector3(Random.Range(-1f, 1f), 0, Random.Range(-1f, 1f));
-            dir *= 50f;
-            i.GetComponent<Rigidbody>().AddRelativeForce(dir);
-            var dir1 = new Vector3(Random.Range(-1f, 1f), Random.Range(-1f, 1f), Random.Range(-1f, 1f));
-            dir1 *= 50f;
-            i.GetComponent<Rigidbody>().AddRelativeTorque(dir1);
+            var force = new Vector3(Random.Range(-1f, 1f), 0, Random.Range(-1f, 1f));
+            force *= 50f;
+            item.GetComponent<Rigidbody>().AddRelativeForce(force);
+            var torque = new Vector3(Random.Range(-1f, 1f), Random.Range(-1f, 1f), Random.Range(-1f, 1f));
+            torque *= 50f;
+            item.GetComponent<Rigidbody>().AddRelativeTorque(torque);
         }
 
         //啊 需要播放一个完整的动画 这个物体是根据物理系统做的动画

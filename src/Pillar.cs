@@ -44,24 +44,24 @@ public class Pillar : MonoBehaviour
         var node = Utils.GetNode(transform.position);
         // The level above is used because the pillar's node sits one level below the structure it
         // holds up.
-        var nodes = GameManager.Map.Graph.GetNearNodes4SameLevel(node.NodeId,node.Level+1,1);
-        foreach (var n in nodes)
+        var edges = GameManager.Map.Graph.GetNearNodes4SameLevel(node.NodeId,node.Level+1,1);
+        foreach (var edge in edges)
         {
-            var dir = transform.InverseTransformDirection((n.ToNode().ToVector3() - transform.position).FixY(0));
+            var dir = transform.InverseTransformDirection((edge.ToNode().ToVector3() - transform.position).FixY(0));
             var y = dir.GetAngleY();
             SetPillar(y, true);
         }
     }
     #endregion
 
-    void SetPillar(float euler, bool state)
+    void SetPillar(float angle, bool active)
     {
         // Each slot accepts its angle within 2°, written either positive or negative: slots[0]
         // near 0 or -360, [1] near 90 or -270, [2] near ±180, [3] near 270 or -90. An angle of -90
         // sets slots[3], while 45 matches no slot and changes nothing. slots needs four entries.
-        if ((euler >= -2 && euler <= +2) || (euler >= -360 - 2 && euler <= -360 + 2)) slots[0].gameObject.SetActive(state);
-        if ((euler >= 90 - 2 && euler <= +90 + 2) || (euler >= -270 - 2 && euler <= -270 + 2)) slots[1].gameObject.SetActive(state);
-        if ((euler >= 180 - 2 && euler <= 180 + 2) || (euler >= -180 - 2 && euler <= -180 + 2)) slots[2].gameObject.SetActive(state);
-        if ((euler >= 270 - 2 && euler <= +270 + 2) || (euler >= -90 - 2 && euler <= -90 + 2)) slots[3].gameObject.SetActive(state);
+        if ((angle >= -2 && angle <= +2) || (angle >= -360 - 2 && angle <= -360 + 2)) slots[0].gameObject.SetActive(active);
+        if ((angle >= 90 - 2 && angle <= +90 + 2) || (angle >= -270 - 2 && angle <= -270 + 2)) slots[1].gameObject.SetActive(active);
+        if ((angle >= 180 - 2 && angle <= 180 + 2) || (angle >= -180 - 2 && angle <= -180 + 2)) slots[2].gameObject.SetActive(active);
+        if ((angle >= 270 - 2 && angle <= +270 + 2) || (angle >= -90 - 2 && angle <= -90 + 2)) slots[3].gameObject.SetActive(active);
     }
 }

@@ -1,6 +1,6 @@
 /*
  * Drives a seagull entity. A Think loop polls every 0.4 to 1.2 seconds and, while the gull is Idle
- * or None, either starts a BittingPile state toward an unsheltered edible pile or flies to a
+ * or None, either starts an EatPile state toward an unsheltered edible pile or flies to a
  * random point above the map. Hp drains only in Idle or None and is restored by eating. When Hp
  * drops below zero the gull falls, may place location 17 on nearby empty land, and is destroyed.
  * Bitting marks the pile a gull has claimed so that other gulls skip it.
@@ -23,7 +23,7 @@ public class Seagull : Entity
 
     private void Awake()
     {
-        // Cruise speeds. EatPileRoutine raises them, and the BittingPile exit callback restores
+        // Cruise speeds. EatPileRoutine raises them, and the EatPile exit callback restores
         // these same values.
         MoveSpeed = 1f;
         RotateSpeed = 10f;
@@ -52,7 +52,7 @@ public class Seagull : Entity
                 // coroutine is started afterwards so the stop does not cancel it.
                 StopAllCoroutines();
                 GameManager.EntityManager.Remove(this);
-                StartCoroutine(FallDownRotuine());
+                StartCoroutine(FallDownRoutine());
             }
         }
     }
@@ -63,12 +63,12 @@ public class Seagull : Entity
     /// search origin. It then waits 0.1 seconds, places location 17 at the nearest empty land found
     /// from that origin if a path exists, and always destroys the gull.
     /// </summary>
-    System.Collections.IEnumerator FallDownRotuine()
+    System.Collections.IEnumerator FallDownRoutine()
     {
         Vector3 to = new Vector3(this.transform.position.x, 0, this.transform.position.z);
         float time = 0;
         var originPos = this.transform.position;
-        bool hasBody = false;
+        bool hitLand = false;
         while (time < GameManager.RuntimeConfig.SeagullFallDownTime)
         {
             time += Time.deltaTime;
@@ -79,14 +79,14 @@ public class Seagull : Entity
             if (land != null)
             {
                 to = land.transform.position;
-                hasBody = true;
+                hitLand = true;
                 break;
             }
             yield return null;
         }
 
         // Snaps to the ground point; this covers a zero fall time, where the loop never runs.
-        if (!hasBody)
+        if (!hitLand)
         {
             this.transform.position = to;
         }
@@ -96,7 +96,7 @@ public class Seagull : Entity
         var path = GameManager.Map.GetPathToEmptyLand(to, Tag.Land, out targetNode, true);
         if (path.Count > 0)
         {
-            Location location = Location.Load(17);
+            Location location = Location.Load(LocationConfig.SeagullBody);
             location.transform.position = targetNode.ToVector3();
             location.transform.eulerAngles = new Vector3(0, this.transform.eulerAngles.y, 0);
             GameManager.Map.AddLocation(targetNode, location);
@@ -176,12 +176,10 @@ public class Seagull : Entity
     /// </summary>
     public static Vector3 GetRandomShowUpPosition()
     {
-        Bounds b = GameManager.Map.Graph.Bounds;
-        var pos = new Vector3(
-            Random.Range(b.center.x - b.extents.x, b.center.x + b.extents.x), GameManager.Map.Graph.GetPosYByLevel(GameManager.Map.Graph.MaxLevel), 
-            Random.Range(b.center.z - b.extents.z, b.center.z + b.extents.z));
-
-        return pos;
+        Bounds bounds = GameManager.Map.Graph.Bounds;
+        return new Vector3(
+            Random.Range(bounds.center.x - bounds.extents.x, bounds.center.x + bounds.extents.x), GameManager.Map.Graph.GetPosYByLevel(GameManager.Map.Graph.MaxLevel), 
+            Random.Range(bounds.center.z - bounds.extents.z, bounds.center.z + bounds.extents.z));
     }
 
     /// <summary>

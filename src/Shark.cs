@@ -79,7 +79,7 @@ public class Shark : Entity
         return false;
     }
 
-    bool CheckAttakLandDirect()
+    bool CheckAttackLandDirect()
     {
         if(Defeated)
             return false;
@@ -151,7 +151,7 @@ public class Shark : Entity
             // Unlike the seagull, only None counts as free here.
             if (EntityState != EntityStateType.None)
                 continue;
-            if(CheckAttakLandDirect())
+            if(CheckAttackLandDirect())
                 continue;
             if(CheckAttackPirate())
                 continue;
@@ -184,10 +184,10 @@ public class Shark : Entity
         var tryCount = 0;
         while (true)
         {
-            Bounds b = GameManager.Map.Graph.Bounds;
-            var targetPos = new Vector3(Random.Range(b.center.x - b.extents.x, b.center.x + b.extents.x),
+            Bounds bounds = GameManager.Map.Graph.Bounds;
+            var targetPos = new Vector3(Random.Range(bounds.center.x - bounds.extents.x, bounds.center.x + bounds.extents.x),
                 GameManager.Map.Graph.InitialPos.y,
-                Random.Range(b.center.z - b.extents.z, b.center.z + b.extents.z));
+                Random.Range(bounds.center.z - bounds.extents.z, bounds.center.z + bounds.extents.z));
 
             // A point counts only if it lies in the graph, is deep water and has a path over
             // water.
@@ -265,9 +265,6 @@ public class Shark : Entity
 
         this.transform.LookAt(target);
 
-        var direction = (target - transform.position).normalized;
-        var divePos = new Vector3(target.x, -0.5f, target.z) - new Vector3(direction.x * SharkMoveDis, 0, direction.z * SharkMoveDis);
-
         float beginAttack = Time.time;
         // Claims the tile so that other sharks' CheckTargetValid rejects it.
         Bitting = land;
@@ -338,10 +335,10 @@ public class Shark : Entity
     bool GetRandomShowUpPosition(out Vector3 pos)
     {
         pos = Vector3.zero;
-        List<Node> list = GameManager.Map.Graph.GetNodes(n => GameManager.Map.HasTag(n, Tag.DeepWater)).ToList();
-        if (list.Count == 0)
+        List<Node> deepWaterNodes = GameManager.Map.Graph.GetNodes(n => GameManager.Map.HasTag(n, Tag.DeepWater)).ToList();
+        if (deepWaterNodes.Count == 0)
             return false;
-        pos = list[Random.Range(0, list.Count)].ToVector3();
+        pos = deepWaterNodes[Random.Range(0, deepWaterNodes.Count)].ToVector3();
         return true;
     }
 
@@ -370,7 +367,7 @@ public class Shark : Entity
                 var path = GameManager.Map.GetPathToEmptyLand(transform.position, Tag.Land, out dest, true);
                 if (path.Count > 0)
                 {
-                    Location location = Location.Load(16);
+                    Location location = Location.Load(LocationConfig.SharkBody);
                     location.transform.position = dest.ToVector3();
                     location.transform.eulerAngles = new Vector3(0, this.transform.eulerAngles.y, 0);
                     GameManager.Map.AddLocation(dest, location);

@@ -52,7 +52,7 @@ public class Storage : MonoBehaviour
         }
         else
         {
-            if(StorageType==global::StorageType.StorageBox)
+            if(StorageType==StorageType.StorageBox)
             {
                 OnBuildComplete();
             }
@@ -87,10 +87,10 @@ public class Storage : MonoBehaviour
             case LocationType.Land:
                 break;
             case LocationType.Facility:
-                var consumeLimit = Location.Config.Bills.Select(i =>
+                var consumeLimit = Location.Config.Bills.Select(billId =>
                 {
-                    var b = ConfigBase<BillConfig>.Get(i);
-                    return b.Consume.Concat(b.Produce)
+                    var bill = ConfigBase<BillConfig>.Get(billId);
+                    return bill.Consume.Concat(bill.Produce)
                         .Select(kv => new KeyValuePair<int, int>(kv.Key, kv.Value * 5));
                 }).Aggregate(new Dictionary<int, int>(), Utils.Max);
                 proposedStoreLimit = Utils.Max(proposedStoreLimit, consumeLimit);
@@ -100,7 +100,7 @@ public class Storage : MonoBehaviour
                 this.Location.OnBuildComplete += OnBuildComplete;
                 break;
             case LocationType.Building:
-                if (StorageType == global::StorageType.StorageBox)
+                if (StorageType == StorageType.StorageBox)
                 {
                     this.Location.OnBuildComplete += OnBuildComplete;
                 }
@@ -118,10 +118,10 @@ public class Storage : MonoBehaviour
         {
             StoreLimit.Resources.RemoveAll(re => Location.Config.BuildRes.Any(kv => kv.Key == re.Type));
         }
-        var woodEntry = StoreLimit.Resources.FindIndex(re => re.Type == ItemConfig.Wood);
-        if (woodEntry >= 0)
+        var woodIndex = StoreLimit.Resources.FindIndex(re => re.Type == ItemConfig.Wood);
+        if (woodIndex >= 0)
         {
-            StoreLimit.Resources.RemoveAt(woodEntry);
+            StoreLimit.Resources.RemoveAt(woodIndex);
         }
         Activated = false;
         Location.State = LocationState.WaitForFeed;
@@ -203,8 +203,7 @@ public class Storage : MonoBehaviour
     /// </summary>
     public int TryRemove(int type)
     {
-        var count = Store.GetCount(type);
-        return count;
+        return Store.GetCount(type);
     }
 
     /// <summary>

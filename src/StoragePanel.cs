@@ -28,17 +28,17 @@ public class StoragePanel : MonoBehaviour {
         }
 
         Resource store = Location.GetComponent<Storage>().Store;
-        foreach (var item in store.Resources) {
-            AddQueueStorage(item);
+        foreach (var entry in store.Resources) {
+            AddQueueStorage(entry);
         }
     }
 
-    public void AddQueueStorage(ResourceEntry m) {
-        var obj = Instantiate(storagePrefab);
-        obj.transform.SetParent(storageRoot);
+    public void AddQueueStorage(ResourceEntry entry) {
+        var element = Instantiate(storagePrefab);
+        element.transform.SetParent(storageRoot);
 
-        obj.GetComponent<UnityEngine.UI.Image>().sprite = Resources.Load<Sprite>("Icons/" + ItemConfig.Get(m.Type).Name);
-        if (obj.GetComponentInChildren<UnityEngine.UI.Text>())
-            obj.GetComponentInChildren<UnityEngine.UI.Text>().text = "x" + m.Count;
+        element.GetComponent<UnityEngine.UI.Image>().sprite = Resources.Load<Sprite>("Icons/" + ItemConfig.Get(entry.Type).Name);
+        if (element.GetComponentInChildren<UnityEngine.UI.Text>())
+            element.GetComponentInChildren<UnityEngine.UI.Text>().text = "x" + entry.Count;
     }
 }
