@@ -56,40 +56,40 @@ public class CanvasManager : MonoBehaviour
 	{
 		foreach (var config in LocationConfig.Configs)
 		{
-			var obj = Resources.Load<GameObject>("UI/BuildingListElement");
+			var elementPrefab = Resources.Load<GameObject>("UI/BuildingListElement");
 			if (!config.ShowInBuildingList)
 				continue;
-			var vobj = AddUI(obj, buildMenu_BuildList[(int)config.BuildingType]);
-			var name = vobj.transform.Find("ToolTip").Find("Name");
-			name.GetComponent<Text>().text = config.Name;
+			var element = AddUI(elementPrefab, buildMenu_BuildList[(int)config.BuildingType]);
+			var nameLabel = element.transform.Find("ToolTip").Find("Name");
+			nameLabel.GetComponent<Text>().text = config.Name;
 			//立刻布局
 			buildMenu_BuildList[(int)config.BuildingType].transform.parent.parent.GetComponent<ScrollRect>().Rebuild(CanvasUpdate.Layout);
 			var sprite = Resources.Load<Sprite>("BuildingListIcons/" + config.Name);
 			if (sprite != null)
 			{
-				vobj.transform.Find("Icon").GetComponent<Image>().sprite = sprite;
+				element.transform.Find("Icon").GetComponent<Image>().sprite = sprite;
 			}
-			vobj.GetComponent<Button>().onClick.AddListener(() => { GameManager.Main.ClickBuildButton(config.Id); });
+			element.GetComponent<Button>().onClick.AddListener(() => { GameManager.Main.ClickBuildButton(config.Id); });
 
-			var ms = config.BuildRes;
-			var msp = vobj.transform.Find("ToolTip").Find("MaterialSlot").gameObject;
-			var mso = Resources.Load<GameObject>("UI/BuildMaterialElement");
-			foreach (var m in ms)
+			var buildRes = config.BuildRes;
+			var materialSlot = element.transform.Find("ToolTip").Find("MaterialSlot").gameObject;
+			var materialElementPrefab = Resources.Load<GameObject>("UI/BuildMaterialElement");
+			foreach (var res in buildRes)
 			{
-				var r = AddUI(mso, msp);
-				r.GetComponentInChildren<Text>().text = "x" + m.Value;
-				r.GetComponentInChildren<Image>().sprite = Resources.Load<Sprite>("Icons/" + ItemConfig.Get(m.Key).Name);
+				var materialElement = AddUI(materialElementPrefab, materialSlot);
+				materialElement.GetComponentInChildren<Text>().text = "x" + res.Value;
+				materialElement.GetComponentInChildren<Image>().sprite = Resources.Load<Sprite>("Icons/" + ItemConfig.Get(res.Key).Name);
 			}
 		}
 	}
 
-	public void OperateUI(UIOperateMode UIOperateMode, GameObject targetUI)
+	public void OperateUI(UIOperateMode mode, GameObject targetUI)
 	{
-		if (UIOperateMode == UIOperateMode.Active)
+		if (mode == UIOperateMode.Active)
 			ActiveUI(targetUI);
-		if (UIOperateMode == UIOperateMode.InActive)
+		if (mode == UIOperateMode.InActive)
 			InActiveUI(targetUI);
-		if (UIOperateMode == UIOperateMode.Toggle)
+		if (mode == UIOperateMode.Toggle)
 			ToggleUI(targetUI);
 	}
 
@@ -112,10 +112,10 @@ public class CanvasManager : MonoBehaviour
 		else
 		{
 			targetUI.SetActive(true);
-			var target = targetUI.GetComponent<InputField>();
-			if (target != null)
+			var inputField = targetUI.GetComponent<InputField>();
+			if (inputField != null)
 			{
-				target.ActivateInputField();
+				inputField.ActivateInputField();
 			}
 		}
 	}
@@ -230,9 +230,9 @@ public class CanvasManager : MonoBehaviour
 	}
 
 	//往子窗口添加文字
-	public void WriteInChild(GameObject tar, string name, string text)
+	public void WriteInChild(GameObject target, string name, string text)
 	{
-		tar.transform.Find(name).GetComponent<Text>().text = text;
+		target.transform.Find(name).GetComponent<Text>().text = text;
 	}
 
 	//刷新存档列表
@@ -242,47 +242,47 @@ public class CanvasManager : MonoBehaviour
 		{
 			return;
 		}
-		var fs = Directory.GetFiles("save", "*");
-		List<GameObject> li1 = new List<GameObject>();
-		var li = fs.Select(p => new SaveHead()
+		var files = Directory.GetFiles("save", "*");
+		List<GameObject> oldSlots = new List<GameObject>();
+		var saveHeads = files.Select(p => new SaveHead()
 		{
 			FileName = Path.GetFileName(p),
 			LastChangedTime = File.GetLastWriteTime(p)
 		}).OrderByDescending(p => p.LastChangedTime);
 		for (int i = 0; i < systemMenu_SaveSlot.transform.childCount; i++)
 		{
-			li1.Add(systemMenu_SaveSlot.transform.GetChild(i).gameObject);
+			oldSlots.Add(systemMenu_SaveSlot.transform.GetChild(i).gameObject);
 		}
-		foreach (var child in li1)
+		foreach (var child in oldSlots)
 		{
 			Destroy(child);
 		}
-		foreach (var saveData in li)
+		foreach (var saveHead in saveHeads)
 		{
 			//需要创建新存档格子
-			var newSaveData = Resources.Load<GameObject>("UI/SaveElement");
-			var v = AddUI(newSaveData, systemMenu_SaveSlot);
-			v.GetComponent<Button>().onClick.AddListener(() =>
+			var saveElementPrefab = Resources.Load<GameObject>("UI/SaveElement");
+			var saveElement = AddUI(saveElementPrefab, systemMenu_SaveSlot);
+			saveElement.GetComponent<Button>().onClick.AddListener(() =>
 			{
-				GameManager.LoadName = string.Format("save/{0}", saveData.FileName);
+				GameManager.LoadName = string.Format("save/{0}", saveHead.FileName);
 				Application.LoadLevel("test2");
 				Time.timeScale = 1f;
 			});
 			//给格子设置信息
-			v.transform.Find("SaveName").GetComponent<Text>().text = saveData.FileName;
-			v.transform.Find("Time").GetComponent<Text>().text = saveData.LastChangedTime.ToString();
-			Debug.Log(string.Format("name:{0} time:{1}", saveData.FileName, saveData.LastChangedTime));
+			saveElement.transform.Find("SaveName").GetComponent<Text>().text = saveHead.FileName;
+			saveElement.transform.Find("Time").GetComponent<Text>().text = saveHead.LastChangedTime.ToString();
+			Debug.Log(string.Format("name:{0} time:{1}", saveHead.FileName, saveHead.LastChangedTime));
 
 		}
 	}
 
 	//通过路径来添加UI(返回GameObject)
-	public GameObject AddUI(GameObject tar, GameObject slot)
+	public GameObject AddUI(GameObject prefab, GameObject slot)
 	{
-		var vobj = Instantiate(tar);
-		vobj.transform.SetParent(slot.transform);
-		vobj.transform.localPosition = Vector3.zero;
-		return vobj;
+		var instance = Instantiate(prefab);
+		instance.transform.SetParent(slot.transform);
+		instance.transform.localPosition = Vector3.zero;
+		return instance;
 	}
 
     //刷新楼层视图切换列表
@@ -303,13 +303,13 @@ public class CanvasManager : MonoBehaviour
     }
 
     //保存JSON
-    public void Save(string name)
+    public void Save(string fileName)
 	{
 		if (systemMenu_SaveInput.activeSelf && systemMenu_SaveInput.GetComponent<InputField>().wasCanceled)
 		{
 			return;
 		}
-		if (String.IsNullOrEmpty(name))
+		if (String.IsNullOrEmpty(fileName))
 			return;
 
 		try
@@ -322,8 +322,8 @@ public class CanvasManager : MonoBehaviour
 			}
 
 			var jsonString = JsonConvert.SerializeObject(saveData, Formatting.Indented);
-			File.WriteAllText(string.Format("save/{0}", name), jsonString);
-			Log.Debug("save succeed {0}", name);
+			File.WriteAllText(string.Format("save/{0}", fileName), jsonString);
+			Log.Debug("save succeed {0}", fileName);
 		}
 		catch (Exception e)
 		{

@@ -36,10 +36,10 @@ public class GameManager
     public static SaveData GetSaveData()
     {
         var saveData = new SaveData();
-        GameObject asses = GameObject.Find("Assets");
-        for (int i = 0; i < asses.transform.childCount; i++)
+        GameObject assets = GameObject.Find("Assets");
+        for (int i = 0; i < assets.transform.childCount; i++)
         {
-            var nGroup = asses.transform.GetChild(i).gameObject;
+            var nGroup = assets.transform.GetChild(i).gameObject;
             
             if (nGroup.name.Equals("Buildings") ||
                     nGroup.name.Equals("Lands") ||
@@ -220,13 +220,13 @@ public class GameManager
                         continue;
                     }
                     
-                    var growUpInfo = new BabyInfo
+                    var babyInfo = new BabyInfo
                     {
                         Position = Utils.Serialize(baby.transform.position),
                         Age = growUp.age
                     };
 
-                    saveData.Babies.Add(growUpInfo);
+                    saveData.Babies.Add(babyInfo);
                 } 
             }
         }
@@ -376,7 +376,7 @@ public class GameManager
         
         foreach (var item in saveData.Babies)
         {
-            var baby = GameObject.Instantiate(Resources.Load<GameObject>("baby")) as GameObject;
+            var baby = GameObject.Instantiate(Resources.Load<GameObject>("baby"));
             var growUp = baby.GetComponent<GrowUp>();
             growUp.transform.position = Utils.Deserialize(item.Position);
             growUp.age = item.Age;

@@ -159,27 +159,27 @@ public class Location : MonoBehaviour
     }
 
     //喂食投放
-    public Pile Feed(Pile feed)
+    public Pile Feed(Pile pile)
     {
         var need = GetNeedResourceIndeed();
-        if (!need.ContainsKey(feed.ResourceEntry.Type)) return feed;
+        if (!need.ContainsKey(pile.ResourceEntry.Type)) return pile;
 
         // 放入仓库
-        var count = Storage.Add(feed.ResourceEntry.Type, Math.Min(need[feed.ResourceEntry.Type], feed.ResourceEntry.Count));
+        var count = Storage.Add(pile.ResourceEntry.Type, Math.Min(need[pile.ResourceEntry.Type], pile.ResourceEntry.Count));
         // 修建
         if (IsBlueprint) CheckBuildResource();//盖东西的时候投喂资源
         // 生产地点
         else if (LocationType != LocationType.Storage && Storage.StorageType != StorageType.StorageBox) CheckInteractResource();//造工具或者收获的时候投喂资源
 
         //如果放进去之后还有剩余，则需要返回
-        if (count == feed.ResourceEntry.Count)
+        if (count == pile.ResourceEntry.Count)
         {
-            feed.Dispose();
+            pile.Dispose();
             return null;
         }
 
-        feed.ResourceEntry.Count -= count;
-        return feed;
+        pile.ResourceEntry.Count -= count;
+        return pile;
     }
 
     //检查是否建造完成
@@ -259,14 +259,14 @@ public class Location : MonoBehaviour
             var relative = GameManager.Map.Graph.GetNearNode(Utils.GetNode(this),
                 transform.eulerAngles.y, Graph.CellX);
             var building = GameManager.Map.GetBuilding(relative);
-            if (building != null && building.Config.Id == 3 && !building.Pinning.Contains(this))
+            if (building != null && building.Config.Id == LocationConfig.Tree && !building.Pinning.Contains(this))
                 building.Pinning.Add(this);
 
             // 相对方向
             relative = GameManager.Map.Graph.GetNearNode(Utils.GetNode(this),
                 transform.eulerAngles.y + 180, Graph.CellX);
             building = GameManager.Map.GetBuilding(relative);
-            if (building != null && building.Config.Id == 3 && !building.Pinning.Contains(this))
+            if (building != null && building.Config.Id == LocationConfig.Tree && !building.Pinning.Contains(this))
                 building.Pinning.Add(this);
         }
 
@@ -284,7 +284,7 @@ public class Location : MonoBehaviour
         {
             // 扫描上一层 所有的建筑，由上层来检查要不要被销毁
             //总结一下的话就是检查该node附近有没有底层建筑，如果有的话由底层建筑来检查有没有支柱（Pillar.cs）
-            var adjacentNodes = GameManager.Map.Graph.GetNearNodes4SameLevel(node.NodeId, node.Level - 1, 128);
+            var adjacentNodes = GameManager.Map.Graph.GetNearNodes4SameLevel(node.NodeId, node.Level - 1, (int)Tag.Pillar);
             for (var i = 0; i < adjacentNodes.Length; ++i)
             {
                 var building = GameManager.Map.GetBuilding(Utils.ToNode(adjacentNodes[i]));
@@ -295,8 +295,8 @@ public class Location : MonoBehaviour
             }
         }
 
-        var component = GetComponent<Pillar>();
-        if (component != null) component.OnLoaded();
+        var ownPillar = GetComponent<Pillar>();
+        if (ownPillar != null) ownPillar.OnLoaded();
     }
 
     public void SetModelActive(bool active)
@@ -319,9 +319,7 @@ public class Location : MonoBehaviour
         if (IsBlueprint) return false;
 
         var needRes = GetNeedResourceIndeed();
-        var enough = needRes.Count == 0 || needRes.All(needKv =>
-                         Storage.TryRemove(needKv.Key) >= needKv.Value);
-        return enough;
+        return needRes.Count == 0 || needRes.All(needKv => Storage.TryRemove(needKv.Key) >= needKv.Value);
     }
 
     // 检查交互需要的资源
@@ -508,11 +506,11 @@ public class Location : MonoBehaviour
         if (LocationType == LocationType.Land)
         {
             // 拆除自己 区分蓝图 拆除建筑 拆除地基
-            var build = GameManager.Map.GetBuilding(node);
-            var blu = GameManager.Map.GetBlueprint(node);
+            var building = GameManager.Map.GetBuilding(node);
+            var blueprint = GameManager.Map.GetBlueprint(node);
             var piles = GameManager.Map.GetPiles(node);
-            if (build != null) build.Dispose();
-            if (blu != null) blu.Dispose();
+            if (building != null) building.Dispose();
+            if (blueprint != null) blueprint.Dispose();
             foreach (var pile in piles.ToList())
             {
                 pile.PilePhysics();
@@ -534,21 +532,21 @@ public class Location : MonoBehaviour
         // 移除树木/支柱/楼梯上的结点
         else if (LocationType == LocationType.Pillar || LocationType == LocationType.Stair)
         {
-            GameManager.Map.Graph.RemoveNodeTag(node.NodeId, 128, node.Level);
+            GameManager.Map.Graph.RemoveNodeTag(node.NodeId, (int)Tag.Pillar, node.Level);
             var supportNode = new Node(node.NodeId, node.Level + 1); // 因为这里移除的话要查看二级地皮上有没有别的建筑物，也就是level+1
 
             // 找一找二级地皮还有没有支撑，没有的话就把二级地皮销毁
             if (!Utils.HasSupport(supportNode)) GameManager.Map.DisposeNode(supportNode);
 
             //上一级的地皮也要检查一下
-            var supportNodeIds = GameManager.Map.Graph.GetNearNodes4SameLevel(supportNode.NodeId, supportNode.Level,
+            var nearNodePositions = GameManager.Map.Graph.GetNearNodes4SameLevel(supportNode.NodeId, supportNode.Level,
                     9).Select(e => Utils.ToVector3(Utils.ToNode(e)))
                 .ToArray();
 
-            for (var i = 0; i < supportNodeIds.Length; ++i)
+            for (var i = 0; i < nearNodePositions.Length; ++i)
             {
-                var node4 = Utils.GetNode(supportNodeIds[i]);
-                if (!Utils.HasSupport(node4)) GameManager.Map.DisposeNode(node4);
+                var nearNode = Utils.GetNode(nearNodePositions[i]);
+                if (!Utils.HasSupport(nearNode)) GameManager.Map.DisposeNode(nearNode);
             }
         }
 
@@ -556,7 +554,7 @@ public class Location : MonoBehaviour
         if (node.Level > 0 && LocationType == LocationType.Land)
         {
             // 扫描上一层 所有的建筑
-            var adjacentNodes = GameManager.Map.Graph.GetNearNodes4SameLevel(node.NodeId, node.Level - 1, 128);
+            var adjacentNodes = GameManager.Map.Graph.GetNearNodes4SameLevel(node.NodeId, node.Level - 1, (int)Tag.Pillar);
             for (var i = 0; i < adjacentNodes.Length; ++i)
             {
                 var building = GameManager.Map.GetBuilding(Utils.ToNode(adjacentNodes[i]));
@@ -581,13 +579,13 @@ public class Location : MonoBehaviour
             var relative = GameManager.Map.Graph.GetNearNode(Utils.GetNode(this),
                 transform.eulerAngles.y, Graph.CellX);
             var building = GameManager.Map.GetBuilding(relative);
-            if (building != null && building.Config.Id == 3) building.Pinning.Remove(this);
+            if (building != null && building.Config.Id == LocationConfig.Tree) building.Pinning.Remove(this);
 
             // 相对方向
             relative = GameManager.Map.Graph.GetNearNode(Utils.GetNode(this),
                 transform.eulerAngles.y + 180, Graph.CellX);
             building = GameManager.Map.GetBuilding(relative);
-            if (building != null && building.Config.Id == 3) building.Pinning.Remove(this);
+            if (building != null && building.Config.Id == LocationConfig.Tree) building.Pinning.Remove(this);
         }
 
         // 拆除绑定的地基

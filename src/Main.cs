@@ -195,10 +195,10 @@ public class Main : MonoBehaviour {
     public bool CheckHitUI()
     {
         hitList.Clear();
-        var pointEventData = new PointerEventData(EventSystem);
-        pointEventData.pressPosition = Input.mousePosition;
-        pointEventData.position = Input.mousePosition;
-        GraphicRaycaster.Raycast(pointEventData, hitList);
+        var pointerEventData = new PointerEventData(EventSystem);
+        pointerEventData.pressPosition = Input.mousePosition;
+        pointerEventData.position = Input.mousePosition;
+        GraphicRaycaster.Raycast(pointerEventData, hitList);
         for (int i = 0; i < hitList.Count; i++)
         {
             if (!hitList[i].gameObject.tag.Equals("BlockUI"))
@@ -216,37 +216,37 @@ public class Main : MonoBehaviour {
     {
         if (Input.GetKeyUp(KeyCode.Escape) && OperationMode == OperationMode.None)
         {
-            bool flag = false;
+            bool closedSomething = false;
             if (canvasManager.characterPanel.gameObject.activeSelf)
             {
                 canvasManager.ToggleCharacterPanel(null);
 
-                flag = true;
+                closedSomething = true;
             }
             if (canvasManager.billPanel.gameObject.activeSelf)
             {
                 canvasManager.ToggleBillPanel(null);
-                flag = true;
+                closedSomething = true;
             }
             if (canvasManager.storagePanel.gameObject.activeSelf)
             {
                 canvasManager.ToggleStoragePanel(null);
-                flag = true;
+                closedSomething = true;
             }
-            foreach (GameObject toggle in canvasManager.buildMenu_BuildList)
+            foreach (GameObject buildList in canvasManager.buildMenu_BuildList)
             {
-                if (toggle.transform.parent.parent.gameObject.activeSelf)
+                if (buildList.transform.parent.parent.gameObject.activeSelf)
                 {
-                    toggle.transform.parent.parent.gameObject.SetActive(false);
-                    foreach (Transform child in toggle.transform.parent.parent.Find("ToolTips"))
+                    buildList.transform.parent.parent.gameObject.SetActive(false);
+                    foreach (Transform child in buildList.transform.parent.parent.Find("ToolTips"))
                     {
                         child.gameObject.SetActive(false);
                     }
                     canvasManager.transform.Find("BuildPanel").gameObject.SetActive(true);
-                    flag = true;
+                    closedSomething = true;
                 }
             }
-            if (flag == false)
+            if (closedSomething == false)
             {
                 canvasManager.SystemMenu_Toggle();
             }
@@ -268,21 +268,21 @@ public class Main : MonoBehaviour {
         if (Input.GetKeyUp(KeyCode.F12))
         {
             GameManager.DebugMode = !GameManager.DebugMode;
-            foreach(var p in GameManager.EntityManager.AllPirates)
+            foreach(var pirate in GameManager.EntityManager.AllPirates)
             {
-                if(p.DebugHelper != null)
+                if(pirate.DebugHelper != null)
                 {
-                    p.DebugHelper.SetActive(GameManager.DebugMode);
+                    pirate.DebugHelper.SetActive(GameManager.DebugMode);
                 }
                 
-                p.HUDView.State.gameObject.SetActive(GameManager.DebugMode);
+                pirate.HUDView.State.gameObject.SetActive(GameManager.DebugMode);
             }
 
-            foreach(var b in GameManager.Map.AllLocations)
+            foreach(var location in GameManager.Map.AllLocations)
             {
-                if(b.HpBar != null)
+                if(location.HpBar != null)
                 {
-                    b.HpBar.State.gameObject.SetActive(GameManager.DebugMode);
+                    location.HpBar.State.gameObject.SetActive(GameManager.DebugMode);
                 }
             }
 
@@ -473,19 +473,19 @@ public class Main : MonoBehaviour {
                     }
                 }
 
-                RaycastHit hit2 = new RaycastHit();
-                if (!InputManager.GetMouseRaycastHit("TouchLayer", out hit2))
+                RaycastHit touchHit = new RaycastHit();
+                if (!InputManager.GetMouseRaycastHit("TouchLayer", out touchHit))
                 {
                     SetCursor(NormalCursor);
                     return;
                 }
 
-                if (!map.Graph.IsInGraph(hit2.point))
+                if (!map.Graph.IsInGraph(touchHit.point))
                 {
                     SetCursor(NormalCursor);
                     return;
                 }
-                Node target2 = map.Graph.GetNearestNode(hit2.point);
+                Node touchNode = map.Graph.GetNearestNode(touchHit.point);
 
                 Location building = null;
                 {
@@ -497,12 +497,12 @@ public class Main : MonoBehaviour {
                 }
                 if (building == null)
                 {
-                    building = map.GetBuilding(target2);
+                    building = map.GetBuilding(touchNode);
                 }
 
 
-                var landLocation = map.GetLand(target2);
-                var blueprintLocation = map.GetBlueprint(target2);
+                var landLocation = map.GetLand(touchNode);
+                var blueprintLocation = map.GetBlueprint(touchNode);
 
                 if (ShowLevelType == ShowLevelType.ShowCurrent || ShowLevelType == ShowLevelType.ShowLower)
                 {
@@ -649,19 +649,19 @@ public class Main : MonoBehaviour {
                         BuildingBuilding.PreviewHide();
                         return;
                     }
-                    Node hitNode2 = map.Graph.Vector3ToNode(hit.point);
+                    Node hitNode = map.Graph.Vector3ToNode(hit.point);
 
-                    Vector3 nodePos2 = map.Graph.GetNodePos(hitNode2);
+                    Vector3 nodePos = map.Graph.GetNodePos(hitNode);
                     if (BuildingBuilding.LocationType == LocationType.Land)
                     {
-                        if (map.HasTag(hitNode2.NodeId, hitNode2.Level, Tag.Land | Tag.Blueprint))
+                        if (map.HasTag(hitNode.NodeId, hitNode.Level, Tag.Land | Tag.Blueprint))
                         {
                             BuildingBuilding.PreviewHide();
                             return;
                         }
-                        if (hitNode2.Level == 0)
+                        if (hitNode.Level == 0)
                         {
-                            if (!map.HasTag(hitNode2.NodeId, hitNode2.Level, Tag.Water))
+                            if (!map.HasTag(hitNode.NodeId, hitNode.Level, Tag.Water))
                             {
                                 BuildingBuilding.PreviewHide();
                                 return;
@@ -676,17 +676,17 @@ public class Main : MonoBehaviour {
                                 }
                             }
                         }
-                        if (hitNode2.Level != 0)
+                        if (hitNode.Level != 0)
                         {
-                            if (!hitNode2.HasSupport())
+                            if (!hitNode.HasSupport())
                             {
                                 BuildingBuilding.PreviewHide();
                                 return;
                             }
                             else
                             {
-                                var hitBuilding2 = map.GetBuilding(new Node(hitNode2.NodeId, hitNode2.Level - 1));
-                                if (hitBuilding2 != null && hitBuilding2.Height > 1)
+                                var hitBuilding = map.GetBuilding(new Node(hitNode.NodeId, hitNode.Level - 1));
+                                if (hitBuilding != null && hitBuilding.Height > 1)
                                 {
                                     BuildingBuilding.PreviewHide();
                                     return;
@@ -696,29 +696,29 @@ public class Main : MonoBehaviour {
                     }
                     else if (BuildingBuilding.LocationType == LocationType.Wall)
                     {
-                        if (!map.HasTag(hitNode2, Tag.Land))
+                        if (!map.HasTag(hitNode, Tag.Land))
                         {
                             BuildingBuilding.PreviewHide();
                             return;
                         }
-                        var nextNode = map.Graph.GetNearNode(hitNode2, BuildingBuilding.transform.eulerAngles.y, Graph.CellX);
-                        var quat = map.Graph.GetBorderTag(hitNode2.NodeId, hitNode2.Level, nextNode.NodeId);
-                        if (quat != QuarterBorderTag.None)
+                        var nextNode = map.Graph.GetNearNode(hitNode, BuildingBuilding.transform.eulerAngles.y, Graph.CellX);
+                        var borderTag = map.Graph.GetBorderTag(hitNode.NodeId, hitNode.Level, nextNode.NodeId);
+                        if (borderTag != QuarterBorderTag.None)
                         {
                             BuildingBuilding.PreviewHide();
                             return;
                         }
-                        var nearlandLocation = map.GetBlueprint(nextNode);
-                        if (nearlandLocation != null && nearlandLocation.LocationType == LocationType.Wall)
+                        var nearBlueprint = map.GetBlueprint(nextNode);
+                        if (nearBlueprint != null && nearBlueprint.LocationType == LocationType.Wall)
                         {
-                            var nearBlupprintNode = map.Graph.GetNearNode(nearlandLocation.GetNode(), nearlandLocation.transform.eulerAngles.y, Graph.CellX);
-                            if (nearBlupprintNode.Equals(hitNode2))
+                            var nearBlueprintNode = map.Graph.GetNearNode(nearBlueprint.GetNode(), nearBlueprint.transform.eulerAngles.y, Graph.CellX);
+                            if (nearBlueprintNode.Equals(hitNode))
                             {
                                 BuildingBuilding.PreviewHide();
                                 return;
                             }
                         }
-                        var building1 = GameManager.Map.GetBuilding(hitNode2);
+                        var building1 = GameManager.Map.GetBuilding(hitNode);
                         var building2 = GameManager.Map.GetBuilding(nextNode);
                         if (building1 != null && building2 != null)
                         {
@@ -731,12 +731,12 @@ public class Main : MonoBehaviour {
                     }
                     else //Tower or AnyWhere
                     {
-                        if (map.HasTag(hitNode2, Tag.Building | Tag.Blueprint | Tag.DownStairs))
+                        if (map.HasTag(hitNode, Tag.Building | Tag.Blueprint | Tag.DownStairs))
                         {
                             BuildingBuilding.PreviewHide();
                             return;
                         }
-                        if (!map.HasTag(hitNode2, Tag.Land))
+                        if (!map.HasTag(hitNode, Tag.Land))
                         {
                             BuildingBuilding.PreviewHide();
                             return;
@@ -744,7 +744,7 @@ public class Main : MonoBehaviour {
                         if (BuildingBuilding.Height > 1)
                         {
                             //檢查上一層有沒有土地
-                            if (map.HasTag(hitNode2.NodeId, hitNode2.Level + 1, Tag.Land))
+                            if (map.HasTag(hitNode.NodeId, hitNode.Level + 1, Tag.Land))
                             {
                                 BuildingBuilding.PreviewHide();
                                 return;
@@ -752,7 +752,7 @@ public class Main : MonoBehaviour {
                         }
                         if (BuildingBuilding.Config.BetweenTwoTrees)
                         {
-                            if(map.CheckBetweenTwoTrees(BuildingBuilding.transform, hitNode2) == false)
+                            if(map.CheckBetweenTwoTrees(BuildingBuilding.transform, hitNode) == false)
                             {
                                 BuildingBuilding.PreviewHide();
                                 return;
@@ -760,7 +760,7 @@ public class Main : MonoBehaviour {
                         }
                         if(BuildingBuilding.Config.OnlyBuildOnLevel0)
                         {
-                            if(hitNode2.Level != 0)
+                            if(hitNode.Level != 0)
                             {
                                 BuildingBuilding.PreviewHide();
                                 return;
@@ -773,7 +773,7 @@ public class Main : MonoBehaviour {
                         GameObject go = Resources.Load<GameObject>("Location/" + BuildingBuilding.Config.Name);
                         Location newBlueprint = GameObject.Instantiate(go).GetComponent<Location>();
                         newBlueprint.Config = BuildingBuilding.Config;
-                        newBlueprint.transform.position = new Vector3(nodePos2.x, nodePos2.y, nodePos2.z);
+                        newBlueprint.transform.position = nodePos;
                         newBlueprint.transform.eulerAngles = BuildingBuilding.transform.eulerAngles;
                         newBlueprint.BuildingEffect = GameObject.Instantiate(Resources.Load<GameObject>("BuildingPlanEffect"));
                         newBlueprint.BuildingEffect.transform.position = newBlueprint.transform.position;
@@ -783,19 +783,19 @@ public class Main : MonoBehaviour {
                         newBlueprint.State = LocationState.WaitForFeed;
 
                         newBlueprint.transform.SetParent(map.Blueprints);
-                        map.AddBlueprint(hitNode2, newBlueprint);
+                        map.AddBlueprint(hitNode, newBlueprint);
                         return;
                     }
-                    else if ((hit.point - nodePos2).magnitude > 1)
+                    else if ((hit.point - nodePos).magnitude > 1)
                     {
                         Vector3 pos = hit.point - map.Graph.InitialPos;
                         Vector3 pos2 = pos + new Vector3(Graph.CellX / 2, 0, Graph.CellZ / 2);
                         int nodex = Mathf.FloorToInt(pos2.x / Graph.CellX);
                         int nodez = Mathf.FloorToInt(pos2.z / Graph.CellZ);
 
-                        Log.Error("hitObj:{0} InitialPos:{1} hitNode:{2} hit:{3} nodeIdPos:{4} hitOffset:{5} {6} {7} {8}", hit.transform.gameObject.name, map.Graph.InitialPos, hitNode2, hit.point, nodePos2, pos, pos2, nodex, nodez);
+                        Log.Error("hitObj:{0} InitialPos:{1} hitNode:{2} hit:{3} nodeIdPos:{4} hitOffset:{5} {6} {7} {8}", hit.transform.gameObject.name, map.Graph.InitialPos, hitNode, hit.point, nodePos, pos, pos2, nodex, nodez);
                     }
-                    BuildingBuilding.transform.position = nodePos2;
+                    BuildingBuilding.transform.position = nodePos;
                     BuildingBuilding.PreviewShow();
                     break;
                 }
@@ -804,11 +804,11 @@ public class Main : MonoBehaviour {
 
     private bool CheckGuiRaycastObjects()
     {
-        var pointEventData = new PointerEventData(EventSystem);
-        pointEventData.pressPosition = Input.mousePosition;
-        pointEventData.position = Input.mousePosition;
+        var pointerEventData = new PointerEventData(EventSystem);
+        pointerEventData.pressPosition = Input.mousePosition;
+        pointerEventData.position = Input.mousePosition;
         List<RaycastResult> list = new List<RaycastResult>();
-        GraphicRaycaster.Raycast(pointEventData, list);
+        GraphicRaycaster.Raycast(pointerEventData, list);
         return list.Count > 0;
     }
 
@@ -849,8 +849,7 @@ public class Main : MonoBehaviour {
                 return;
             }
         }
-        Location building = CreateBuildingTemplate(index);
-        BuildingBuilding = building;
+        BuildingBuilding = CreateBuildingTemplate(index);
         BuildingBuilding.PreviewHide();
     }
 
