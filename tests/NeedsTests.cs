@@ -3,9 +3,9 @@ using Assets.Script;
 using UnityEngine;
 using Xunit;
 
-// Needs (job 6): settlers act on a need once it passes its threshold, unmet needs cost health, met
+// Needs: settlers act on a need once it passes its threshold, unmet needs cost health, met
 // ones restore it, and a settler at zero health dies and leaves a body.
-public class NeedsJobsTests
+public class NeedsTests
 {
     static Pirate[] Settlers()
     {

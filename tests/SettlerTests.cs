@@ -3,12 +3,12 @@ using System.Linq;
 using Assets.Script;
 using UnityEngine;
 using Xunit;
-using static CreatureJobsTests;
+using static CreatureTests;
 using static Game;
 
 // Drowning, rescue, falls and families: settlers placed where a save puts them, tiles broken as a
 // shark's last bite breaks them.
-public class SettlerJobsTests
+public class SettlerTests
 {
     // Runs till the settler is walking.
     static void Walking(Pirate settler, Func<bool> also)

@@ -3,9 +3,9 @@ using Assets.Script;
 using UnityEngine;
 using Xunit;
 
-// Repair and demolish with the tools (jobs 7, 8), floors one level up (job 9) and the item
-// counters (job 10), played through typed commands on the new game.
-public class UpkeepJobsTests
+// Repair and demolish with the tools, floors one level up and the item counters, played through
+// typed commands on the new game.
+public class UpkeepTests
 {
     static void Start()
     {
@@ -76,7 +76,7 @@ public class UpkeepJobsTests
         var wall = Game.Build(14, -1, 1);
         // Emma alone: an idle settler could walk onto the tile in the moment before it goes.
         var settlers = GameManager.EntityManager.AllPirates.ToArray();
-        var emma = CreatureJobsTests.Alone(settlers, settlers.First(p => p.name == "Emma"));
+        var emma = CreatureTests.Alone(settlers, settlers.First(p => p.name == "Emma"));
         Game.Play("button Canvas/Tools/Demolish", "mouse -2 -2", "click");
         bool steppedOff = false;
         WaitFor(() => (steppedOff |= emma.EntityState == EntityStateType.ForceMoveTo) && Land(-2, -2) == null, 15);

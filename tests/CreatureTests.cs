@@ -7,7 +7,7 @@ using static Game;
 
 // Sharks and seagulls in play: placed where a save puts them, driven by their own AI, fought by
 // the player's clicks.
-public class CreatureJobsTests
+public class CreatureTests
 {
     // The new game with the menu's autosave off, so no day's end writes a save.
     public static void StartGame()

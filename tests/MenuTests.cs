@@ -26,7 +26,7 @@ static class Typed
 }
 
 // The character panel, pause and cursors, saving and loading.
-public class MenuJobsTests
+public class MenuTests
 {
     static string Cursor => GameManager.Main.CurrentCursor.name;
 

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 // The new game's days and nights, and building from the build lists, played with typed commands.
-public class BuildJobsTests
+public class BuildTests
 {
 
 
@@ -89,7 +89,7 @@ public class BuildJobsTests
         Game.Start();
         GameManager.Main.AutoSave = false;
         var settlers = GameManager.EntityManager.AllPirates.ToArray();
-        var jack = CreatureJobsTests.Alone(settlers, settlers.First(p => p.name == "Jack"));
+        var jack = CreatureTests.Alone(settlers, settlers.First(p => p.name == "Jack"));
         Func<float, float, Location> place = (x, z) =>
         {
             // placed while paused, so the settler starts on it after this

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 // Gathering, growing, crafting and storing, played with typed commands on the new game.
-public class EconomyJobsTests
+public class EconomyTests
 {
     const int Fish = 3, CookedFish = 4, Meat = 7;
 
@@ -100,8 +100,8 @@ public class EconomyJobsTests
         Assert.Equal(new[] { "Rope", "Cloth", "Sushi" }, Runner.FindPath("Canvas/BillPanel/Recipes").GetComponentsInChildren<Text>().Select(t => t.text));
         Click(-2, 1);
         Runner.Execute("hover Canvas/BillPanel/Recipes/BillButton");
-        Assert.Equal("x1", BuildJobsTests.TextAt("Canvas/ToolTips/ToolTip/BillRecipeElement/Count"));
-        Assert.Equal("x1", BuildJobsTests.TextAt("Canvas/ToolTips/ToolTip/BillRecipeElement[1]/Count"));
+        Assert.Equal("x1", BuildTests.TextAt("Canvas/ToolTips/ToolTip/BillRecipeElement/Count"));
+        Assert.Equal("x1", BuildTests.TextAt("Canvas/ToolTips/ToolTip/BillRecipeElement[1]/Count"));
         Game.Play("unhover Canvas/BillPanel/Recipes/BillButton", "button Canvas/BillPanel/Recipes/BillButton", "button Canvas/BillPanel/Recipes/BillButton");
         Assert.Equal(new[] { "Cooked Fish", "Cooked Fish" }, Runner.FindPath("Canvas/BillPanel/Bills").GetComponentsInChildren<Text>().Select(t => t.text));
 
@@ -127,7 +127,7 @@ public class EconomyJobsTests
         Runner.Wait(5);
         Assert.Equal(20, water());
         Click(-1, -2);
-        Assert.Equal("x20", BuildJobsTests.TextAt("Canvas/StoragePanel/List/ItemElement/Count"));
+        Assert.Equal("x20", BuildTests.TextAt("Canvas/StoragePanel/List/ItemElement/Count"));
     }
 
     [Fact]

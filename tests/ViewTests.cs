@@ -6,7 +6,7 @@ using Xunit;
 using static Typed;
 
 // Floors, the camera and sound, and the other scenes.
-public class ViewJobsTests
+public class ViewTests
 {
     static void AssertShownLevel(int level)
     {
