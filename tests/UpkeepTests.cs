@@ -18,16 +18,6 @@ public class UpkeepTests
         return GameManager.Map.GetLand(Game.At(x, z, level).GetNode());
     }
 
-
-    // Runs frames until done, for at most the given game seconds.
-    static void WaitFor(System.Func<bool> done, float seconds)
-    {
-        for (int frame = 0; frame < seconds * 30 && !done(); frame++)
-        {
-            Runner.Frame();
-        }
-    }
-
     static int Total(int item)
     {
         GameManager.ItemManager.Refresh();
@@ -47,7 +37,7 @@ public class UpkeepTests
         tile.Hp = 40; // as a shark's bite leaves it
         Game.Play("button Canvas/Tools/Repair", "mouse -2 -2", "click", "rightclick");
         Assert.True(tile.Repairing);
-        WaitFor(() => !tile.Repairing, 20);
+        Game.Until(() => !tile.Repairing, 10);
         Assert.Equal(tile.HpMax, tile.Hp);
         Assert.False(tile.Repairing);
         Assert.Equal(10 - 2, Total(ItemConfig.Wood)); // 2 wood a tile, times the damage, rounded up
@@ -79,14 +69,14 @@ public class UpkeepTests
         var emma = CreatureTests.Alone(settlers, settlers.First(p => p.name == "Emma"));
         Game.Play("button Canvas/Tools/Demolish", "mouse -2 -2", "click");
         bool steppedOff = false;
-        WaitFor(() => (steppedOff |= emma.EntityState == EntityStateType.ForceMoveTo) && Land(-2, -2) == null, 15);
+        Game.Until(() => (steppedOff |= emma.EntityState == EntityStateType.ForceMoveTo) && Land(-2, -2) == null, 7.5f);
         Assert.Null(Land(-2, -2));
         // The settler who took the tile apart stepped off it first.
         Assert.True(steppedOff, "not sent off the tile");
         Assert.Equal(100, emma.Hp);
         Assert.NotEqual(EntityStateType.Drown, emma.EntityState);
         Game.Play("mouse -2 1", "click", "mouse -1 1.45", "click");
-        WaitFor(() => wall == null && GameManager.Map.GetBuilding(Game.At(-2, 1).GetNode()) == null, 20);
+        Game.Until(() => wall == null && GameManager.Map.GetBuilding(Game.At(-2, 1).GetNode()) == null, 10);
         Assert.Null(GameManager.Map.GetBuilding(Game.At(-2, 1).GetNode()));
         Assert.True(wall == null, "the wall still stands");
         Assert.Equal(10 + 2 + 4 + 3, Total(ItemConfig.Wood));
@@ -102,7 +92,7 @@ public class UpkeepTests
         fire.Hp = 60; // 60% of 4 wood
         Land(-2, -2).Hp = 50; // 50% of 2 wood
         Game.Play("button Canvas/Tools/Demolish", "mouse -2 1", "click", "mouse -2 -2", "click", "mouse -1 -2", "click", "click");
-        WaitFor(() => fire == null && Land(-2, -2) == null, 20);
+        Game.Until(() => fire == null && Land(-2, -2) == null, 10);
         Assert.Null(Land(-2, -2));
         Assert.NotNull(Land(-1, -2));
         Assert.False(Land(-1, -2).Demolishing);
@@ -124,7 +114,7 @@ public class UpkeepTests
         GameManager.Map.DropPile(new ResourceEntry { Type = ItemConfig.Wood, Count = 10 }, Game.At(-2, -2));
         Game.Play("key Alpha2", "button Canvas/BuildPanel/Structure", "button Canvas/Structure/Viewport/List/BuildingListElement",
              "mouse -1 0", "click", "mouse -1 -1", "click", "rightclick");
-        WaitFor(() => Land(-1, 0, 1) != null && Land(-1, -1, 1) != null, 40);
+        Game.Until(() => Land(-1, 0, 1) != null && Land(-1, -1, 1) != null, 20);
         Assert.NotNull(Land(-1, 0, 1));
         Assert.NotNull(Land(-1, -1, 1));
         var slots = pillar.GetComponent<Pillar>().slots;
