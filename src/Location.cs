@@ -532,7 +532,6 @@ public class Location : MonoBehaviour
         // 移除树木/支柱/楼梯上的结点
         else if (LocationType == LocationType.Pillar || LocationType == LocationType.Stair)
         {
-            GameManager.Map.Graph.RemoveNodeTag(node.NodeId, (int)Tag.Pillar, node.Level);
             var supportNode = new Node(node.NodeId, node.Level + 1); // 因为这里移除的话要查看二级地皮上有没有别的建筑物，也就是level+1
 
             // 找一找二级地皮还有没有支撑，没有的话就把二级地皮销毁
