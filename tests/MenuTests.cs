@@ -193,6 +193,7 @@ public class MenuTests
         try
         {
             Game.Build(2, 2, 0).transform.SetParent(GameManager.Map.Lands);
+            Game.Build(5, -1, 1).transform.SetParent(GameManager.Map.Buildings);
             GameManager.Map.GetBuilding(Game.At(-2, 1).GetNode()).Storage.Add(ItemConfig.Water, 2);
             Game.Play("key Space", "button Canvas/BuildPanel/Structure", "button Canvas/Structure/Viewport/List/BuildingListElement",
                 "mouse -3 -2", "click", "rightclick", "key Escape", "key Escape");
@@ -203,6 +204,9 @@ public class MenuTests
             GameManager.Main.SetPause(true); // paused from the loaded game's first frame, as Space would
             Game.Play("wait 0.1");
             Assert.Equal(written, JsonConvert.SerializeObject(GameManager.GetSaveData(), Formatting.Indented));
+            var stair = GameManager.Map.GetBuilding(Game.At(-1, 1).GetNode()); // a built stair wants nothing
+            Assert.Equal(LocationState.Idle, stair.State);
+            Assert.Empty(stair.GetNeedResource());
 
             // The loaded blueprint is built as a placed one is.
             GameManager.Main.SetPause(false);

@@ -103,12 +103,9 @@ public class UpkeepTests
     public void SettlersBuildTilesOneLevelUpOverAStairAndAPillar()
     {
         Start();
-        // One settler, so the first tile is built before the second is fed; and no rope, as a stair
-        // placed the way a save places it waits for rope, and one that holds some stops a settler
-        // below it from feeding anything further off.
+        // One settler, so the first tile is built before the second is fed.
         var settlers = GameManager.EntityManager.AllPirates.ToArray();
         CreatureTests.Alone(settlers, settlers[0]);
-        GameManager.Map.RemovePile(GameManager.Map.GetPiles(Game.At(1, 0).GetNode()).Single());
         Game.Build(5, -1, 1);
         var pillar = Game.Build(8, -1, -2);
         GameManager.Map.DropPile(new ResourceEntry { Type = ItemConfig.Wood, Count = 10 }, Game.At(-2, -2));
