@@ -86,8 +86,7 @@ public class BuildTests
     [Fact]
     public void ASettlerFeedsABlueprintOnlyOverAPathAndItsLoadCountsForThatBlueprintAlone()
     {
-        Game.Start();
-        GameManager.Main.AutoSave = false;
+        CreatureTests.StartGame();
         var settlers = GameManager.EntityManager.AllPirates.ToArray();
         var jack = CreatureTests.Alone(settlers, settlers.First(p => p.name == "Jack"));
         Func<float, float, Location> place = (x, z) =>
